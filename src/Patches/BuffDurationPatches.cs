@@ -5,13 +5,13 @@ using UnityEngine;
 
 namespace SolviZo.Patches;
 
-// 食物持续时间倍率（直接控制模式）：Game.m_foodRate 越小，Player.UpdateFood 推进进度越慢，食物效果驻留越久
+// 食物持续时间倍率（直接配置模式）：Game.m_foodRate 越小，Player.UpdateFood 推进进度越慢，食物效果驻留越久
 [HarmonyPatch(typeof(Game), nameof(Game.UpdateWorldRates)), UsedImplicitly]
 internal static class FoodDurationPatch
 {
 	private static void Postfix()
 	{
-		if (!SolviZoPlugin.ModEnabled.Value || !SolviZoPlugin.DurationEnabled.Value || SolviZoPlugin.DurationMode.Value != DurationModeEnum.直接控制)
+		if (!SolviZoPlugin.ModEnabled.Value || !SolviZoPlugin.DurationEnabled.Value || SolviZoPlugin.DurationMode.Value != DurationModeEnum.直接配置)
 			return;
 		// Applied after each rate update. A multiplier of 2 halves m_foodRate, so food lasts about
 		// twice as long.

@@ -12,7 +12,7 @@ internal static class ItemCleanupPatch
 
         // Drops that ShouldClean rejects are not destroyed here. The original timer is skipped
         // either way.
-        if (ItemCleanup.ShouldClean(__instance))
+        if (ItemCleanup.ShouldClean(__instance, false))
             ((ZNetView)Access.ItemDropMNview.GetValue(__instance)).Destroy();
 
         // skip the original timer

@@ -12,10 +12,10 @@ internal static class MultiChestUpdateContainerPatch
 {
     private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions)
     {
-        // MatchForward(true, ...) leaves the matcher on the last matched instruction, the IsOwner
+        // MatchEndForward leaves the matcher on the last matched instruction, the IsOwner
         // callvirt. Only that call is swapped for CanOpenContainer, which takes the same Container
         // from the stack and returns a bool, so the stack stays balanced.
-        CodeMatcher matcher = new CodeMatcher(instructions).MatchForward(true,
+        CodeMatcher matcher = new CodeMatcher(instructions).MatchEndForward(
             new CodeMatch(i => i.opcode == OpCodes.Ldarg_0),
             new CodeMatch(i => i.opcode == OpCodes.Ldfld && ((FieldInfo)i.operand).Name == "m_currentContainer"),
             new CodeMatch(i => i.opcode == OpCodes.Callvirt && ((MethodInfo)i.operand).Name == nameof(Container.IsOwner)));

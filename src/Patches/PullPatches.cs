@@ -282,9 +282,9 @@ namespace SolviZo.Patches
                     {
                         string display = null;
                         string selected = PullUtil.SelectedIngredient(__instance);
-                        int pulled = selected == null ? 0 : PullUtil.PullOre(__instance, ___m_nview, smelterPrefab, queueSize, selected, out display);
+                        int pulled = selected == null ? 0 : PullUtil.PullOre(__instance, ___m_nview, smelterPrefab, queueSize, selected, ref display);
                         // 首选材料在附近箱子里没有时，回退为任意矿石
-                        if (pulled <= 0) PullUtil.PullOre(__instance, ___m_nview, smelterPrefab, queueSize, null, out display);
+                        if (pulled <= 0) PullUtil.PullOre(__instance, ___m_nview, smelterPrefab, queueSize, null, ref display);
                     }
                 }
             }

@@ -5,7 +5,6 @@ using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
 using HarmonyLib;
-using SolviZo.Util;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,0 +1,101 @@
+// 替身（stand-in）：游戏的 ZPackage。不是真品，只有本插件调用到的成员。
+using System.IO;
+using System.Text;
+using UnityEngine;
+
+public class ZPackage
+{
+    private readonly MemoryStream m_stream;
+    private readonly BinaryWriter m_writer;
+    private readonly BinaryReader m_reader;
+
+    public ZPackage()
+    {
+        m_stream = new MemoryStream();
+        m_writer = new BinaryWriter(m_stream, Encoding.UTF8, true);
+        m_reader = new BinaryReader(m_stream, Encoding.UTF8, true);
+    }
+
+    public ZPackage(byte[] data) : this()
+    {
+        m_stream.Write(data, 0, data.Length);
+        m_stream.Position = 0;
+    }
+
+    public byte[] GetArray() => m_stream.ToArray();
+
+    public int Size() => (int)m_stream.Length;
+
+    public int GetPos() => (int)m_stream.Position;
+
+    public void SetPos(int pos)
+    {
+        m_stream.Position = pos;
+    }
+
+    public void Write(int data) => m_writer.Write(data);
+
+    public void Write(uint data) => m_writer.Write(data);
+
+    public void Write(long data) => m_writer.Write(data);
+
+    public void Write(float data) => m_writer.Write(data);
+
+    public void Write(bool data) => m_writer.Write(data);
+
+    public void Write(string data) => m_writer.Write(data ?? "");
+
+    public void Write(byte[] data)
+    {
+        m_writer.Write(data.Length);
+        m_writer.Write(data);
+    }
+
+    public void Write(ZPackage pkg) => Write(pkg.GetArray());
+
+    public void Write(ZDOID id)
+    {
+        m_writer.Write(id.UserID);
+        m_writer.Write(id.ID);
+    }
+
+    public void Write(Vector3 v3)
+    {
+        m_writer.Write(v3.x);
+        m_writer.Write(v3.y);
+        m_writer.Write(v3.z);
+    }
+
+    public void Write(Vector2i v2)
+    {
+        m_writer.Write(v2.x);
+        m_writer.Write(v2.y);
+    }
+
+    public int ReadInt() => m_reader.ReadInt32();
+
+    public uint ReadUInt() => m_reader.ReadUInt32();
+
+    public long ReadLong() => m_reader.ReadInt64();
+
+    public float ReadSingle() => m_reader.ReadSingle();
+
+    public bool ReadBool() => m_reader.ReadBoolean();
+
+    public string ReadString() => m_reader.ReadString();
+
+    public byte[] ReadByteArray() => m_reader.ReadBytes(m_reader.ReadInt32());
+
+    public ZPackage ReadPackage() => new ZPackage(ReadByteArray());
+
+    public ZDOID ReadZDOID()
+    {
+        long user = m_reader.ReadInt64();
+        uint id = m_reader.ReadUInt32();
+        return new ZDOID(user, id);
+    }
+
+    public Vector3 ReadVector3() => new Vector3(m_reader.ReadSingle(), m_reader.ReadSingle(), m_reader.ReadSingle());
+
+    public Vector2i ReadVector2i() => new Vector2i(m_reader.ReadInt32(), m_reader.ReadInt32());
+}
