@@ -16,7 +16,6 @@ namespace SolviZo.Example
         public static readonly List<string> LogLines = new List<string>();
         public static BaseUnityPlugin Plugin;
         public static Player Player;
-        private static GameObject _prefabRoot;
 
         // 配置目录：参数 > 环境变量 SOLVIZO_CONFIG > 临时目录
         public static string DefaultConfigPath() =>
@@ -31,8 +30,6 @@ namespace SolviZo.Example
             // 游戏的部分：网络、物品库与网络场景、Hud、背包界面、本地玩家
             new GameObject("_NetworkManager").AddComponent<ZNet>();
             new ZRoutedRpc();
-            _prefabRoot = new GameObject("_Prefabs");
-            _prefabRoot.SetActive(false);
             var db = new GameObject("_ObjectDB");
             db.SetActive(false);
             var objectDB = db.AddComponent<ObjectDB>();
@@ -53,21 +50,24 @@ namespace SolviZo.Example
             club.m_resources = new[] { new Piece.Requirement { m_resItem = objectDB.m_items[0].GetComponent<ItemDrop>(), m_amount = 5 } };
             objectDB.m_recipes.Add(club);
             db.SetActive(true);
-            var scene = new GameObject("_ZNetScene").AddComponent<ZNetScene>();
-            scene.m_prefabs.AddRange(objectDB.m_items);
+            var sceneObject = new GameObject("_ZNetScene");
+            sceneObject.SetActive(false);
+            sceneObject.AddComponent<ZNetScene>().m_prefabs.AddRange(objectDB.m_items);
+            sceneObject.SetActive(true);
 
             new GameObject("Hud").AddComponent<Hud>();
             new GameObject("Chat").AddComponent<Chat>();
+            new GameObject("MessageHud").AddComponent<MessageHud>();
+            new GameObject("TextInput").AddComponent<TextInput>();
             new GameObject("InventoryGui").AddComponent<InventoryGui>();
             Player = new GameObject("Player").AddComponent<Player>();
             Player.m_localPlayer = Player;
         }
 
-        // 物品预制体：挂在未激活的根下，不会醒来；实例化出的副本才是世界里的物品
+        // 物品预制体：不在场景里，不会醒来；实例化出的副本才是世界里的物品
         public static GameObject Item(string prefab, string name, ItemDrop.ItemData.ItemType type, int stack, float weight)
         {
-            var go = new GameObject(prefab);
-            go.transform.SetParent(_prefabRoot.transform, false);
+            var go = GameObject.Prefab(prefab);
             go.AddComponent<ZNetView>();
             var drop = go.AddComponent<ItemDrop>();
             drop.m_itemData.m_shared = new ItemDrop.ItemData.SharedData { m_name = name, m_itemType = type, m_maxStackSize = stack, m_weight = weight };

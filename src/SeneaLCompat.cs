@@ -118,8 +118,8 @@ namespace SolviZo
             { "SolviZo.Patches.QuickStoreButtonPatch", "快速存取界面按钮（重排原版容器面板）" },
             { "SolviZo.Patches.TrashButtonPatch", "垃圾桶按钮（依赖原版面板节点）" },
             { "SolviZo.Patches.MassPickupPatch", "批量操作 批量采集（LeftShift，与 SeneaL 区域拾取同键）" },
-            { "SolviZo.Patches.BuildHudPieceListPatch", "工具锤旧版界面（接管构件网格）" },
-            { "SolviZo.Patches.BuildHudSelectedGridPatch", "工具锤旧版界面（接管构件选中判定）" },
+            { "SolviZo.BuildHudPieceListPatch", "工具锤旧版界面（接管构件网格）" },
+            { "SolviZo.BuildHudSelectedGridPatch", "工具锤旧版界面（接管构件选中判定）" },
             { "SolviZo.Patches.MultiChestUpdateContainerPatch", "多人箱子（Transpiler 改写容器刷新）" },
             { "SolviZo.Patches.MultiChestGridPreviewPatch", "多人箱子的网格预览（直写原版格子字段）" },
         };

@@ -46,8 +46,6 @@ namespace UnityEngine
             }
         }
 
-        public Color GetPixel(int x, int y) => Pixel(x, y);
-
         public Color[] GetPixels() => (Color[])pixels.Clone();
 
         public void SetPixels(Color[] colors)
@@ -116,8 +114,6 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect textureRect { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
 
@@ -129,8 +125,6 @@ namespace UnityEngine
             {
                 texture = texture,
                 textureRect = rect,
-                rect = rect,
-                pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
                 pixelsPerUnit = pixelsPerUnit
             };
             RegisterAsset(s);
@@ -159,13 +153,10 @@ namespace UnityEngine
             RegisterAsset(this);
         }
 
-        public string[] fontNames { get; set; } = Array.Empty<string>();
-
-        public int fontSize { get; private set; }
-
+        // 系统字体：建一个以第一个字体名为名的字体。
         public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size)
         {
-            return new Font { name = fontnames.Length > 0 ? fontnames[0] : "", fontNames = fontnames, fontSize = size };
+            return new Font { name = fontnames.Length > 0 ? fontnames[0] : "" };
         }
     }
 
@@ -180,7 +171,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material[] sharedMaterials = Array.Empty<Material>();
     }
 

@@ -7,7 +7,6 @@ namespace UnityEngine.EventSystems
     public class PointerEventData
     {
         public Vector2 scrollDelta;
-        public Vector2 position;
     }
 
     public interface IScrollHandler
@@ -31,7 +30,7 @@ namespace UnityEngine.EventSystems
         {
             Vector2 pointer = Input.mousePosition;
             GameObject hit = Raycast(pointer);
-            var data = new PointerEventData { position = pointer, scrollDelta = Input.mouseScrollDelta };
+            var data = new PointerEventData { scrollDelta = Input.mouseScrollDelta };
             if (hit != null && data.scrollDelta != Vector2.zero)
             {
                 for (Transform t = hit.transform; t != null; t = t.parent)

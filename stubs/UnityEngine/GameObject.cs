@@ -10,6 +10,7 @@ namespace UnityEngine
         private static readonly List<GameObject> All = new();
         private readonly List<Component> _components = new();
         private bool _activeSelf = true;
+        private bool _asset;
         private Transform _transform;
 
         public int layer;
@@ -34,9 +35,16 @@ namespace UnityEngine
             }
         }
 
-        public Transform transform => _transform;
+        // 宿主用（Unity 没有这个成员）：像从资源包载入的预制体，不在场景里——不醒来、不跑帧；实例化出的副本才在场景里。
+        public static GameObject Prefab(string name)
+        {
+            var go = new GameObject(name) { _asset = true };
+            return go;
+        }
 
-        public GameObject gameObject => this;
+        internal bool isAsset => _asset || (_transform.parent != null && _transform.parent.gameObject.isAsset);
+
+        public Transform transform => _transform;
 
         public bool activeSelf => _activeSelf;
 
@@ -45,7 +53,7 @@ namespace UnityEngine
         internal static List<GameObject> LiveObjects()
         {
             All.RemoveAll(g => g.destroyed);
-            return new List<GameObject>(All);
+            return All.FindAll(g => !g.isAsset);
         }
 
         internal List<Component> ComponentsSnapshot() => new(_components);
@@ -73,7 +81,7 @@ namespace UnityEngine
 
         private void AwakeTree()
         {
-            if (!activeInHierarchy)
+            if (!activeInHierarchy || isAsset)
             {
                 return;
             }
@@ -119,7 +127,7 @@ namespace UnityEngine
                 AddComponent(typeof(RectTransform));
             }
             Attach(c);
-            if (activeInHierarchy)
+            if (activeInHierarchy && !isAsset)
             {
                 c.CallAwake();
             }
@@ -216,18 +224,6 @@ namespace UnityEngine
                 }
             }
             return default;
-        }
-
-        public static GameObject Find(string name)
-        {
-            foreach (GameObject go in LiveObjects())
-            {
-                if (go.activeInHierarchy && go.name == name)
-                {
-                    return go;
-                }
-            }
-            return null;
         }
 
         internal void DestroyTree()

@@ -129,7 +129,7 @@ namespace UnityEngine
             DestroyNow(obj);
         }
 
-        public static void DestroyImmediate(Object obj)
+        internal static void DestroyImmediate(Object obj)
         {
             if (obj != null)
             {
@@ -157,10 +157,6 @@ namespace UnityEngine
             }
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-        }
-
         public static T[] FindObjectsOfType<T>() where T : Object
         {
             var result = new List<T>();
@@ -185,11 +181,6 @@ namespace UnityEngine
             return result.ToArray();
         }
 
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            T[] all = FindObjectsOfType<T>();
-            return all.Length > 0 ? all[0] : null;
-        }
     }
 
     public class Component : Object
@@ -222,8 +213,6 @@ namespace UnityEngine
         public Component GetComponent(Type type) => go.GetComponent(type);
 
         public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
-
-        public T[] GetComponents<T>() => go.GetComponents<T>();
 
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
 

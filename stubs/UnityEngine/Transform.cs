@@ -19,11 +19,7 @@ namespace UnityEngine
             set => _localPosition = value;
         }
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value, true);
-        }
+        public Transform parent => _parent;
 
         public Transform root => _parent == null ? this : _parent.root;
 
@@ -45,16 +41,6 @@ namespace UnityEngine
 
         public Vector3 forward => rotation * Vector3.forward;
 
-        public Vector3 right => rotation * Vector3.right;
-
-        public Vector3 up => rotation * Vector3.up;
-
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
-
         internal List<Transform> ChildrenSnapshot() => new(_children);
 
         public Transform GetChild(int index) => _children[index];
@@ -73,8 +59,6 @@ namespace UnityEngine
         }
 
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
 
         public void SetParent(Transform p) => SetParent(p, true);
 
@@ -102,18 +86,6 @@ namespace UnityEngine
                 _parent._children.Remove(this);
                 _parent = null;
             }
-        }
-
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t._parent)
-            {
-                if (t == p)
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         public Transform Find(string n)
@@ -164,8 +136,6 @@ namespace UnityEngine
         {
             localRotation = localRotation * Quaternion.Euler(eulers);
         }
-
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
 
         public IEnumerator GetEnumerator() => ChildrenSnapshot().GetEnumerator();
 

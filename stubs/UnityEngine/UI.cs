@@ -1,4 +1,4 @@
-// 替身（stand-in）：Unity 引擎的 UnityEngine.UI。不是真品，只有本插件调用到的成员；都是普通的数据容器。
+// 替身（stand-in）：Unity 引擎的 UnityEngine.UI（Graphic、Image、Text、Selectable、Button、Slider、Scrollbar、ScrollRect、LayoutElement、RectMask2D、Shadow、Outline）。不是真品，只有本插件调用到的成员。
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -185,37 +185,8 @@ namespace UnityEngine.UI
             TopToBottom
         }
 
-        public class ScrollEvent : UnityEvent<float>
-        {
-        }
-
-        private float _value;
-        private float _size = 0.2f;
-
         public Direction direction;
         public RectTransform handleRect;
-        public ScrollEvent onValueChanged = new();
-
-        public float size
-        {
-            get => _size;
-            set => _size = Mathf.Clamp01(value);
-        }
-
-        public float value
-        {
-            get => _value;
-            set
-            {
-                float v = Mathf.Clamp01(value);
-                if (v == _value)
-                {
-                    return;
-                }
-                _value = v;
-                onValueChanged.Invoke(v);
-            }
-        }
     }
 
     public class ScrollRect : UIBehaviour, IScrollHandler

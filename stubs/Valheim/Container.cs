@@ -53,7 +53,7 @@ public class Container : MonoBehaviour
 
     public string GetHoverText()
     {
-        return m_inventory.GetAllItems().Count == 0 ? m_name + " ( $piece_container_empty )" : m_name;
+        return m_name;
     }
 
     private bool CheckAccess(long playerID)

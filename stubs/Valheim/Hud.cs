@@ -32,9 +32,49 @@ public class Hud : MonoBehaviour
         public UITooltip m_tooltip;
     }
 
+    // 游戏里 Hud 的各部分来自场景预制体；替身在 Awake 时把缺的搭起来：
+    // hudroot（含 HotKeyBar 快捷栏、BuildHud 建造菜单、船的风向指示）、建造选择窗口（Mask/Root 与关闭按钮，隐藏）、
+    // 建造图标模板（icon、selected、upgrade）。
     public void Awake()
     {
         instance = this;
+        if (m_rootObject == null)
+        {
+            m_rootObject = InventoryElement.NewChild(transform, "hudroot");
+            InventoryElement.NewChild(m_rootObject.transform, "HotKeyBar", typeof(HotkeyBar));
+        }
+        if (m_buildUi == null)
+        {
+            GameObject build = InventoryElement.NewChild(m_rootObject.transform, "BuildHud", typeof(BuildUi));
+            InventoryElement.NewChild(build.transform, "bar", typeof(Image));
+            m_buildUi = build.GetComponent<BuildUi>();
+            build.SetActive(false);
+        }
+        if (m_shipWindIndicatorRoot == null)
+            m_shipWindIndicatorRoot = (RectTransform)InventoryElement.NewChild(m_rootObject.transform, "ShipWindIndicator").transform;
+        if (m_pieceSelectionWindow == null)
+        {
+            m_pieceSelectionWindow = InventoryElement.NewChild(m_rootObject.transform, "PieceSelection");
+            m_pieceSelectionWindow.SetActive(false);
+        }
+        if (m_pieceListMask == null)
+            m_pieceListMask = (RectTransform)InventoryElement.NewChild(m_pieceSelectionWindow.transform, "Mask").transform;
+        if (m_pieceListRoot == null)
+            m_pieceListRoot = (RectTransform)InventoryElement.NewChild(m_pieceListMask, "Root").transform;
+        if (m_closePieceSelectionButton == null)
+        {
+            m_closePieceSelectionButton = InventoryElement.NewChild(m_pieceSelectionWindow.transform, "Close", typeof(Image), typeof(Button)).GetComponent<Button>();
+            m_closePieceSelectionButton.gameObject.SetActive(false);
+        }
+        if (m_pieceIconPrefab == null)
+        {
+            GameObject holder = InventoryElement.NewChild(transform, "templates");
+            holder.SetActive(false);
+            m_pieceIconPrefab = InventoryElement.NewChild(holder.transform, "PieceIcon", typeof(Image), typeof(UIInputHandler), typeof(UITooltip));
+            InventoryElement.NewChild(m_pieceIconPrefab.transform, "icon", typeof(Image));
+            InventoryElement.NewChild(m_pieceIconPrefab.transform, "selected", typeof(Image));
+            InventoryElement.NewChild(m_pieceIconPrefab.transform, "upgrade", typeof(Image));
+        }
     }
 
     public bool IsVisible() => m_rootObject != null && m_rootObject.activeSelf;

@@ -196,8 +196,23 @@ public class ItemDrop : MonoBehaviour
         return false;
     }
 
+    // 把物品数据写进自己的 ZDO（数量、品质、耐久、自定义数据）。
     private void Save()
     {
+        if (m_nview == null || !m_nview.IsValid())
+            return;
+        ZDO zdo = m_nview.GetZDO();
+        zdo.Set("stack", m_itemData.m_stack);
+        zdo.Set("quality", m_itemData.m_quality);
+        zdo.Set("durability", m_itemData.m_durability);
+        zdo.Set("dataCount", m_itemData.m_customData.Count);
+        int i = 0;
+        foreach (KeyValuePair<string, string> pair in m_itemData.m_customData)
+        {
+            zdo.Set("data_" + i, pair.Key);
+            zdo.Set("data__" + i, pair.Value);
+            i++;
+        }
     }
 
     public static ItemDrop DropItem(ItemData item, int amount, Vector3 position, Quaternion rotation)

@@ -6,6 +6,8 @@ namespace SolviZo.Tests
 {
     public class YamlTests
     {
+        public YamlTests() => TestHost.Ensure();
+
         // 插件内嵌的示例 yaml（首次启动写到配置目录的那一份）
         private static string ShippedExample()
         {
