@@ -30,6 +30,7 @@ namespace SolviZo.Example
             // 游戏的部分：网络、物品库与网络场景、Hud、背包界面、本地玩家
             new GameObject("_NetworkManager").AddComponent<ZNet>();
             new ZRoutedRpc();
+            new ZInput();
             var db = new GameObject("_ObjectDB");
             db.SetActive(false);
             var objectDB = db.AddComponent<ObjectDB>();
@@ -49,18 +50,84 @@ namespace SolviZo.Example
             club.m_item = objectDB.m_items.Last().GetComponent<ItemDrop>();
             club.m_resources = new[] { new Piece.Requirement { m_resItem = objectDB.m_items[0].GetComponent<ItemDrop>(), m_amount = 5 } };
             objectDB.m_recipes.Add(club);
+            // 木箭：一份配方 8 木头出 20 支
+            GameObject arrow = Item("ArrowWood", "$item_arrow_wood", ItemDrop.ItemData.ItemType.Ammo, 100, 0.1f);
+            objectDB.m_items.Add(arrow);
+            var arrows = ScriptableObject.CreateInstance<Recipe>();
+            arrows.name = "Recipe_ArrowWood";
+            arrows.m_item = arrow.GetComponent<ItemDrop>();
+            arrows.m_amount = 20;
+            arrows.m_resources = new[] { new Piece.Requirement { m_resItem = objectDB.m_items[0].GetComponent<ItemDrop>(), m_amount = 8 } };
+            objectDB.m_recipes.Add(arrows);
+            // 鱼（本身也是物品，带鱼饵设置）、鱼饵、鱼肉，以及把一条鱼加工成鱼肉的配方
+            GameObject bait = Item("FishingBait", "$item_fishingbait", ItemDrop.ItemData.ItemType.Material, 100, 0.1f);
+            GameObject fish = Item("Fish1", "$animal_fish1", ItemDrop.ItemData.ItemType.Fish, 1, 2f);
+            Fish fishPart = fish.AddComponent<Fish>();
+            fishPart.m_name = "$animal_fish1";
+            fishPart.m_baits.Add(new Fish.BaitSetting { m_bait = bait.GetComponent<ItemDrop>() });
+            GameObject fishRaw = Item("FishRaw", "$item_fish_raw", ItemDrop.ItemData.ItemType.Material, 20, 0.5f);
+            objectDB.m_items.AddRange(new[] { bait, fish, fishRaw });
+            var fillet = ScriptableObject.CreateInstance<Recipe>();
+            fillet.name = "Recipe_FishRaw";
+            fillet.m_item = fishRaw.GetComponent<ItemDrop>();
+            fillet.m_amount = 2;
+            fillet.m_requireOnlyOneIngredient = true;
+            fillet.m_resources = new[] { new Piece.Requirement { m_resItem = fish.GetComponent<ItemDrop>(), m_amount = 1 } };
+            objectDB.m_recipes.Add(fillet);
+            // 出行用的：矿石不能传送；符文与罗盘的克隆源、材料与祭品，燃核，冥火之光（装备时放出去雾光球）和它的配方
+            objectDB.m_items.Find(i => i.name == "CopperOre").GetComponent<ItemDrop>().m_itemData.m_shared.m_teleportable = false;
+            GameObject wisp = Item("Wisp", "$item_wisp", ItemDrop.ItemData.ItemType.Material, 50, 0.1f);
+            GameObject demister = Item("Demister", "$item_demister", ItemDrop.ItemData.ItemType.Utility, 1, 0.5f);
+            GameObject ball = GameObject.Prefab("demister_ball");
+            ball.AddComponent<Demister>().m_forceField = ball.AddComponent<ParticleSystemForceField>();
+            var mist = ScriptableObject.CreateInstance<SE_Demister>();
+            mist.name = "Demister";
+            mist.m_name = "$se_demister_name";
+            mist.m_ballPrefab = ball;
+            demister.GetComponent<ItemDrop>().m_itemData.m_shared.m_equipStatusEffect = mist;
+            objectDB.m_items.AddRange(new[]
+            {
+                wisp, demister,
+                Item("GreydwarfEye", "$item_greydwarfeye", ItemDrop.ItemData.ItemType.Material, 50, 0.2f),
+                Item("StaffSpiritCaller", "$item_staffspiritcaller", ItemDrop.ItemData.ItemType.TwoHandedWeapon, 1, 3f),
+                Item("Amber", "$item_amber", ItemDrop.ItemData.ItemType.Material, 20, 0.1f),
+                Item("AmberPearl", "$item_amberpearl", ItemDrop.ItemData.ItemType.Material, 20, 0.1f),
+                Item("Ruby", "$item_ruby", ItemDrop.ItemData.ItemType.Material, 20, 0.1f),
+                Item("SurtlingCore", "$item_surtlingcore", ItemDrop.ItemData.ItemType.Material, 20, 1f),
+            });
+            var demisterRecipe = ScriptableObject.CreateInstance<Recipe>();
+            demisterRecipe.name = "Recipe_Demister";
+            demisterRecipe.m_item = demister.GetComponent<ItemDrop>();
+            demisterRecipe.m_resources = new[] { new Piece.Requirement { m_resItem = wisp.GetComponent<ItemDrop>(), m_amount = 20 } };
+            objectDB.m_recipes.Add(demisterRecipe);
             db.SetActive(true);
             var sceneObject = new GameObject("_ZNetScene");
             sceneObject.SetActive(false);
             sceneObject.AddComponent<ZNetScene>().m_prefabs.AddRange(objectDB.m_items);
+            GameObject workbench = GameObject.Prefab("piece_workbench");
+            workbench.AddComponent<CraftingStation>().m_name = "$piece_workbench";
+            sceneObject.GetComponent<ZNetScene>().m_prefabs.Add(workbench);
             sceneObject.SetActive(true);
 
+            new GameObject("_GameMain").AddComponent<Game>();
+            new GameObject("_ZoneSystem").AddComponent<ZoneSystem>()
+                .RegisterLocation(new ZoneSystem.ZoneLocation { m_prefabName = "Vendor_BlackForest" }, new Vector3(2000f, 0f, 2000f), true);
+            new GameObject("_Minimap").AddComponent<Minimap>();
             new GameObject("Hud").AddComponent<Hud>();
-            new GameObject("Chat").AddComponent<Chat>();
+            var gui = new GameObject("GUI");
+            gui.AddComponent<Canvas>();
+            var chat = new GameObject("Chat");
+            chat.transform.SetParent(gui.transform, false);
+            chat.AddComponent<Chat>();
+            new GameObject("GameCamera").AddComponent<GameCamera>();
             new GameObject("MessageHud").AddComponent<MessageHud>();
             new GameObject("TextInput").AddComponent<TextInput>();
             new GameObject("InventoryGui").AddComponent<InventoryGui>();
-            Player = new GameObject("Player").AddComponent<Player>();
+            var playerObject = new GameObject("Player");
+            playerObject.AddComponent<ZNetView>();
+            playerObject.AddComponent<Skills>();
+            playerObject.AddComponent<VisEquipment>();
+            Player = playerObject.AddComponent<Player>();
             Player.m_localPlayer = Player;
         }
 

@@ -131,6 +131,9 @@ namespace SolviZo
         /// Static field: read it with GetValue(null), not with a ship instance.
         /// </summary>
         internal static readonly FieldInfo ShipSCurrentShips = AccessTools.Field(typeof(Ship), "s_currentShips");
+        internal static readonly MethodInfo MinimapWorldToMapPoint = AccessTools.Method(typeof(Minimap), "WorldToMapPoint");
+        internal static readonly MethodInfo MinimapMapPointToLocalGuiPos = AccessTools.Method(typeof(Minimap), "MapPointToLocalGuiPos");
+        internal static readonly MethodInfo MinimapIsPointVisible = AccessTools.Method(typeof(Minimap), "IsPointVisible");
 
         internal static readonly FieldInfo ContainerMInventory = AccessTools.Field(typeof(Container), "m_inventory");
         internal static readonly MethodInfo ContainerUpdateRows = AccessTools.Method(typeof(Container), "UpdateRows", System.Type.EmptyTypes);

@@ -19,7 +19,8 @@ namespace SolviZo
 
         internal const string RpcName = "VELNEVEX_ItemLink";
 
-        static bool _rpcRegistered;
+        // 游戏每次进世界都新建一个 ZRoutedRpc，记下注册过的那一个，新的来了再注册
+        static ZRoutedRpc _rpcRegistered;
 
         internal static bool HoverReady
         {
@@ -134,11 +135,11 @@ namespace SolviZo
 
         internal static void EnsureRegistered()
         {
-            if (_rpcRegistered || ZRoutedRpc.instance == null)
+            if (_rpcRegistered == ZRoutedRpc.instance || ZRoutedRpc.instance == null)
             {
                 return;
             }
-            _rpcRegistered = true;
+            _rpcRegistered = ZRoutedRpc.instance;
             ZRoutedRpc.instance.Register<int, string, string>(RpcName, RPC_ItemLink);
         }
 

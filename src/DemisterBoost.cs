@@ -67,17 +67,18 @@ namespace SolviZo
             }
             if (Active)
             {
+                // Expiry by the clock removes the bar icon and tells the player. It is checked first,
+                // because the icon's own countdown runs out in the same step.
+                if (_boostUntil > 0f && Time.time >= _boostUntil)
+                {
+                    EndBoost(player);
+                    player.Message(MessageHud.MessageType.Center, "冥火之光的强化结束了。");
+                }
                 // If the status effect vanished by other means, the boost ends silently with it.
                 if (_boostUntil > 0f && _boostEffect != null && !IsBoostEffectAlive(player))
                 {
                     _boostUntil = 0f;
                     _boostEffect = null;
-                }
-                // Expiry by the clock removes the bar icon and tells the player.
-                if (_boostUntil > 0f && Time.time >= _boostUntil)
-                {
-                    EndBoost(player);
-                    player.Message(MessageHud.MessageType.Center, "冥火之光的强化结束了。");
                 }
                 // The key is read only while the feature is active.
                 if (KeyboardExtensions.IsKeyDown(BoostKey.Value))

@@ -12,3 +12,10 @@ internal static class BoatPatches
 		BoatBoost.Apply(__instance);
 	}
 }
+
+[HarmonyPatch(typeof(Minimap), "UpdatePlayerMarker"), UsedImplicitly]
+internal static class ShipMapMarkerPatch
+{
+	// 原版摆好玩家与掌舵船的标记之后，补上其余自己的船。
+	private static void Postfix(Minimap __instance, Player player) => ShipMapMarker.Update(__instance, player);
+}

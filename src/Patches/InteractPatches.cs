@@ -103,3 +103,65 @@ internal static class HomeRuneObjectDBCopyPatch
     /// </summary>
     private static void Postfix() => HomeRune.EnsureRegistered();
 }
+
+[HarmonyPatch(typeof(Player), nameof(Player.SetControls), typeof(Vector3), typeof(bool), typeof(bool), typeof(bool),
+    typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool), typeof(bool))]
+internal static class VendorCompassControlsPatch
+{
+    /// <summary>
+    /// 手持商人罗盘：格挡/副攻击切换祭品，主攻击献祭；罗盘接手的输入本帧不再交给原版。
+    /// </summary>
+    private static void Prefix(Player __instance, ref bool attack, ref bool secondaryAttack, ref bool block, ref bool blockHold)
+    {
+        if ((block || secondaryAttack) && VendorFinder.TrySwitch(__instance)) block = blockHold = secondaryAttack = false;
+        if (attack && VendorFinder.TryOffer(__instance)) attack = false;
+    }
+}
+
+[HarmonyPatch(typeof(Game), "RPC_DiscoverLocationResponse")]
+internal static class VendorCompassAnswerPatch
+{
+    /// <summary>
+    /// 罗盘认领的回包不再插原版图钉。
+    /// </summary>
+    private static bool Prefix(string pinName, Vector3 pos) => !VendorFinder.TryIntercept(pos, pinName);
+}
+
+[HarmonyPatch(typeof(ItemDrop.ItemData), nameof(ItemDrop.ItemData.GetTooltip), typeof(ItemDrop.ItemData), typeof(int),
+    typeof(bool), typeof(float), typeof(int), typeof(bool))]
+internal static class VendorCompassTooltipPatch
+{
+    private static void Postfix(ItemDrop.ItemData item, ref string __result) => VendorFinder.AppendTooltip(item, ref __result);
+}
+
+[HarmonyPatch(typeof(Humanoid), nameof(Humanoid.SetupVisEquipment))]
+internal static class VendorCompassVisEquipmentPatch
+{
+    private static void Postfix(Humanoid __instance, VisEquipment visEq, bool isRagdoll) =>
+        VendorFinder.MoveCompassToLeftHand(__instance, visEq, isRagdoll);
+}
+
+[HarmonyPatch(typeof(Player), nameof(Player.TeleportTo))]
+internal static class CompanionTeleportPatch
+{
+    /// <summary>
+    /// 玩家换位之前先把同伴搬过去（按出发点找同伴），传送成功后再搬坐骑。
+    /// </summary>
+    private static void Prefix(Player __instance, Vector3 pos, out Vector3 __state)
+    {
+        __state = __instance.transform.position;
+        CompanionTeleport.TeleportCompanionsNow(__instance, pos);
+    }
+
+    private static void Postfix(Player __instance, Vector3 pos, Vector3 __state, bool __result)
+    {
+        if (__result) CompanionTeleport.OnArrived(__instance, __state, pos);
+    }
+}
+
+[HarmonyPatch(typeof(TeleportWorld), nameof(TeleportWorld.GetHoverText))]
+internal static class CompanionPortalHoverPatch
+{
+    private static void Postfix(TeleportWorld __instance, ref string __result) =>
+        __result += CompanionTeleport.HoverLine(__instance.transform.position);
+}

@@ -49,3 +49,10 @@ internal static class InventoryScrollPatch
         InventoryScroll.Ensure(__instance);
     }
 }
+
+[HarmonyPatch(typeof(InventoryGui), "UpdateInventory")]
+internal static class InventoryGuiSlotPanelPatch
+{
+    // 玩家格网重建后重排装备行与快捷槽；布局关着时清掉克隆的背景
+    private static void Postfix(InventoryGui __instance) => SlotPanel.Refresh(__instance);
+}

@@ -364,9 +364,9 @@ internal static class QuickStoreHotkeyPatch
 {
     private static void Postfix(Player __instance)
     {
-        bool stack = KeyboardExtensions.IsKeyDown(SolviZoPlugin.QuickStackKey.Value);
-        bool restock = KeyboardExtensions.IsKeyDown(SolviZoPlugin.RestockKey.Value);
-        bool sort = InventoryGui.IsVisible() && KeyboardExtensions.IsKeyDown(SolviZoPlugin.SortKey.Value);
+        bool stack = SolviZoPlugin.QuickStackEnabled.Value && KeyboardExtensions.IsKeyDown(SolviZoPlugin.QuickStackKey.Value);
+        bool restock = SolviZoPlugin.RestockEnabled.Value && KeyboardExtensions.IsKeyDown(SolviZoPlugin.RestockKey.Value);
+        bool sort = SolviZoPlugin.SortEnabled.Value && InventoryGui.IsVisible() && KeyboardExtensions.IsKeyDown(SolviZoPlugin.SortKey.Value);
         // Key checks come first, so the state checks in Blocked run only on frames with a key
         // press.
         if (!stack && !restock && !sort)

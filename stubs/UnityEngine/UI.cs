@@ -1,4 +1,4 @@
-// 替身（stand-in）：Unity 引擎的 UnityEngine.UI（Graphic、Image、Text、Selectable、Button、Slider、Scrollbar、ScrollRect、LayoutElement、RectMask2D、Shadow、Outline）。不是真品，只有本插件调用到的成员。
+// 替身（stand-in）：Unity 引擎的 UnityEngine.UI（Graphic、Image、RawImage、Text、Selectable、Button、Slider、Scrollbar、ScrollRect、LayoutElement、RectMask2D、Shadow、Outline）。不是真品，只有本插件调用到的成员。
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -17,6 +17,13 @@ namespace UnityEngine.UI
 
     public class MaskableGraphic : Graphic
     {
+    }
+
+    // 显示一块纹理；uvRect 是显示的那一块（0..1 的纹理坐标）。
+    public class RawImage : MaskableGraphic
+    {
+        public Texture texture;
+        public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
     }
 
     public class Image : MaskableGraphic
@@ -187,6 +194,8 @@ namespace UnityEngine.UI
 
         public Direction direction;
         public RectTransform handleRect;
+        // 滑块位置 0..1（玩家拖动滑块时改的就是它）。
+        public float value;
     }
 
     public class ScrollRect : UIBehaviour, IScrollHandler
@@ -238,6 +247,23 @@ namespace UnityEngine.UI
                 p.y = (1f - value) * Overflow;
                 content.anchoredPosition = p;
             }
+        }
+
+        // 帧末与竖向滚动条对账：滚动条被拖动过（值变了）就让内容跟过去，否则滚动条跟着内容。
+        private float? m_barValue;
+
+        public void LateUpdate()
+        {
+            if (verticalScrollbar == null || content == null)
+            {
+                return;
+            }
+            if (m_barValue.HasValue && verticalScrollbar.value != m_barValue.Value)
+            {
+                verticalNormalizedPosition = verticalScrollbar.value;
+            }
+            verticalScrollbar.value = verticalNormalizedPosition;
+            m_barValue = verticalScrollbar.value;
         }
 
         public virtual void OnScroll(PointerEventData data)

@@ -23,6 +23,16 @@ public class Beehive : MonoBehaviour, Interactable
             m_nview.GetZDO().Set(ZDOVars.s_level, m_maxHoney);
     }
 
+    // 短按：有权限（PrivateArea.CheckAccess）时取出蜂蜜。
+    public bool Interact(Humanoid user, bool hold, bool alt)
+    {
+        if (hold)
+            return false;
+        if (PrivateArea.CheckAccess(transform.position))
+            Extract();
+        return true;
+    }
+
     // 把全部蜂蜜作为一堆掉落物吐在蜂箱旁，level 清零。
     private void Extract()
     {

@@ -51,6 +51,12 @@ public class Character : MonoBehaviour, IDestructible
         {
             return;
         }
+        // 命中带的状态效果（例如鱼叉的牵引）与伤害多少无关，照样加上。
+        StatusEffect effect = hit.m_statusEffectHash != 0 && ObjectDB.instance != null ? ObjectDB.instance.GetStatusEffect(hit.m_statusEffectHash) : null;
+        if (effect != null)
+        {
+            m_seman.AddStatusEffect(effect, true);
+        }
         float damage = hit.GetTotalDamage();
         if (damage <= 0f)
         {

@@ -1,8 +1,9 @@
 // 替身（stand-in）：游戏的 Container（箱子，拥有一个 Inventory，存进自己的 ZDO）。不是真品，只有本插件调用到的成员。
 using System;
+using System.Linq;
 using UnityEngine;
 
-public class Container : MonoBehaviour
+public class Container : MonoBehaviour, Interactable
 {
     private static readonly int s_items = "items".GetStableHashCode();
     private static readonly int s_inUse = "InUse".GetStableHashCode();
@@ -30,7 +31,25 @@ public class Container : MonoBehaviour
     {
     }
 
+    // 替身：箱子物体被销毁时（拆掉、卸载）走 OnDestroyed。
+    private void OnDestroy()
+    {
+        OnDestroyed();
+    }
+
     public Inventory GetInventory() => m_inventory;
+
+    // 全部拿走（如玩家与自己的墓碑交互）：逐件放进角色的背包，放不下的留在箱里。
+    public bool TakeAll(Humanoid character)
+    {
+        Inventory to = character.GetInventory();
+        foreach (ItemDrop.ItemData item in m_inventory.GetAllItems().ToArray())
+        {
+            if (to.AddItem(item))
+                m_inventory.RemoveItem(item);
+        }
+        return true;
+    }
 
     public bool IsOwner()
     {

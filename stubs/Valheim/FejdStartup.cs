@@ -12,6 +12,15 @@ public class FejdStartup : MonoBehaviour
     {
     }
 
+    // 进主菜单前先播开场视频。
+    public void Start()
+    {
+        if (CinematicsManager.instance != null)
+        {
+            CinematicsManager.instance.PlayIntro();
+        }
+    }
+
     public void Update()
     {
         UpdateKeyboard();

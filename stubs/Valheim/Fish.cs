@@ -36,9 +36,27 @@ public class Fish : MonoBehaviour, IMonoUpdater
         Instances.Remove(this);
     }
 
-    // 替身里鱼不游动；本插件只在其后同步尺寸。
+    // 游戏由 MonoUpdaters 每个物理帧调用 CustomFixedUpdate；替身由引擎的 FixedUpdate 代为调用。
+    private void FixedUpdate()
+    {
+        CustomFixedUpdate(Time.fixedDeltaTime);
+    }
+
+    // 替身里鱼不游动：没有目标鱼漂就找一个；到了鱼漂（没有别的鱼在咬、也没钩住鱼）就按鱼饵判定，
+    // 咬钩则记到鱼漂上，不咬就走开。
     public void CustomFixedUpdate(float fixedDeltaTime)
     {
+        if (m_fishingFloat == null)
+        {
+            FindFloat();
+            return;
+        }
+        if (m_fishingFloat.GetCatch() != null || m_fishingFloat.GetNibbler() != null)
+            return;
+        if (TestBate(m_fishingFloat.m_bait))
+            m_fishingFloat.Nibble(this);
+        else
+            m_fishingFloat = null;
     }
 
     // 找范围内还没钓到鱼的鱼漂，以 m_baseHookChance 的概率游向它。

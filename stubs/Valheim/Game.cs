@@ -10,6 +10,9 @@ public class Game : MonoBehaviour
 
     private PlayerProfile m_playerProfile = new PlayerProfile();
 
+    // 这次进入的是刚生成的世界：开局先播开场视频。
+    public bool m_newWorld;
+
     public void Awake()
     {
         instance = this;
@@ -18,6 +21,10 @@ public class Game : MonoBehaviour
     public void Start()
     {
         UpdateWorldRates();
+        if (m_newWorld && CinematicsManager.instance != null)
+        {
+            CinematicsManager.instance.PlayIntro();
+        }
     }
 
     public void OnDestroy()
@@ -43,8 +50,21 @@ public class Game : MonoBehaviour
 
     public int ScaleDrops(ItemDrop.ItemData item, int amount) => amount;
 
-    // 替身：不去找世界里的地点，只是空实现。
+    // 向“服务器”问离 point 最近的某种地点：单进程里直接查 ZoneSystem，找到就照回包处理；找不到不回包。
     public void DiscoverClosestLocation(string name, Vector3 point, string pinName, int pinType, bool showMap = true)
     {
+        if (ZoneSystem.instance != null && ZoneSystem.instance.FindClosestLocation(name, point, out ZoneSystem.LocationInstance closest))
+        {
+            RPC_DiscoverLocationResponse(0L, pinName, pinType, closest.m_position, showMap);
+        }
+    }
+
+    // 回包：在地图上插图钉（showMap 时打开大地图）。
+    private void RPC_DiscoverLocationResponse(long sender, string pinName, int pinType, Vector3 pos, bool showMap)
+    {
+        if (Minimap.instance != null)
+        {
+            Minimap.instance.DiscoverLocation(pos, (Minimap.PinType)pinType, pinName, showMap);
+        }
     }
 }

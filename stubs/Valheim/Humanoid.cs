@@ -17,11 +17,38 @@ public class Humanoid : Character
 
     private HashSet<StatusEffect> m_equipmentStatusEffects = new();
 
+    private VisEquipment m_visEquipment;
+    private Attack m_currentAttack;
+    protected bool m_blocking;
+
     public override void Awake()
     {
         base.Awake();
         m_inventory ??= new Inventory("Inventory", null, 8, 4);
+        m_visEquipment = GetComponent<VisEquipment>();
     }
+
+    // 替身的一次攻击只持续到下一个物理步。
+    public override void FixedUpdate()
+    {
+        base.FixedUpdate();
+        m_currentAttack = null;
+    }
+
+    // 用右手的物品攻击（主攻击或副攻击）；正在攻击或空手时不发起。
+    public bool StartAttack(Character target, bool secondaryAttack)
+    {
+        if (InAttack() || m_rightItem == null)
+        {
+            return false;
+        }
+        m_currentAttack = secondaryAttack ? m_rightItem.m_shared.m_secondaryAttack : m_rightItem.m_shared.m_attack;
+        return m_currentAttack != null;
+    }
+
+    public override bool InAttack() => m_currentAttack != null;
+
+    public bool IsBlocking() => m_blocking;
 
     public Inventory GetInventory() => m_inventory;
 
@@ -39,6 +66,19 @@ public class Humanoid : Character
             if (this is Player player)
             {
                 player.ConsumeItem(inventory, item);
+            }
+            return;
+        }
+        if (this is Player self)
+        {
+            // 玩家换装要等动作时间：排进动作队列
+            if (item.m_equipped)
+            {
+                self.QueueUnequipAction(item);
+            }
+            else
+            {
+                self.QueueEquipAction(item);
             }
             return;
         }
@@ -115,6 +155,11 @@ public class Humanoid : Character
         }
         switch (item.m_shared.m_itemType)
         {
+            case ItemDrop.ItemData.ItemType.Torch when m_rightItem != null && m_rightItem.m_shared.m_itemType == ItemDrop.ItemData.ItemType.OneHandedWeapon:
+                // 右手拿着单手武器时，火把拿在左手
+                UnequipItem(m_leftItem, triggerEquipEffects);
+                m_leftItem = item;
+                break;
             case ItemDrop.ItemData.ItemType.OneHandedWeapon:
             case ItemDrop.ItemData.ItemType.Torch:
             case ItemDrop.ItemData.ItemType.Tool:
@@ -164,6 +209,7 @@ public class Humanoid : Character
         {
             UpdateEquipmentStatusEffects();
         }
+        SetupVisEquipment(m_visEquipment, false);
         return true;
     }
 
@@ -186,7 +232,21 @@ public class Humanoid : Character
         {
             UpdateEquipmentStatusEffects();
         }
+        SetupVisEquipment(m_visEquipment, false);
     }
 
-    public bool IsTeleportable() => true;
+    // 身上看得见的装备：两只手拿的物品按掉落预制体名的哈希写进 VisEquipment。
+    public void SetupVisEquipment(VisEquipment visEq, bool isRagdoll)
+    {
+        if (visEq == null)
+        {
+            return;
+        }
+        visEq.SetRightItem(ItemHash(m_rightItem), m_rightItem != null ? m_rightItem.m_quality : 0);
+        visEq.SetLeftItem(ItemHash(m_leftItem), m_leftItem != null ? m_leftItem.m_variant : 0, m_leftItem != null ? m_leftItem.m_quality : 0);
+    }
+
+    private static int ItemHash(ItemDrop.ItemData item) => item != null && item.m_dropPrefab != null ? item.m_dropPrefab.name.GetStableHashCode() : 0;
+
+    public bool IsTeleportable() => m_inventory.IsTeleportable();
 }

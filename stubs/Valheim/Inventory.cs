@@ -53,6 +53,9 @@ public class Inventory
 
     public bool ContainsItem(ItemDrop.ItemData item) => m_inventory.Contains(item);
 
+    // 有一件不能传送的物品（矿石、金属锭……）整个背包就不能传送。
+    public bool IsTeleportable() => m_inventory.TrueForAll(item => item.m_shared.m_teleportable);
+
     public bool HaveItem(string name, bool matchWorldLevel = true)
     {
         return GetItem(name) != null;

@@ -16,7 +16,7 @@ public class InventoryElement : MonoBehaviour
     }
 
     // 游戏里格子元素来自界面预制体；替身在这里搭一个同样结构的模板：
-    // icon、amount、binding、durability(bar)、equiped、queued、selected 这些子物体。
+    // icon、amount、binding、durability(bar)、equiped、queued、selected 这些子物体，以及它的悬停提示预制体。
     // 模板挂在一个未激活的容器下，所以不会醒来，克隆出来的副本才是激活的。
     internal static GameObject CreateTemplate(Transform owner)
     {
@@ -31,6 +31,14 @@ public class InventoryElement : MonoBehaviour
         NewChild(element.transform, "equiped", typeof(Image));
         NewChild(element.transform, "queued", typeof(Image));
         NewChild(element.transform, "selected", typeof(Image));
+        // 悬停提示的预制体：Bkg 下的 Topic 与 Text 两个文字框。
+        GameObject tooltip = NewChild(holder.transform, "InventoryTooltip");
+        GameObject bkg = NewChild(tooltip.transform, "Bkg", typeof(Image));
+        NewChild(bkg.transform, "Topic", typeof(TextMeshProUGUI));
+        NewChild(bkg.transform, "Text", typeof(TextMeshProUGUI));
+        element.GetComponent<UITooltip>().m_tooltipPrefab = tooltip;
+        // 预制体上的引用是存好的，不等 Awake。
+        element.GetComponent<InventoryElement>().m_tooltip = element.GetComponent<UITooltip>();
         return element;
     }
 

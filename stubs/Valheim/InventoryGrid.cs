@@ -59,6 +59,13 @@ public class InventoryGrid : MonoBehaviour
                 amount.text = item != null && item.m_shared.m_maxStackSize > 1 ? item.m_stack + "/" + item.m_shared.m_maxStackSize : "";
             t.Find("equiped")?.gameObject.SetActive(item != null && item.m_equipped);
             t.Find("selected")?.gameObject.SetActive(item != null && item == dragItem);
+            // 格子的悬停提示：物品名与物品说明。
+            UITooltip tooltip = element.GetComponent<UITooltip>();
+            if (tooltip != null)
+            {
+                tooltip.m_topic = item != null ? item.m_shared.m_name : "";
+                tooltip.m_text = item != null ? item.GetTooltip() : "";
+            }
         }
     }
 
@@ -87,6 +94,12 @@ public class InventoryGrid : MonoBehaviour
                 m_elements.Add(element);
             }
         }
+    }
+
+    // 把拖着的物品放到本格网的格子上（同类可叠加）；放下了返回 true。
+    public bool DropItem(Inventory fromInventory, ItemDrop.ItemData item, int amount, Vector2i pos)
+    {
+        return m_inventory != null && m_inventory.MoveItemToThis(fromInventory, item, amount, pos.x, pos.y);
     }
 
     public void OnLeftDown(UIInputHandler clickHandler)

@@ -10,6 +10,7 @@ public class InventoryGui : MonoBehaviour
     public RectTransform m_player;
     public RectTransform m_container;
     public InventoryGrid m_playerGrid;
+    public Button m_repairButton;
 
     private InventoryGrid m_containerGrid;
     private SplitDialog m_splitDialog;
@@ -47,6 +48,13 @@ public class InventoryGui : MonoBehaviour
         }
         m_playerGrid.m_onSelected = OnSelectedItem;
         m_containerGrid.m_onSelected = OnSelectedItem;
+        if (m_repairButton == null)
+        {
+            // 修理按钮：只在界面打开、身边有工作台时显示。
+            m_repairButton = InventoryElement.NewChild(transform, "RepairButton", typeof(Image), typeof(Button)).GetComponent<Button>();
+            m_repairButton.gameObject.SetActive(false);
+        }
+        m_repairButton.onClick.AddListener(OnRepairPressed);
     }
 
     private RectTransform Panel(string name)
@@ -80,6 +88,7 @@ public class InventoryGui : MonoBehaviour
     public void Update()
     {
         Player player = Player.m_localPlayer;
+        m_repairButton.gameObject.SetActive(m_visible && player != null && player.GetCurrentCraftingStation() != null);
         if (!m_visible || player == null)
             return;
         UpdateInventory(player);
@@ -118,7 +127,7 @@ public class InventoryGui : MonoBehaviour
             return;
         }
         if (m_dragInventory != null && m_dragInventory.ContainsItem(m_dragItem))
-            target.MoveItemToThis(m_dragInventory, m_dragItem, m_dragAmount, pos.x, pos.y);
+            grid.DropItem(m_dragInventory, m_dragItem, m_dragAmount, pos);
         SetupDragItem(null, null, 1);
     }
 
@@ -196,8 +205,43 @@ public class InventoryGui : MonoBehaviour
         m_visibleRows = rows;
     }
 
+    private void OnRepairPressed()
+    {
+        RepairOneItem();
+    }
+
+    // 修理按钮：修好第一件当前工作台能修的受损物品。
+    private void RepairOneItem()
+    {
+        Player player = Player.m_localPlayer;
+        if (player == null)
+            return;
+        var worn = new System.Collections.Generic.List<ItemDrop.ItemData>();
+        player.GetInventory().GetWornItems(worn);
+        foreach (ItemDrop.ItemData item in worn)
+        {
+            if (!CanRepair(item))
+                continue;
+            item.m_durability = item.GetMaxDurability();
+            CraftingStation station = player.GetCurrentCraftingStation();
+            if (station != null)
+                station.m_repairItemDoneEffects.Create(station.transform.position, Quaternion.identity);
+            return;
+        }
+    }
+
+    // 受损、用耐久的物品，当前工作台是做它的那种（按配方的制作台名认）才能修；免费作弊时不看工作台。
     private bool CanRepair(ItemDrop.ItemData item)
     {
-        return item != null && item.m_shared.m_useDurability && item.m_durability < item.GetMaxDurability();
+        if (item == null || !item.m_shared.m_useDurability || item.m_durability >= item.GetMaxDurability())
+            return false;
+        Player player = Player.m_localPlayer;
+        if (player == null)
+            return false;
+        if (player.NoCostCheat())
+            return true;
+        CraftingStation station = player.GetCurrentCraftingStation();
+        Recipe recipe = ObjectDB.instance != null ? ObjectDB.instance.GetRecipe(item) : null;
+        return station != null && recipe != null && recipe.m_craftingStation != null && recipe.m_craftingStation.m_name == station.m_name;
     }
 }

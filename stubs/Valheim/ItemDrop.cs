@@ -8,8 +8,14 @@ public class ItemDrop : MonoBehaviour
 
     public ItemData m_itemData = new();
 
+    // 宿主用（游戏没有这个成员）：替身没有液体，物品是否泡在焦油里由宿主标记。
+    public bool m_inTar;
+
+    private static readonly int s_spawnTimeHash = "spawntime".GetStableHashCode();
+
     private ZNetView m_nview;
     private double m_spawnTime;
+    private float m_nextSlowUpdate;
 
     public class ItemData
     {
@@ -57,8 +63,11 @@ public class ItemDrop : MonoBehaviour
             public int m_maxQuality = 1;
             public float m_weight = 1f;
             public int m_value;
+            public bool m_teleportable = true;
             public bool m_useDurability;
+            public float m_useDurabilityDrain = 1f;
             public float m_maxDurability = 100f;
+            public float m_equipDuration = 0.5f;
             public float m_durabilityPerLevel = 50f;
             public float m_food;
             public float m_foodStamina;
@@ -114,9 +123,10 @@ public class ItemDrop : MonoBehaviour
             return m_shared.m_weight;
         }
 
+        // 与 GetNonStackedWeight 各自从 m_shared.m_weight 算起（本插件分别给两者打补丁）。
         public float GetWeight()
         {
-            return GetNonStackedWeight() * m_stack;
+            return m_shared.m_weight * m_stack;
         }
 
         public int GetValue()
@@ -135,6 +145,18 @@ public class ItemDrop : MonoBehaviour
             string text = item.m_shared.m_description;
             if (item.m_shared.m_maxStackSize > 1)
                 text += "\n" + stack + "/" + item.m_shared.m_maxStackSize;
+            // 食物：生命、耐力、以太（有才写）与持续时间各一行，数值用 color 标签着色。
+            if (item.m_shared.m_food > 0f || item.m_shared.m_foodStamina > 0f || item.m_shared.m_foodEitr > 0f)
+            {
+                text += "\n$item_food_health: <color=orange>" + item.m_shared.m_food + "</color>";
+                text += "\n$item_food_stamina: <color=orange>" + item.m_shared.m_foodStamina + "</color>";
+                if (item.m_shared.m_foodEitr > 0f)
+                    text += "\n$item_food_eitr: <color=orange>" + item.m_shared.m_foodEitr + "</color>";
+                text += "\n$item_food_duration: <color=orange>" + GetDurationString(item.m_shared.m_foodBurnTime) + "</color>";
+            }
+            // 装备带的状态效果：一行说明。
+            if (item.m_shared.m_equipStatusEffect != null)
+                text += "\n" + item.GetStatusEffectTooltip(qualityLevel, 0f);
             return text;
         }
 
@@ -157,11 +179,26 @@ public class ItemDrop : MonoBehaviour
         // Unity 克隆物体时会深拷贝可序列化的字段；引擎替身只做浅拷贝，所以在这里补上。
         m_itemData = m_itemData.Clone();
         m_itemData.m_shared = m_itemData.m_shared.Copy();
-        if (m_itemData.m_dropPrefab == null && ObjectDB.instance != null)
+        // 掉落预制体是物品库里的预制体；克隆时指向自身的引用会被改指向副本，也按名字找回。
+        if ((m_itemData.m_dropPrefab == null || m_itemData.m_dropPrefab == gameObject) && ObjectDB.instance != null)
             m_itemData.m_dropPrefab = ObjectDB.instance.GetItemPrefab(Utils.GetPrefabName(gameObject));
         m_nview = GetComponent<ZNetView>();
         m_spawnTime = (double)Time.time;
+        // 出生时间记在 ZDO 里，随物体存档。
+        if (m_nview != null && m_nview.IsValid() && m_nview.GetZDO().GetFloat(s_spawnTimeHash, -1f) < 0f)
+            m_nview.GetZDO().Set(s_spawnTimeHash, Time.time);
+        m_nextSlowUpdate = Time.time + 1f;
         s_instances.Add(this);
+    }
+
+    // 慢更新：出生 1 秒后第一次，此后每 10 秒一次；本机拥有的掉落物检查是否到时销毁。
+    private void Update()
+    {
+        if (Time.time < m_nextSlowUpdate)
+            return;
+        m_nextSlowUpdate = Time.time + 10f;
+        if (m_nview != null && m_nview.IsValid() && m_nview.IsOwner())
+            TimedDestruction();
     }
 
     protected virtual void OnDestroy()
@@ -182,17 +219,23 @@ public class ItemDrop : MonoBehaviour
 
     public bool InTar()
     {
-        // 替身世界里没有焦油坑。
-        return false;
+        return m_inTar;
     }
 
     private double GetTimeSinceSpawned()
     {
-        return (double)Time.time - m_spawnTime;
+        double spawned = m_nview != null && m_nview.IsValid() ? m_nview.GetZDO().GetFloat(s_spawnTimeHash, (float)m_spawnTime) : m_spawnTime;
+        return (double)Time.time - spawned;
     }
 
+    // 替身的基地：任一守护石（PrivateArea）半径之内。
     private bool IsInsideBase()
     {
+        foreach (PrivateArea area in FindObjectsOfType<PrivateArea>())
+        {
+            if (Vector3.Distance(area.transform.position, transform.position) < area.m_radius)
+                return true;
+        }
         return false;
     }
 

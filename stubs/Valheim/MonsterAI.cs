@@ -6,4 +6,9 @@ public class MonsterAI : MonoBehaviour
     private GameObject m_follow;
 
     public GameObject GetFollowTarget() => m_follow;
+
+    public void SetFollowTarget(GameObject go)
+    {
+        m_follow = go;
+    }
 }

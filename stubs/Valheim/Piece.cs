@@ -9,6 +9,7 @@ public class Piece : MonoBehaviour
     public string m_name = "";
     public Sprite m_icon;
     public bool m_isUpgrade;
+    public bool m_repairPiece;
     public PieceCategory m_category;
     public Requirement[] m_resources = new Requirement[0];
 

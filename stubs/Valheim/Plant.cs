@@ -12,6 +12,7 @@ public class Plant : MonoBehaviour
     }
 
     public float m_growTime = 10f;
+    public float m_growRadius = 0.5f;
     public GameObject[] m_grownPrefabs = new GameObject[0];
 
     private ZNetView m_nview;

@@ -88,10 +88,12 @@ public class Player : Humanoid
     public void Update()
     {
         UpdateHover();
+        UpdateActionQueue(Time.deltaTime);
         if (!TakeInput())
         {
             return;
         }
+        UpdatePlacement(true, Time.deltaTime);
         bool alt = ZInput.GetButton("AltPlace");
         if (m_hovering != null)
         {
@@ -211,10 +213,53 @@ public class Player : Humanoid
 
     public bool NoCostCheat() => m_noPlacementCost;
 
+    // 建造模式下按攻击键：在放置虚影处放下虚影所示的建筑件。材料不够（HaveRequirements CanBuild）不放；放下后扣材料、体力与工具耐久。
+    // 虚影所示的是修理件（m_repairPiece）时改为修理悬停的建筑件。
     public void UpdatePlacement(bool takeInput, float dt)
     {
+        if (!takeInput || !InPlaceMode() || m_placementGhost == null || !ZInput.GetButtonDown("Attack"))
+        {
+            return;
+        }
+        Piece piece = m_placementGhost.GetComponent<Piece>();
+        if (piece == null)
+        {
+            return;
+        }
+        ItemDrop.ItemData tool = GetRightItem();
+        if (piece.m_repairPiece)
+        {
+            Repair(tool, piece);
+            return;
+        }
+        if (!HaveRequirements(piece, RequirementMode.CanBuild))
+        {
+            Message(MessageHud.MessageType.Center, "$msg_missingrequirement");
+            return;
+        }
+        if (!PlacePiece(piece, m_placementGhost.transform.position, m_placementGhost.transform.rotation, true))
+        {
+            return;
+        }
+        if (!m_noPlacementCost)
+        {
+            ConsumeResources(piece.m_resources, 0);
+        }
+        UseStamina(tool.m_shared.m_attack.m_attackStamina);
+        if (tool.m_shared.m_useDurability)
+        {
+            tool.m_durability -= tool.m_shared.m_useDurabilityDrain;
+        }
     }
 
+    // 替身不查地形与空间：在给定位置放下建筑件的一个副本。
+    private bool PlacePiece(Piece piece, Vector3 pos, Quaternion rot, bool doAttack)
+    {
+        Object.Instantiate(piece.gameObject, pos, rot);
+        return true;
+    }
+
+    // 修理悬停的建筑件：受损的（WearNTear.Repair）回满血，扣一次体力与工具耐久；满血的不花费。
     public void Repair(ItemDrop.ItemData toolItem, Piece repairPiece)
     {
         if (!InPlaceMode() || m_hoveringPiece == null)
@@ -222,18 +267,24 @@ public class Player : Humanoid
             return;
         }
         float cost = toolItem.m_shared.m_attack.m_attackStamina;
-        if (!HaveStamina(cost))
+        WearNTear wear = m_hoveringPiece.GetComponent<WearNTear>();
+        if (!HaveStamina(cost) || wear == null || !wear.Repair())
         {
             return;
         }
-        m_stamina -= cost;
+        UseStamina(cost);
         if (toolItem.m_shared.m_useDurability)
         {
-            toolItem.m_durability = Mathf.Max(0f, toolItem.m_durability - 1f);
+            toolItem.m_durability = Mathf.Max(0f, toolItem.m_durability - toolItem.m_shared.m_useDurabilityDrain);
         }
     }
 
     public override bool HaveStamina(float amount = 0f) => m_stamina >= amount;
+
+    public void UseStamina(float v)
+    {
+        m_stamina = Mathf.Max(0f, m_stamina - v);
+    }
 
     public void SetMaxStamina(float stamina, bool flashBar)
     {
@@ -488,6 +539,16 @@ public class Player : Humanoid
     public void SetControls(Vector3 movedir, bool attack, bool attackHold, bool secondaryAttack, bool secondaryAttackHold,
         bool block, bool blockHold, bool jump, bool crouch, bool run, bool autoRun, bool dodge)
     {
+        // attack / secondaryAttack / block 是本帧刚按下，blockHold 是按住。一动就停下表情动作。
+        if (movedir != Vector3.zero)
+        {
+            StopEmote();
+        }
+        if (attack || secondaryAttack)
+        {
+            StartAttack(null, secondaryAttack);
+        }
+        m_blocking = blockHold;
     }
 
     protected override void OnDamaged(HitData hit)
@@ -496,7 +557,8 @@ public class Player : Humanoid
 
     private bool Interact(GameObject go, bool hold, bool alt)
     {
-        return go != null && go.GetComponentInParent<Interactable>() != null;
+        Interactable interactable = go != null ? go.GetComponentInParent<Interactable>() : null;
+        return interactable != null && interactable.Interact(this, hold, alt);
     }
 
     public void GetActionProgress(out string name, out float progress, out MinorActionData data)
@@ -521,6 +583,50 @@ public class Player : Humanoid
             }
         }
         return false;
+    }
+
+    // 换装要花时间：装备/卸下先排进动作队列，动作时间（物品的 m_equipDuration）到了才真正装上/卸下。
+    public void QueueEquipAction(ItemDrop.ItemData item)
+    {
+        QueueAction(MinorActionData.ActionType.Equip, item, "$hud_equipping");
+    }
+
+    public void QueueUnequipAction(ItemDrop.ItemData item)
+    {
+        QueueAction(MinorActionData.ActionType.Unequip, item, "$hud_unequipping");
+    }
+
+    private void QueueAction(MinorActionData.ActionType type, ItemDrop.ItemData item, string text)
+    {
+        if (item == null || IsEquipActionQueued(item))
+        {
+            return;
+        }
+        m_actionQueue.Add(new MinorActionData { m_type = type, m_item = item, m_progressText = text, m_duration = item.m_shared.m_equipDuration });
+    }
+
+    // 队首的动作计时；到时执行并出队。
+    private void UpdateActionQueue(float dt)
+    {
+        if (m_actionQueue.Count == 0)
+        {
+            return;
+        }
+        MinorActionData action = m_actionQueue[0];
+        action.m_time += dt;
+        if (action.m_time < action.m_duration)
+        {
+            return;
+        }
+        m_actionQueue.RemoveAt(0);
+        if (action.m_type == MinorActionData.ActionType.Equip)
+        {
+            EquipItem(action.m_item);
+        }
+        else if (action.m_type == MinorActionData.ActionType.Unequip)
+        {
+            UnequipItem(action.m_item);
+        }
     }
 
     public void RemoveEquipAction(ItemDrop.ItemData item)
@@ -567,12 +673,49 @@ public class Player : Humanoid
         m_uniqueKeyValues[key] = value;
     }
 
-    public Ship GetControlledShip() => null;
+    // 正在操控的东西（船舵、坐骑的鞍）：船舵控制的是船，鞍控制的是坐骑。
+    private IDoodadController m_doodadController;
 
-    private IDoodadController GetDoodadController() => null;
+    public void StartDoodadControl(IDoodadController shipControl)
+    {
+        m_doodadController = shipControl;
+    }
 
+    public void StopDoodadControl()
+    {
+        m_doodadController = null;
+    }
+
+    public Ship GetControlledShip() => m_doodadController?.GetControlledComponent() as Ship;
+
+    public override bool IsRiding() => m_doodadController?.GetControlledComponent() is Character;
+
+    private IDoodadController GetDoodadController() => m_doodadController;
+
+    // 死亡时：脱下身上的全部装备，建一座墓碑箱子，把背包物品按原格子全部搬进去（背包空时不建）。
     public void CreateTombStone()
     {
+        if (m_inventory.GetAllItems().Count == 0)
+        {
+            return;
+        }
+        foreach (ItemDrop.ItemData worn in new[] { m_rightItem, m_leftItem, m_helmetItem, m_chestItem, m_legItem, m_shoulderItem, m_utilityItem, m_trinketItem })
+        {
+            UnequipItem(worn);
+        }
+        GameObject tomb = new GameObject(m_playerName + "_tombstone");
+        tomb.SetActive(false);
+        tomb.transform.position = transform.position;
+        tomb.AddComponent<ZNetView>();
+        Container container = tomb.AddComponent<Container>();
+        container.m_name = m_playerName;
+        container.m_width = m_inventory.GetWidth();
+        container.m_height = m_inventory.GetHeight();
+        tomb.SetActive(true);
+        foreach (ItemDrop.ItemData item in m_inventory.GetAllItems().ToArray())
+        {
+            container.GetInventory().MoveItemToThis(m_inventory, item, item.m_stack, item.m_gridPos.x, item.m_gridPos.y);
+        }
     }
 
     public void OnSpawned(bool spawnValkyrie)

@@ -26,4 +26,21 @@ public class PlayerProfile
     public Vector3 GetCustomSpawnPoint() => m_customSpawnPoint;
 
     public Vector3 GetHomePoint() => m_homePoint;
+
+    // 睡过的床成为自定义出生点；床没了就清掉，回到出生点（home point）。
+    public void SetCustomSpawnPoint(Vector3 point)
+    {
+        m_haveCustomSpawnPoint = true;
+        m_customSpawnPoint = point;
+    }
+
+    public void ClearCustomSpawnPoint()
+    {
+        m_haveCustomSpawnPoint = false;
+    }
+
+    public void SetHomePoint(Vector3 point)
+    {
+        m_homePoint = point;
+    }
 }

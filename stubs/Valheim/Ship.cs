@@ -35,8 +35,25 @@ public class Ship : MonoBehaviour, IMonoUpdater
         s_currentShips.Remove(this);
     }
 
+    // 物理步：游戏统一调度各船的 CustomFixedUpdate。
+    private void FixedUpdate()
+    {
+        CustomFixedUpdate(Time.fixedDeltaTime);
+    }
+
     // 替身里没有风帆与水的力；本插件只在其后加推力。
     public void CustomFixedUpdate(float fixedDeltaTime)
     {
+    }
+
+    // 掌舵的玩家加一档 / 减一档：倒船、停、慢速、半速、全速。
+    public void Forward()
+    {
+        m_speed = m_speed == Speed.Back ? Speed.Stop : m_speed == Speed.Stop ? Speed.Slow : m_speed == Speed.Slow ? Speed.Half : Speed.Full;
+    }
+
+    public void Backward()
+    {
+        m_speed = m_speed == Speed.Full ? Speed.Half : m_speed == Speed.Half ? Speed.Slow : m_speed == Speed.Slow ? Speed.Stop : Speed.Back;
     }
 }

@@ -20,6 +20,8 @@ public class Skills : MonoBehaviour
         Crafting,
     }
 
+    public float m_DeathLowerFactor = 0.25f;
+
     private readonly Dictionary<SkillType, float> m_levels = new();
 
     public float GetSkillFactor(SkillType skillType)
@@ -31,5 +33,17 @@ public class Skills : MonoBehaviour
     {
         m_levels.TryGetValue(skillType, out float level);
         m_levels[skillType] = Mathf.Min(100f, level + factor);
+    }
+
+    // 死亡时由玩家调用：每项技能按 m_DeathLowerFactor 的比例下降。
+    public void OnDeath()
+    {
+        LowerAllSkills(m_DeathLowerFactor);
+    }
+
+    public void LowerAllSkills(float factor)
+    {
+        foreach (SkillType skillType in new List<SkillType>(m_levels.Keys))
+            m_levels[skillType] -= m_levels[skillType] * factor;
     }
 }

@@ -1,4 +1,5 @@
 // 替身（stand-in）：游戏的 UITooltip（悬停提示）。不是真品，只有本插件调用到的成员。
+using TMPro;
 using UnityEngine;
 
 public class UITooltip : MonoBehaviour
@@ -9,7 +10,7 @@ public class UITooltip : MonoBehaviour
     public string m_topic = "";
     public string m_text = "";
 
-    private GameObject m_tooltipPrefab;
+    internal GameObject m_tooltipPrefab;
     private float m_showTimer;
 
     public void OnHoverStart(GameObject go)
@@ -18,7 +19,21 @@ public class UITooltip : MonoBehaviour
         m_current = this;
         m_showTimer = 0f;
         if (m_tooltipPrefab != null)
+        {
             m_tooltip = Instantiate(m_tooltipPrefab, transform);
+            UpdateTextElements();
+        }
+    }
+
+    // 把标题与正文（译过的）写进提示框的 Bkg/Topic 与 Bkg/Text。
+    private void UpdateTextElements()
+    {
+        TMP_Text topic = m_tooltip.transform.Find("Bkg/Topic")?.GetComponent<TMP_Text>();
+        if (topic != null)
+            topic.text = Localization.instance.Localize(m_topic);
+        TMP_Text text = m_tooltip.transform.Find("Bkg/Text")?.GetComponent<TMP_Text>();
+        if (text != null)
+            text.text = Localization.instance.Localize(m_text);
     }
 
     public static void HideTooltip()

@@ -17,6 +17,7 @@ public class ZInput
         { "Jump", KeyCode.Space },
         { "Run", KeyCode.LeftShift },
         { "Crouch", KeyCode.LeftControl },
+        { "Attack", KeyCode.Mouse0 },
         { "Use", KeyCode.E },
         { "Inventory", KeyCode.Tab },
         { "Map", KeyCode.M },
@@ -31,7 +32,8 @@ public class ZInput
         { "Hotbar8", KeyCode.Alpha8 },
     };
 
-    private static readonly HashSet<string> s_reset = new();
+    // 被重置的按钮与重置时的帧号。
+    private static readonly Dictionary<string, int> s_reset = new();
 
     public ZInput()
     {
@@ -52,7 +54,7 @@ public class ZInput
     {
         if (s_buttons.ContainsKey(name))
         {
-            s_reset.Add(name);
+            s_reset[name] = Time.frameCount;
         }
     }
 
@@ -62,9 +64,10 @@ public class ZInput
         {
             return false;
         }
-        if (s_reset.Contains(name))
+        if (s_reset.TryGetValue(name, out int frame))
         {
-            if (Input.GetKey(key))
+            // 重置之后键一直按着：读作未按下；键松开过（之后的帧里重新按下也算）就恢复。
+            if (Input.GetKey(key) && !(Input.GetKeyDown(key) && Time.frameCount > frame))
             {
                 return false;
             }

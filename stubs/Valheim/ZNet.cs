@@ -5,7 +5,7 @@ public class ZNet : MonoBehaviour
 {
     public static ZNet instance;
 
-    private static readonly long s_uid = 1L;
+    private static long s_uid = 1L;
 
     private bool m_passwordDialog;
 
@@ -15,6 +15,15 @@ public class ZNet : MonoBehaviour
     }
 
     public static long GetUID() => s_uid;
+
+    // 单进程：RPC 在目标端执行期间，本进程的 UID 暂时是那一端的。
+    internal static void RunAs(long uid, System.Action action)
+    {
+        long previous = s_uid;
+        s_uid = uid;
+        try { action(); }
+        finally { s_uid = previous; }
+    }
 
     public bool InPasswordDialog() => m_passwordDialog;
 }

@@ -46,11 +46,15 @@ public class ZNetView : MonoBehaviour
 
     public void Unregister(string name) => m_functions.Remove(name);
 
-    public void InvokeRPC(string method, params object[] parameters) => InvokeRPC(0L, method, parameters);
+    // 不指定目标时发给物体的所有者。
+    public void InvokeRPC(string method, params object[] parameters) => InvokeRPC(m_zdo != null ? m_zdo.GetOwner() : 0L, method, parameters);
 
+    // 处理函数在目标端执行（0 = 每一端，即本端）：执行期间本进程就是那一端。
     public void InvokeRPC(long target, string method, params object[] parameters)
     {
-        if (m_functions.TryGetValue(method, out Delegate f))
-            ZRoutedRpc.Call(f, ZNet.GetUID(), parameters);
+        if (!m_functions.TryGetValue(method, out Delegate f))
+            return;
+        long sender = ZNet.GetUID();
+        ZNet.RunAs(target != 0L ? target : sender, () => ZRoutedRpc.Call(f, sender, parameters));
     }
 }
