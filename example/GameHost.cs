@@ -41,6 +41,9 @@ namespace SolviZo.Example
                 Item("CopperOre", "$item_copperore", ItemDrop.ItemData.ItemType.Material, 30, 10f),
                 Item("Copper", "$item_copper", ItemDrop.ItemData.ItemType.Material, 30, 8f),
                 Item("Coal", "$item_coal", ItemDrop.ItemData.ItemType.Material, 50, 2f),
+                Item("TinOre", "$item_tinore", ItemDrop.ItemData.ItemType.Material, 30, 10f),
+                Item("Tin", "$item_tin", ItemDrop.ItemData.ItemType.Material, 30, 8f),
+                Item("Honey", "$item_honey", ItemDrop.ItemData.ItemType.Consumable, 50, 0.2f),
                 Item("RawMeat", "$item_boar_meat", ItemDrop.ItemData.ItemType.Material, 20, 1f),
                 Item("CookedMeat", "$item_boar_meat_cooked", ItemDrop.ItemData.ItemType.Consumable, 20, 1f),
                 Item("Club", "$item_club", ItemDrop.ItemData.ItemType.OneHandedWeapon, 1, 2f),
@@ -113,6 +116,13 @@ namespace SolviZo.Example
             new GameObject("_ZoneSystem").AddComponent<ZoneSystem>()
                 .RegisterLocation(new ZoneSystem.ZoneLocation { m_prefabName = "Vendor_BlackForest" }, new Vector3(2000f, 0f, 2000f), true);
             new GameObject("_Minimap").AddComponent<Minimap>();
+            new GameObject("_EnvMan").AddComponent<EnvMan>();
+            new GameObject("GamepadRumble").AddComponent<GamepadRumble>().m_globalSelectSfxVibration = GameObject.Prefab("sfx_gui_select");
+            // 界面资源：UI 图集（面板、按钮、滚动条的精灵）与 litpanel 材质，都是空白的占位
+            var uiAtlas = new UnityEngine.U2D.SpriteAtlas { name = "UIAtlas" };
+            uiAtlas.Add(new[] { "woodpanel_settings", "button", "UISprite", "Background" }
+                .Select(n => { Sprite s = Sprite.Create(new Texture2D(4, 4), new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f)); s.name = n; return s; }).ToArray());
+            new Material { name = "litpanel" };
             new GameObject("Hud").AddComponent<Hud>();
             var gui = new GameObject("GUI");
             gui.AddComponent<Canvas>();
@@ -152,6 +162,9 @@ namespace SolviZo.Example
             Chainloader.PluginInfos[meta.GUID] = new PluginInfo { Metadata = meta, Instance = Plugin };
             return Plugin;
         }
+
+        // 装了 EpicLoot：按路径加载它的程序集（示例里由环境变量 SOLVIZO_EPICLOOT 指定），插件 Awake 之前或之后都行
+        public static Assembly LoadEpicLoot(string path) => Assembly.LoadFrom(path);
 
         public static void Frames(int count)
         {

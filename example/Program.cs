@@ -3,6 +3,8 @@ using SolviZo.Example;
 
 string configPath = args.Length > 0 ? args[0] : GameHost.DefaultConfigPath();
 GameHost.Boot(configPath);
+string epicLoot = System.Environment.GetEnvironmentVariable("SOLVIZO_EPICLOOT");
+if (epicLoot != null) GameHost.LoadEpicLoot(epicLoot);
 GameHost.LoadPlugin();
 GameHost.Frames(60);
 foreach (string line in GameHost.LogLines) System.Console.WriteLine(line);

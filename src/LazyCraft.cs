@@ -380,7 +380,7 @@ namespace SolviZo
                 float scroll = eventData.scrollDelta.y;
                 if (scroll != 0f)
                 {
-                    ScrollRows(scroll > 0f ? -1 : 1);
+                    ScrollRows(scroll > 0f ? 1 : -1);
                 }
             }
         }

@@ -34,7 +34,7 @@ internal static class MassPlantPatch
         {
             for (int z = 0; z < length; z++)
             {
-                // 中心格就是原版刚种下的那一株；偶数格数时多出的一格在左、后方。
+                // 中心格就是原版刚种下（已扣过材料）的那一株；偶数格数时多出的一格在左、后方。
                 int dx = x - width / 2, dz = z - length / 2;
                 if (dx == 0 && dz == 0) continue;
                 if (!noCost && !__instance.HaveRequirements(piece, Player.RequirementMode.CanBuild)) return;

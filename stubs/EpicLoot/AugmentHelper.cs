@@ -12,7 +12,9 @@ namespace EpicLoot.Crafting
         public static List<KeyValuePair<ItemDrop, int>> GetAugmentCosts(ItemDrop.ItemData item, int augmentIndex)
         {
             MagicItem magicItem = item.GetMagicItem();
-            if (magicItem == null || magicItem.AugmentedEffectIndices == null || !magicItem.AugmentedEffectIndices.Contains(augmentIndex))
+            bool augmented = magicItem != null && augmentIndex >= 0 && (magicItem.AugmentedEffectIndex == augmentIndex
+                || (magicItem.AugmentedEffectIndices != null && magicItem.AugmentedEffectIndices.Contains(augmentIndex)));
+            if (!augmented)
                 return new List<KeyValuePair<ItemDrop, int>>();
             return new List<KeyValuePair<ItemDrop, int>>(AugmentCost);
         }

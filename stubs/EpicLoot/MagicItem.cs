@@ -5,7 +5,9 @@ namespace EpicLoot
 {
     public class MagicItem
     {
-        // 已强化（augment）过的效果序号。
+        // 已强化（augment）过的效果序号：单个（-1 为没有）与列表。
+        public int AugmentedEffectIndex = -1;
+
         public List<int> AugmentedEffectIndices = new List<int>();
     }
 }

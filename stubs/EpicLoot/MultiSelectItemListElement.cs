@@ -9,6 +9,16 @@ namespace EpicLoot_UnityLib
         ItemDrop.ItemData GetItem();
     }
 
+    // 替身自带的条目：一件物品，宿主拿它填列表行。
+    public class ItemListElement : IListElement
+    {
+        private readonly ItemDrop.ItemData _item;
+
+        public ItemListElement(ItemDrop.ItemData item) => _item = item;
+
+        public ItemDrop.ItemData GetItem() => _item;
+    }
+
     public class MultiSelectItemListElement : MonoBehaviour
     {
         public Text ItemName;

@@ -317,7 +317,8 @@ namespace UnityEngine
         Mouse3 = 326,
         Mouse4 = 327,
         Mouse5 = 328,
-        Mouse6 = 329
+        Mouse6 = 329,
+        JoystickButton0 = 330
     }
 
     public static class Screen

@@ -5,8 +5,8 @@ namespace UnityEngine
 {
     public static class GUI
     {
-        // 本帧 GUI.Label 画出的内容（EngineLoop.Frame 开始时清空），一次运行可以读取。
-        public static readonly List<(Rect rect, string text)> Drawn = new();
+        // 本帧 GUI.Label 画出的内容与当时样式的副本（EngineLoop.Frame 开始时清空），一次运行可以读取。
+        public static readonly List<(Rect rect, string text, GUIStyle style)> Drawn = new();
 
         public static GUISkin skin { get; } = new();
 
@@ -15,7 +15,7 @@ namespace UnityEngine
         {
             if (Event.current == null || Event.current.type == EventType.Repaint)
             {
-                Drawn.Add((position, text));
+                Drawn.Add((position, text, new GUIStyle(style)));
             }
         }
 

@@ -29,6 +29,8 @@ public class CookingStation : MonoBehaviour, Interactable
 
     private void Awake()
     {
+        if (m_addFuelSwitch != null)
+            m_addFuelSwitch.m_onUse = OnAddFuelSwitch;
         m_nview = GetComponent<ZNetView>();
         if (m_nview == null)
             return;

@@ -41,7 +41,17 @@ public class FejdStartup : MonoBehaviour
         }
     }
 
+    // 手柄 A 键同样点下菜单列表里第一个按钮。
     private void UpdateGamepad()
     {
+        if (m_menuList == null || !ZInput.GetButtonDown("JoyButtonA"))
+        {
+            return;
+        }
+        Button[] buttons = m_menuList.GetComponentsInChildren<Button>();
+        if (buttons.Length > 0)
+        {
+            buttons[0].onClick.Invoke();
+        }
     }
 }

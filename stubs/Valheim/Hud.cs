@@ -86,8 +86,23 @@ public class Hud : MonoBehaviour
 
     public static bool InRadial() => instance != null && instance.m_inRadial;
 
+    // 每帧刷新建造界面。
+    public void Update()
+    {
+        if (Player.m_localPlayer != null)
+        {
+            UpdateBuild(Player.m_localPlayer, false);
+        }
+    }
+
+    // 拿着建造工具、选择窗口开着时，按工具当前的分类与选中格刷新建造列表。
     public void UpdateBuild(Player player, bool forceUpdateAllBuildStatuses)
     {
+        PieceTable tool = player.GetBuildTool();
+        if (tool != null && IsPieceSelectionVisible())
+        {
+            UpdatePieceList(player, tool.m_selectedPiece, tool.m_selectedCategory, forceUpdateAllBuildStatuses);
+        }
     }
 
     public void UpdatePieceList(Player player, Vector2Int selectedNr, Piece.PieceCategory category, bool updateAllBuildStatuses)
@@ -107,8 +122,15 @@ public class Hud : MonoBehaviour
     {
     }
 
+    // 左键点建造图标：选中它所在的格。
     private void OnLeftClickPiece(UIInputHandler ih)
     {
+        Vector2Int grid = GetSelectedGrid(ih);
+        PieceTable tool = Player.m_localPlayer != null ? Player.m_localPlayer.GetBuildTool() : null;
+        if (tool != null && grid.x >= 0)
+        {
+            tool.m_selectedPiece = grid;
+        }
     }
 
     private void OnRightClickPiece(UIInputHandler ih)

@@ -6,6 +6,8 @@ public class PieceTable : MonoBehaviour
 {
     public List<GameObject> m_pieces = new();
     public Piece.PieceCategory m_selectedCategory;
+    // 选中的建筑件在建造网格里的格（列, 行）。
+    public Vector2Int m_selectedPiece;
 
     public void NextCategory()
     {

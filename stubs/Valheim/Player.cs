@@ -192,6 +192,7 @@ public class Player : Humanoid
 
     public bool InPlaceMode() => GetBuildTool() != null;
 
+    // 建造工具当前分类里的建筑件。
     public List<Piece> GetBuildPieces()
     {
         List<Piece> pieces = new();
@@ -203,7 +204,7 @@ public class Player : Humanoid
         foreach (GameObject go in table.m_pieces)
         {
             Piece piece = go != null ? go.GetComponent<Piece>() : null;
-            if (piece != null)
+            if (piece != null && piece.m_category == table.m_selectedCategory)
             {
                 pieces.Add(piece);
             }
@@ -237,10 +238,14 @@ public class Player : Humanoid
             Message(MessageHud.MessageType.Center, "$msg_missingrequirement");
             return;
         }
-        if (!PlacePiece(piece, m_placementGhost.transform.position, m_placementGhost.transform.rotation, true))
-        {
-            return;
-        }
+        PlacePiece(piece, m_placementGhost.transform.position, m_placementGhost.transform.rotation, true);
+    }
+
+    // 替身不查地形与空间：在给定位置放下建筑件的一个副本，随即扣材料、体力与工具耐久。
+    private bool PlacePiece(Piece piece, Vector3 pos, Quaternion rot, bool doAttack)
+    {
+        Object.Instantiate(piece.gameObject, pos, rot);
+        ItemDrop.ItemData tool = GetRightItem();
         if (!m_noPlacementCost)
         {
             ConsumeResources(piece.m_resources, 0);
@@ -250,12 +255,6 @@ public class Player : Humanoid
         {
             tool.m_durability -= tool.m_shared.m_useDurabilityDrain;
         }
-    }
-
-    // 替身不查地形与空间：在给定位置放下建筑件的一个副本。
-    private bool PlacePiece(Piece piece, Vector3 pos, Quaternion rot, bool doAttack)
-    {
-        Object.Instantiate(piece.gameObject, pos, rot);
         return true;
     }
 

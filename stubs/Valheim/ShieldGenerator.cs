@@ -12,6 +12,8 @@ public class ShieldGenerator : MonoBehaviour
 
     private void Awake()
     {
+        if (m_addFuelSwitch != null)
+            m_addFuelSwitch.m_onUse = OnAddFuel;
         m_nview = GetComponent<ZNetView>();
         if (m_nview != null)
             m_nview.Register("RPC_AddFuel", RPC_AddFuel);

@@ -22,6 +22,10 @@ public class Smelter : MonoBehaviour
 
     public void Awake()
     {
+        if (m_addOreSwitch != null)
+            m_addOreSwitch.m_onUse = OnAddOre;
+        if (m_addWoodSwitch != null)
+            m_addWoodSwitch.m_onUse = OnAddFuel;
         m_nview = GetComponent<ZNetView>();
         if (m_nview == null)
             return;

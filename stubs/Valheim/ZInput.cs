@@ -30,6 +30,7 @@ public class ZInput
         { "Hotbar6", KeyCode.Alpha6 },
         { "Hotbar7", KeyCode.Alpha7 },
         { "Hotbar8", KeyCode.Alpha8 },
+        { "JoyButtonA", KeyCode.JoystickButton0 },
     };
 
     // 被重置的按钮与重置时的帧号。
