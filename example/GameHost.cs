@@ -1,5 +1,5 @@
 // 示例宿主：只做玩家带着本插件启动游戏时 BepInEx 与游戏做的那部分事——
-// 配置目录、一个小世界（物品库、网络场景、本地玩家、Hud 与背包界面）、按 BepInEx 的方式加载插件、跑帧。
+// 配置目录、按 BepInEx 的方式加载插件，然后像进入世界那样搭一个小世界（物品库、网络场景、Hud、背包界面、聊天、本地玩家并让它出生）、跑帧。
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -26,8 +26,11 @@ namespace SolviZo.Example
             Paths.ConfigPath = configPath;
             Directory.CreateDirectory(configPath);
             BepInEx.Logging.Logger.LogEvent += (_, e) => { lock (LogLines) LogLines.Add(e.ToString()); };
+        }
 
-            // 游戏的部分：网络、物品库与网络场景、Hud、背包界面、本地玩家
+        // 游戏的部分（插件加载之后，进入世界时）：网络、物品库与网络场景、Hud、背包界面、聊天、本地玩家出生
+        public static void StartWorld()
+        {
             new GameObject("_NetworkManager").AddComponent<ZNet>();
             new ZRoutedRpc();
             new ZInput();
@@ -139,6 +142,7 @@ namespace SolviZo.Example
             playerObject.AddComponent<VisEquipment>();
             Player = playerObject.AddComponent<Player>();
             Player.m_localPlayer = Player;
+            Player.OnSpawned(false);
         }
 
         // 物品预制体：不在场景里，不会醒来；实例化出的副本才是世界里的物品

@@ -38,6 +38,7 @@ namespace SolviZo.Tests
 
         private static void Press(params KeyCode[] keys)
         {
+            GameHost.Frames(1); // 先看向目标，再按键
             foreach (KeyCode key in keys) Input.SetKey(key, true);
             GameHost.Frames(1);
             foreach (KeyCode key in keys) Input.SetKey(key, false);

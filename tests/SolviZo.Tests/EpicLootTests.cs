@@ -45,11 +45,7 @@ namespace SolviZo.Tests
         private static Inventory Bag => P.GetInventory();
         private static InventoryGui Gui => InventoryGui.instance;
 
-        public EpicLootTests()
-        {
-            TestHost.Ensure();
-            if (SlotLayout.NormalRows(Bag) < 4) P.OnSpawned(false);
-        }
+        public EpicLootTests() => TestHost.Ensure();
 
         public void Dispose()
         {

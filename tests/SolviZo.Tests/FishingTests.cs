@@ -133,6 +133,7 @@ namespace SolviZo.Tests
 
             internal Rejoin()
             {
+                _old.Item3.gameObject.SetActive(false); // 离开世界：旧的聊天窗不再显示
                 new ZRoutedRpc();
                 _scene.SetActive(false);
                 _scene.AddComponent<ZNetScene>().m_prefabs.AddRange(_old.Item2.m_prefabs);
@@ -147,6 +148,7 @@ namespace SolviZo.Tests
                 UnityEngine.Object.Destroy(_chat);
                 UnityEngine.Object.Destroy(_scene);
                 (ZRoutedRpc.instance, ZNetScene.instance, Chat.instance) = _old;
+                _old.Item3.gameObject.SetActive(true);
             }
         }
 

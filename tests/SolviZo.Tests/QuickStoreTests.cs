@@ -23,8 +23,6 @@ namespace SolviZo.Tests
         public QuickStoreTests()
         {
             TestHost.Ensure();
-            // 玩家出生时背包按插件的行数展开（普通行 + 装备行 + 快捷槽行）
-            if (SlotLayout.NormalRows(Bag) < 4) P.OnSpawned(false);
             Messages.Clear();
         }
 

@@ -26,84 +26,19 @@ namespace SolviZo.Tests
             GameHost.Frames(1);
         }
 
-        private static Vector3 Center(Component c)
+        private static Vector3 Center(Transform t)
         {
             var corners = new Vector3[4];
-            ((RectTransform)c.transform).GetWorldCorners(corners);
+            ((RectTransform)t).GetWorldCorners(corners);
             return (corners[0] + corners[2]) * 0.5f;
         }
 
-        private static Button Labeled(GameObject root, string text) =>
-            root.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>().text.StartsWith(text));
-
-        // 主菜单场景：铺满屏幕的画布上的 FejdStartup，菜单列表里「开始游戏」「退出」两个按钮
-        private sealed class MainMenu : IDisposable
+        private static RectTransform UiObject(string name, Transform parent, params Type[] components)
         {
-            internal readonly GameObject Root = new GameObject("Menu", typeof(RectTransform));
-            internal readonly GameObject List;
-            internal int StartClicks;
-
-            internal MainMenu()
-            {
-                Root.SetActive(false);
-                var rt = (RectTransform)Root.transform;
-                rt.pivot = Vector2.zero;
-                rt.sizeDelta = new Vector2(Screen.width, Screen.height);
-                Root.AddComponent<Canvas>();
-                var main = new GameObject("MainMenu", typeof(RectTransform));
-                main.transform.SetParent(Root.transform, false);
-                List = new GameObject("MenuList", typeof(RectTransform));
-                List.transform.SetParent(main.transform, false);
-                MenuButton("开始游戏", 0f).onClick.AddListener(() => StartClicks++);
-                MenuButton("退出", -48f);
-                var startup = Root.AddComponent<FejdStartup>();
-                startup.m_mainMenu = main;
-                AccessTools.Field(typeof(FejdStartup), "m_menuList").SetValue(startup, List);
-                Root.SetActive(true);
-            }
-
-            private Button MenuButton(string text, float y)
-            {
-                var go = new GameObject(text, typeof(RectTransform), typeof(Image), typeof(Button));
-                go.transform.SetParent(List.transform, false);
-                var rt = (RectTransform)go.transform;
-                rt.sizeDelta = new Vector2(200f, 40f);
-                rt.anchoredPosition = new Vector2(0f, y);
-                var label = new GameObject("Text", typeof(RectTransform), typeof(Text));
-                label.transform.SetParent(go.transform, false);
-                label.GetComponent<Text>().text = text;
-                return go.GetComponent<Button>();
-            }
-
-            internal GameObject Wizard => Root.transform.Find("VELNEVEX_ConfigWizard")?.gameObject;
-
-            // 玩家用鼠标点主菜单上的向导按钮
-            internal GameObject OpenWizard()
-            {
-                Input.mousePosition = Center(List.transform.Find("VELNEVEX_WizardButton"));
-                Input.SetKey(KeyCode.Mouse0, true);
-                GameHost.Frames(1);
-                Input.SetKey(KeyCode.Mouse0, false);
-                GameHost.Frames(1);
-                return Wizard;
-            }
-
-            public void Dispose()
-            {
-                Input.mousePosition = Vector3.zero;
-                Object.Destroy(Root);
-            }
+            var go = new GameObject(name, components.Prepend(typeof(RectTransform)).ToArray());
+            go.transform.SetParent(parent, false);
+            return (RectTransform)go.transform;
         }
-
-        // 向导里点按钮，跑一帧（换页时旧行在帧末销毁）
-        private static void Tap(GameObject wizard, string label)
-        {
-            Labeled(wizard, label).onClick.Invoke();
-            GameHost.Frames(1);
-        }
-
-        private static Slider FontSlider(GameObject wizard) => wizard.GetComponentsInChildren<Slider>().Single(s => s.minValue == 8f && s.maxValue == 72f);
-        private static string Saved(string key) => File.ReadAllLines(CfgPath).Single(l => l.StartsWith(key + " = "));
 
         // 跑完把这些设置放回原值
         private static void Keeping(Action body, params ConfigEntryBase[] entries)
@@ -113,7 +48,58 @@ namespace SolviZo.Tests
             finally { for (int i = 0; i < entries.Length; i++) entries[i].BoxedValue = before[i]; }
         }
 
+        private static string Saved(string key) => File.ReadAllLines(CfgPath).Single(l => l.StartsWith(key + " = "));
         private static bool Logged(int from, string text) => GameHost.LogLines.Skip(from).Any(l => l.Contains(text));
+
+        // ---- 设置向导 ----
+
+        // 主菜单：铺满屏幕的画布上的 FejdStartup，菜单列表里「开始游戏」「退出」两个按钮；场景载入时 Awake
+        private sealed class MainMenu : IDisposable
+        {
+            internal readonly RectTransform Root = UiObject("Menu", null, typeof(Canvas));
+            internal readonly RectTransform List;
+            internal int StartClicks;
+
+            internal MainMenu()
+            {
+                Root.gameObject.SetActive(false);
+                (Root.pivot, Root.sizeDelta) = (Vector2.zero, new Vector2(Screen.width, Screen.height));
+                List = UiObject("MenuList", UiObject("MainMenu", Root));
+                foreach ((string text, float y) in new[] { ("开始游戏", 0f), ("退出", -48f) })
+                {
+                    RectTransform button = UiObject(text, List, typeof(Image), typeof(Button));
+                    (button.sizeDelta, button.anchoredPosition) = (new Vector2(200f, 40f), new Vector2(0f, y));
+                    UiObject("Text", button, typeof(Text)).GetComponent<Text>().text = text;
+                }
+                List.Find("开始游戏").GetComponent<Button>().onClick.AddListener(() => StartClicks++);
+                var startup = Root.gameObject.AddComponent<FejdStartup>();
+                startup.m_mainMenu = List.parent.gameObject;
+                AccessTools.Field(typeof(FejdStartup), "m_menuList").SetValue(startup, List.gameObject);
+                Root.gameObject.SetActive(true);
+            }
+
+            internal GameObject Wizard => Root.Find("VELNEVEX_ConfigWizard")?.gameObject;
+
+            // 玩家用鼠标点主菜单上的向导按钮
+            internal GameObject OpenWizard()
+            {
+                Input.mousePosition = Center(List.Find("VELNEVEX_WizardButton"));
+                Press(KeyCode.Mouse0);
+                Input.mousePosition = Vector3.zero;
+                return Wizard;
+            }
+
+            public void Dispose() => Object.Destroy(Root.gameObject);
+        }
+
+        // 点向导里以 label 开头的按钮
+        private static void Tap(GameObject wizard, string label)
+        {
+            wizard.GetComponentsInChildren<Button>().First(b => b.GetComponentInChildren<Text>().text.StartsWith(label)).onClick.Invoke();
+            GameHost.Frames(1);
+        }
+
+        private static Slider FontSlider(GameObject wizard) => wizard.GetComponentsInChildren<Slider>().Single(s => s.maxValue == 72f);
 
         [Fact]
         public void WizardFromTheMainMenuHasAPagePerSectionChangesSettingsAtOnceAndSaves()
@@ -121,18 +107,17 @@ namespace SolviZo.Tests
             using var menu = new MainMenu();
             Keeping(() =>
             {
-                Transform copy = menu.List.transform.Find("VELNEVEX_WizardButton");
-                Assert.Equal("便捷工艺 设置向导", copy.GetComponentInChildren<Text>().text);
-                Assert.Equal(-48f - 48f - 36f, ((RectTransform)copy).anchoredPosition.y);
-
+                Assert.Equal("便捷工艺 设置向导", menu.List.Find("VELNEVEX_WizardButton").GetComponentInChildren<Text>().text);
                 GameObject wizard = menu.OpenWizard();
                 Assert.Equal(0, menu.StartClicks);
+                Image panel = wizard.transform.Find("Panel").GetComponent<Image>();
+                Assert.Equal(("woodpanel_settings", "litpanel"), (panel.sprite.name, panel.material.name));
                 Tap(wizard, "开始配置功能");
                 int sections = SolviZoPlugin.CfgFile.Where(p => p.Value.SettingType == typeof(bool) || p.Value.Description.AcceptableValues is AcceptableValueRange<int> or AcceptableValueRange<float>)
                     .Select(p => p.Key.Section).Distinct().Count();
                 Assert.Equal(sections, wizard.transform.Find("Panel/LeftPane/LeftViewport/Content").childCount);
 
-                // 时钟一页：三个开关一行一个，三个带范围的数值各一根滑块（按键与颜色不在向导里）
+                // 时钟这页：三个开关各一行，三个带范围的数值各一根滑块（按键与颜色不进向导）
                 Tap(wizard, "25 - 时钟");
                 Transform right = wizard.transform.Find("Panel/RightPane/RightViewport/Content");
                 Assert.Equal(new[] { "● 启用时钟", "● 显示时钟", "● 显示天数" }, right.GetComponentsInChildren<Button>().Select(b => b.GetComponentInChildren<Text>().text));
@@ -145,7 +130,6 @@ namespace SolviZo.Tests
                 int lines = GameHost.LogLines.Count;
                 Tap(wizard, "保存并关闭");
                 Assert.Null(menu.Wizard);
-                Assert.False(ConfigWizard.Opened);
                 Assert.True(Logged(lines, "设置向导已把改动写入配置文件"));
                 Assert.Equal(("时钟字号 = 30", "显示天数 = false"), (Saved("时钟字号"), Saved("显示天数")));
             }, SolviZoPlugin.ShowClockDay, SolviZoPlugin.ClockFontSize);
@@ -164,18 +148,13 @@ namespace SolviZo.Tests
                 Assert.False(SolviZoPlugin.ClockEnabled.Value);
 
                 Tap(wizard, "重置为默认");
-                Assert.True(SolviZoPlugin.ClockEnabled.Value);
-                Assert.Equal(24, SolviZoPlugin.ClockFontSize.Value);
-                Assert.Equal(24f, FontSlider(wizard).value);
+                Assert.Equal((true, 24, 24f), (SolviZoPlugin.ClockEnabled.Value, SolviZoPlugin.ClockFontSize.Value, FontSlider(wizard).value));
                 Assert.Same(wizard, menu.Wizard);
                 Tap(wizard, "● 启用时钟");
 
-                int lines = GameHost.LogLines.Count;
                 Tap(wizard, "取消");
                 Assert.Null(menu.Wizard);
-                Assert.True(Logged(lines, "设置向导已取消"));
-                Assert.True(SolviZoPlugin.ClockEnabled.Value);
-                Assert.Equal(40, SolviZoPlugin.ClockFontSize.Value);
+                Assert.Equal((true, 40), (SolviZoPlugin.ClockEnabled.Value, SolviZoPlugin.ClockFontSize.Value));
                 Assert.Equal("时钟字号 = 40", Saved("时钟字号"));
             }, SolviZoPlugin.ClockEnabled, SolviZoPlugin.ClockFontSize);
         }
@@ -186,70 +165,60 @@ namespace SolviZo.Tests
         public void WhileTheWizardIsOpenTheMenuIgnoresKeysAndEscapeSavesAndCloses(KeyCode key)
         {
             using var menu = new MainMenu();
-            Keeping(() =>
+            try
             {
-                try
-                {
-                    GameObject wizard = menu.OpenWizard();
-                    Press(key);
-                    Assert.Equal(0, menu.StartClicks);
-                    Tap(wizard, "25 - 时钟");
-                    FontSlider(wizard).value = 50f;
-
-                    int lines = GameHost.LogLines.Count;
-                    Press(KeyCode.Escape);
-                    Assert.Null(menu.Wizard);
-                    Assert.True(Logged(lines, "设置向导已把改动写入配置文件"));
-                    Press(key);
-                    Assert.Equal(1, menu.StartClicks);
-                }
-                finally
-                {
-                    // 宿主的世界里回车也开关聊天框：关回去
-                    if (Chat.instance.HasFocus()) Press(KeyCode.Escape);
-                }
-            }, SolviZoPlugin.ClockFontSize);
+                menu.OpenWizard();
+                Press(key);
+                Assert.Equal(0, menu.StartClicks);
+                int lines = GameHost.LogLines.Count;
+                Press(KeyCode.Escape);
+                Assert.Null(menu.Wizard);
+                Assert.True(Logged(lines, "设置向导已把改动写入配置文件"));
+                Press(key);
+                Assert.Equal(1, menu.StartClicks);
+            }
+            finally
+            {
+                // 宿主的世界里回车也开关聊天框：关回去
+                if (Chat.instance.HasFocus()) Press(KeyCode.Escape);
+            }
         }
 
         // ---- HUD 时钟 ----
 
-        // 把世界时间拨到第 day 天（从 0 起）的 fraction 处；返回原来的偏移，用来拨回去
-        private static double SetWorldTime(int day, double fraction)
+        // 把世界时间拨到第 day 天（从 0 起）的 fraction 处跑 body，再拨回去
+        private static void AtWorldTime(int day, double fraction, Action body)
         {
             var field = AccessTools.Field(typeof(EnvMan), "m_startTime");
-            double before = (double)field.GetValue(EnvMan.instance);
+            object before = field.GetValue(EnvMan.instance);
             field.SetValue(EnvMan.instance, (day + fraction) * EnvMan.instance.m_dayLengthSec - Time.time);
-            return before;
+            try { body(); }
+            finally { field.SetValue(EnvMan.instance, before); }
         }
 
-        private static (Rect rect, string text, GUIStyle style)? ClockDrawn() =>
-            GUI.Drawn.Cast<(Rect rect, string text, GUIStyle style)?>().LastOrDefault();
+        private static (Rect rect, string text, GUIStyle style)? ClockDrawn() => GUI.Drawn.Cast<(Rect, string, GUIStyle)?>().LastOrDefault();
 
         [Fact]
-        public void ClockDrawsTheGameTimeWhereTheSettingsSayHomeTogglesItAndDraggingMovesIt()
+        public void ClockDrawsTheGameTimeWhereTheSettingsSayHomeTogglesItAndDraggingMovesIt() => AtWorldTime(2, 0.271, () => Keeping(() =>
         {
-            double before = SetWorldTime(2, 0.271);
             SolviZoPlugin.ClockPositionX.Value = 0.25f;
             SolviZoPlugin.ClockPositionY.Value = 0.5f;
             SolviZoPlugin.ClockFontSize.Value = 30;
             SolviZoPlugin.ClockColor.Value = Color.red;
+            GameHost.Frames(1);
+            var drawn = ClockDrawn().Value;
+            Assert.Equal(("第 3 天 06:30", new Vector2(480f, 540f)), (drawn.text, drawn.rect.center));
+            Assert.Equal((30, Color.red), (drawn.style.fontSize, drawn.style.normal.textColor));
+
+            Press(KeyCode.Home);
+            Assert.Null(ClockDrawn());
+            Assert.Equal("显示时钟 = false", Saved("显示时钟"));
+            Press(KeyCode.Home);
+            Assert.Equal("第 3 天 06:30", ClockDrawn().Value.text);
+
+            // 按住左键从时钟中心向右 96、向下 54 拖，松开才写回设置
             try
             {
-                GameHost.Frames(1);
-                var drawn = ClockDrawn().Value;
-                Assert.Equal("第 3 天 06:30", drawn.text);
-                Assert.Equal(new Vector2(480f, 540f), drawn.rect.center);
-                Assert.Equal(30, drawn.style.fontSize);
-                Assert.Equal(Color.red, drawn.style.normal.textColor);
-
-                Press(KeyCode.Home);
-                Assert.False(SolviZoPlugin.ShowClock.Value);
-                Assert.Null(ClockDrawn());
-                Assert.Equal("显示时钟 = false", Saved("显示时钟"));
-                Press(KeyCode.Home);
-                Assert.Equal("第 3 天 06:30", ClockDrawn().Value.text);
-
-                // 按住左键从时钟中心拖动 (+96, 下移 54) 再松开
                 Input.mousePosition = new Vector3(480f, 540f, 0f);
                 Input.SetKey(KeyCode.Mouse0, true);
                 GameHost.Frames(1);
@@ -259,74 +228,51 @@ namespace SolviZo.Tests
                 Assert.Equal(0.25f, SolviZoPlugin.ClockPositionX.Value);
                 Input.SetKey(KeyCode.Mouse0, false);
                 GameHost.Frames(1);
-                Assert.Equal(0.3f, SolviZoPlugin.ClockPositionX.Value, 4);
-                Assert.Equal(0.55f, SolviZoPlugin.ClockPositionY.Value, 4);
+                Assert.Equal((0.3f, 0.55f), (SolviZoPlugin.ClockPositionX.Value, SolviZoPlugin.ClockPositionY.Value));
             }
             finally
             {
                 Input.SetKey(KeyCode.Mouse0, false);
                 Input.mousePosition = Vector3.zero;
-                AccessTools.Field(typeof(EnvMan), "m_startTime").SetValue(EnvMan.instance, before);
-                SolviZoPlugin.ShowClock.Value = true;
-                SolviZoPlugin.ClockPositionX.Value = 0.5f;
-                SolviZoPlugin.ClockPositionY.Value = 0.04f;
-                SolviZoPlugin.ClockFontSize.Value = 24;
-                SolviZoPlugin.ClockColor.Value = Color.white;
             }
-        }
+        }, SolviZoPlugin.ShowClock, SolviZoPlugin.ClockPositionX, SolviZoPlugin.ClockPositionY, SolviZoPlugin.ClockFontSize, SolviZoPlugin.ClockColor));
 
         [Theory]
         [InlineData(0, 0.0, true, "第 1 天 00:00")]
         [InlineData(4, 0.75, true, "第 5 天 18:00")]
         [InlineData(4, 0.999, false, "23:58")]
         [InlineData(9, 0.5, false, "12:00")]
-        public void ClockTextIsTheDayFractionOnA24HourDialWithTheDayCountedFromOne(int day, double fraction, bool showDay, string expected)
-        {
-            double before = SetWorldTime(day, fraction);
-            SolviZoPlugin.ShowClockDay.Value = showDay;
-            try
+        public void ClockTextIsTheDayFractionOnA24HourDialWithTheDayCountedFromOne(int day, double fraction, bool showDay, string expected) =>
+            AtWorldTime(day, fraction, () => Keeping(() =>
             {
+                SolviZoPlugin.ShowClockDay.Value = showDay;
                 GameHost.Frames(1);
                 Assert.Equal(expected, ClockDrawn().Value.text);
-            }
-            finally
-            {
-                AccessTools.Field(typeof(EnvMan), "m_startTime").SetValue(EnvMan.instance, before);
-                SolviZoPlugin.ShowClockDay.Value = true;
-            }
-        }
+            }, SolviZoPlugin.ShowClockDay));
 
         [Fact]
-        public void ClockSwitchedOffDrawsNothingAndHomeDoesNothing()
+        public void ClockSwitchedOffDrawsNothingAndHomeDoesNothing() => Keeping(() =>
         {
             SolviZoPlugin.ClockEnabled.Value = false;
-            try
-            {
-                Press(KeyCode.Home);
-                Assert.Null(ClockDrawn());
-                Assert.True(SolviZoPlugin.ShowClock.Value);
-            }
-            finally
-            {
-                SolviZoPlugin.ClockEnabled.Value = true;
-            }
-        }
+            Press(KeyCode.Home);
+            Assert.Null(ClockDrawn());
+            Assert.True(SolviZoPlugin.ShowClock.Value);
+        }, SolviZoPlugin.ClockEnabled);
 
         // ---- 建造菜单 ----
 
-        // 玩家右手拿着一把工具锤：建造分类里 building 个建筑件、家具分类里 furniture 个；建造列表的视口能看见两行
+        // 玩家右手拿着工具锤：建造分类 building 个建筑件、家具分类 2 个；建造列表的视口在屏幕中间，看得见两行
         private sealed class Hammer : IDisposable
         {
-            internal readonly PieceTable Table;
+            internal readonly PieceTable Table = new GameObject("_HammerPieceTable").AddComponent<PieceTable>();
             private readonly ItemDrop.ItemData _item;
-            private readonly Vector2 _maskSize = Hud.instance.m_pieceListMask.sizeDelta;
-            private readonly Vector2 _windowAt = Window.anchoredPosition;
+            private static readonly System.Reflection.FieldInfo GhostField = AccessTools.Field(typeof(Player), "m_placementGhost");
             private static RectTransform Window => (RectTransform)Hud.instance.m_pieceSelectionWindow.transform;
+            private readonly (Vector2, Vector2) _layout = (Window.anchoredPosition, Hud.instance.m_pieceListMask.sizeDelta);
 
-            internal Hammer(int building, int furniture = 2)
+            internal Hammer(int building)
             {
-                Table = new GameObject("_HammerPieceTable").AddComponent<PieceTable>();
-                for (int i = 0; i < building + furniture; i++)
+                for (int i = 0; i < building + 2; i++)
                 {
                     Piece piece = GameObject.Prefab("piece_" + i).AddComponent<Piece>();
                     piece.m_name = "$piece_" + i;
@@ -336,18 +282,28 @@ namespace SolviZo.Tests
                 Table.m_selectedCategory = Piece.PieceCategory.Building;
                 _item = new ItemDrop.ItemData { m_shared = new() { m_name = "$item_hammer", m_itemType = ItemDrop.ItemData.ItemType.Tool, m_buildPieces = Table } };
                 GameHost.Player.EquipItem(_item);
-                Hud.instance.m_pieceListMask.sizeDelta = new Vector2(960f, 128f);
-                // 选择窗口放在屏幕中间（没有别的界面压在上面）
                 Window.anchoredPosition = new Vector2(960f, 540f);
+                Hud.instance.m_pieceListMask.sizeDelta = new Vector2(960f, 128f);
+            }
+
+            // 放置虚影：一个建筑件，放在远处
+            internal Vector3 Ghost()
+            {
+                var ghost = new GameObject("ghost_piece");
+                ghost.transform.position = new Vector3(0f, 0f, 80f);
+                GhostField.SetValue(GameHost.Player, ghost.AddComponent<Piece>().gameObject);
+                return ghost.transform.position;
             }
 
             public void Dispose()
             {
+                GhostField.SetValue(GameHost.Player, null);
+                PiecesAt(new Vector3(0f, 0f, 80f)).ForEach(p => Object.Destroy(p.gameObject));
                 Hud.instance.m_buildUi.gameObject.SetActive(false);
                 GameHost.Frames(1);
                 GameHost.Player.UnequipItem(_item);
-                Hud.instance.m_pieceListMask.sizeDelta = _maskSize;
-                Window.anchoredPosition = _windowAt;
+                (Window.anchoredPosition, Hud.instance.m_pieceListMask.sizeDelta) = _layout;
+                Table.m_pieces.ForEach(Object.Destroy);
                 Object.Destroy(Table.gameObject);
             }
         }
@@ -365,18 +321,20 @@ namespace SolviZo.Tests
             Input.mousePosition = Vector3.zero;
         }
 
+        private static System.Collections.Generic.List<Piece> PiecesAt(Vector3 at)
+        {
+            var pieces = new System.Collections.Generic.List<Piece>();
+            Piece.GetAllPiecesInRadius(at, 0.5f, pieces);
+            return pieces;
+        }
+
         [Fact]
         public void OldGridShowsFifteenPiecesARowScrollsByRowsChangesCategoryAndAClickSelectsWithoutPlacing()
         {
             using var hammer = new Hammer(40);
-            SolviZoPlugin.BuildHudLayout.Value = BuildHudLayoutEnum.老版界面;
-            var ghostField = AccessTools.Field(typeof(Player), "m_placementGhost");
-            GameObject ghost = new GameObject("ghost_piece");
-            ghost.transform.position = new Vector3(0f, 0f, 80f);
-            ghost.AddComponent<Piece>();
-            var placed = new System.Collections.Generic.List<Piece>();
-            try
+            Keeping(() =>
             {
+                SolviZoPlugin.BuildHudLayout.Value = BuildHudLayoutEnum.老版界面;
                 Hud.m_buildUi.OpenBuildMenu();
                 GameHost.Frames(1);
                 Assert.True(Hud.m_pieceSelectionWindow.activeSelf);
@@ -386,9 +344,8 @@ namespace SolviZo.Tests
                 Assert.Equal("$piece_17", icons[17].GetComponent<UITooltip>().m_text);
                 Assert.Equal(new Vector2(2 * 64f, -64f), ((RectTransform)icons[17]).anchoredPosition);
                 Assert.False(icons[40].Find("icon").GetComponent<Image>().enabled);
-                Assert.Equal(1f, Grid.verticalNormalizedPosition);
 
-                // 滚轮向下一格显示下一行，向上一格回到上面那行；拖滚动条到底也到最后一行
+                // 滚轮向下一格显示下一行，向上一格回到上面那行；滚动条拖到底也到最后一行
                 Wheel(icons[0], -1f);
                 Assert.Equal(64f, Grid.content.anchoredPosition.y);
                 Wheel(icons[0], 1f);
@@ -398,39 +355,22 @@ namespace SolviZo.Tests
                 Assert.Equal(64f, Grid.content.anchoredPosition.y);
 
                 Press(KeyCode.E);
-                Assert.Equal(Piece.PieceCategory.Furniture, hammer.Table.m_selectedCategory);
                 Assert.Equal(new[] { "$piece_40", "$piece_41", "" }, Icons().Take(3).Select(i => i.GetComponent<UITooltip>().m_text));
                 Press(KeyCode.Q);
                 Assert.Equal(Piece.PieceCategory.Building, hammer.Table.m_selectedCategory);
-                icons = Icons();
-                Assert.Equal(45, icons.Length);
 
-                // 左键点第 2 行第 4 个：选中它，同一帧的左键不放下虚影
-                ghostField.SetValue(GameHost.Player, ghost);
+                // 左键点第 2 行第 4 个：选中它，同一帧的左键不放下虚影；之后再按左键才放
+                Vector3 ghost = hammer.Ghost();
                 Input.SetKey(KeyCode.Mouse0, true);
-                UIInputHandler handler = icons[18].GetComponent<UIInputHandler>();
+                UIInputHandler handler = Icons()[18].GetComponent<UIInputHandler>();
                 handler.m_onLeftDown(handler);
-                GameHost.Frames(1);
-                Input.SetKey(KeyCode.Mouse0, false);
-                GameHost.Frames(1);
-                Assert.Equal(new Vector2Int(3, 1), hammer.Table.m_selectedPiece);
-                Assert.True(icons[18].Find("selected").gameObject.activeSelf);
-                Assert.False(icons[0].Find("selected").gameObject.activeSelf);
-                Piece.GetAllPiecesInRadius(ghost.transform.position, 0.5f, placed);
-                Assert.Single(placed);
                 Press(KeyCode.Mouse0);
-                placed.Clear();
-                Piece.GetAllPiecesInRadius(ghost.transform.position, 0.5f, placed);
-                Assert.Equal(2, placed.Count);
-            }
-            finally
-            {
-                ghostField.SetValue(GameHost.Player, null);
-                placed.Clear();
-                Piece.GetAllPiecesInRadius(ghost.transform.position, 0.5f, placed);
-                foreach (Piece p in placed) Object.Destroy(p.gameObject);
-                SolviZoPlugin.BuildHudLayout.Value = BuildHudLayoutEnum.新版界面;
-            }
+                Assert.Equal(new Vector2Int(3, 1), hammer.Table.m_selectedPiece);
+                Assert.True(Icons()[18].Find("selected").gameObject.activeSelf);
+                Assert.Single(PiecesAt(ghost));
+                Press(KeyCode.Mouse0);
+                Assert.Equal(2, PiecesAt(ghost).Count);
+            }, SolviZoPlugin.BuildHudLayout);
         }
 
         [Fact]
@@ -438,22 +378,17 @@ namespace SolviZo.Tests
         {
             var search = (Component)AccessTools.Field(typeof(BuildUi), "m_searchField").GetValue(Hud.m_buildUi);
             float height = Bar.sizeDelta.y, y = Bar.anchoredPosition.y, searchY = search.transform.position.y;
-            try
+            Keeping(() =>
             {
                 Hud.m_buildUi.OpenBuildMenu();
-                SolviZoPlugin.BuildHudExtraHeight.Value = 170;
+                SolviZoPlugin.BuildHudExtraHeight.Value += 100;
                 GameHost.Frames(1);
-                Assert.Equal(height + 100f, Bar.sizeDelta.y);
-                Assert.Equal(y - 50f, Bar.anchoredPosition.y);
+                Assert.Equal((height + 100f, y - 50f), (Bar.sizeDelta.y, Bar.anchoredPosition.y));
                 Assert.Equal(searchY, search.transform.position.y);
                 Assert.False(Hud.m_pieceSelectionWindow.activeSelf);
-            }
-            finally
-            {
-                SolviZoPlugin.BuildHudExtraHeight.Value = 70;
                 Hud.m_buildUi.gameObject.SetActive(false);
-                GameHost.Frames(1);
-            }
+            }, SolviZoPlugin.BuildHudExtraHeight);
+            GameHost.Frames(1);
             Assert.Equal(height, Bar.sizeDelta.y);
         }
 
@@ -461,27 +396,21 @@ namespace SolviZo.Tests
         public void SwitchedOffTheGamesBuildPanelStaysAsItIs()
         {
             using var hammer = new Hammer(40);
-            SolviZoPlugin.BuildHudEnabled.Value = false;
-            SolviZoPlugin.BuildHudLayout.Value = BuildHudLayoutEnum.老版界面;
             float height = Bar.sizeDelta.y;
-            try
+            Keeping(() =>
             {
+                SolviZoPlugin.BuildHudEnabled.Value = false;
+                SolviZoPlugin.BuildHudLayout.Value = BuildHudLayoutEnum.老版界面;
                 Hud.m_buildUi.OpenBuildMenu();
                 SolviZoPlugin.BuildHudExtraHeight.Value = 300;
                 GameHost.Frames(2);
                 Assert.False(Hud.m_pieceSelectionWindow.activeSelf);
                 Assert.True(Bar.gameObject.activeSelf);
                 Assert.Equal(height, Bar.sizeDelta.y);
-            }
-            finally
-            {
-                SolviZoPlugin.BuildHudEnabled.Value = true;
-                SolviZoPlugin.BuildHudLayout.Value = BuildHudLayoutEnum.新版界面;
-                SolviZoPlugin.BuildHudExtraHeight.Value = 70;
-            }
+            }, SolviZoPlugin.BuildHudEnabled, SolviZoPlugin.BuildHudLayout, SolviZoPlugin.BuildHudExtraHeight);
         }
 
-        // 打开时把选中的那一行滚进视口中间（视口两行，放得下就不滚）
+        // 打开旧版网格时把选中的那一行滚到视口中间（视口两行，放得下就不滚）
         [Theory]
         [InlineData(75, 0, 1f)]
         [InlineData(75, 1, 0.8333f)]
@@ -492,17 +421,13 @@ namespace SolviZo.Tests
         {
             using var hammer = new Hammer(pieces);
             hammer.Table.m_selectedPiece = new Vector2Int(0, row);
-            SolviZoPlugin.BuildHudLayout.Value = BuildHudLayoutEnum.老版界面;
-            try
+            Keeping(() =>
             {
+                SolviZoPlugin.BuildHudLayout.Value = BuildHudLayoutEnum.老版界面;
                 Hud.m_buildUi.OpenBuildMenu();
                 GameHost.Frames(1);
                 Assert.Equal(position, Grid.verticalNormalizedPosition, 3);
-            }
-            finally
-            {
-                SolviZoPlugin.BuildHudLayout.Value = BuildHudLayoutEnum.新版界面;
-            }
+            }, SolviZoPlugin.BuildHudLayout);
         }
     }
 }

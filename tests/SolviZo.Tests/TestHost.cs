@@ -14,13 +14,14 @@ namespace SolviZo.Tests
         internal static string ConfigPath;
         internal static int LoadErrors;
 
-        // 像示例那样启动：配置目录、小世界、按 BepInEx 的方式加载插件、跑几帧
+        // 像示例那样启动：配置目录、按 BepInEx 的方式加载插件、进入小世界、跑几帧
         internal static void Ensure()
         {
             if (ConfigPath != null) return;
             ConfigPath = GameHost.DefaultConfigPath();
             GameHost.Boot(ConfigPath);
             GameHost.LoadPlugin();
+            GameHost.StartWorld();
             GameHost.Frames(2);
             LoadErrors = GameHost.LogLines.Count(l => l.StartsWith("[Error"));
         }
