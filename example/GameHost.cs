@@ -51,20 +51,11 @@ namespace SolviZo.Example
                 Item("CookedMeat", "$item_boar_meat_cooked", ItemDrop.ItemData.ItemType.Consumable, 20, 1f),
                 Item("Club", "$item_club", ItemDrop.ItemData.ItemType.OneHandedWeapon, 1, 2f),
             });
-            var club = ScriptableObject.CreateInstance<Recipe>();
-            club.name = "Recipe_Club";
-            club.m_item = objectDB.m_items.Last().GetComponent<ItemDrop>();
-            club.m_resources = new[] { new Piece.Requirement { m_resItem = objectDB.m_items[0].GetComponent<ItemDrop>(), m_amount = 5 } };
-            objectDB.m_recipes.Add(club);
+            objectDB.m_recipes.Add(Recipe(objectDB.m_items.Last(), 1, objectDB.m_items[0], 5));
             // 木箭：一份配方 8 木头出 20 支
             GameObject arrow = Item("ArrowWood", "$item_arrow_wood", ItemDrop.ItemData.ItemType.Ammo, 100, 0.1f);
             objectDB.m_items.Add(arrow);
-            var arrows = ScriptableObject.CreateInstance<Recipe>();
-            arrows.name = "Recipe_ArrowWood";
-            arrows.m_item = arrow.GetComponent<ItemDrop>();
-            arrows.m_amount = 20;
-            arrows.m_resources = new[] { new Piece.Requirement { m_resItem = objectDB.m_items[0].GetComponent<ItemDrop>(), m_amount = 8 } };
-            objectDB.m_recipes.Add(arrows);
+            objectDB.m_recipes.Add(Recipe(arrow, 20, objectDB.m_items[0], 8));
             // 鱼（本身也是物品，带鱼饵设置）、鱼饵、鱼肉，以及把一条鱼加工成鱼肉的配方
             GameObject bait = Item("FishingBait", "$item_fishingbait", ItemDrop.ItemData.ItemType.Material, 100, 0.1f);
             GameObject fish = Item("Fish1", "$animal_fish1", ItemDrop.ItemData.ItemType.Fish, 1, 2f);
@@ -73,12 +64,8 @@ namespace SolviZo.Example
             fishPart.m_baits.Add(new Fish.BaitSetting { m_bait = bait.GetComponent<ItemDrop>() });
             GameObject fishRaw = Item("FishRaw", "$item_fish_raw", ItemDrop.ItemData.ItemType.Material, 20, 0.5f);
             objectDB.m_items.AddRange(new[] { bait, fish, fishRaw });
-            var fillet = ScriptableObject.CreateInstance<Recipe>();
-            fillet.name = "Recipe_FishRaw";
-            fillet.m_item = fishRaw.GetComponent<ItemDrop>();
-            fillet.m_amount = 2;
+            Recipe fillet = Recipe(fishRaw, 2, fish, 1);
             fillet.m_requireOnlyOneIngredient = true;
-            fillet.m_resources = new[] { new Piece.Requirement { m_resItem = fish.GetComponent<ItemDrop>(), m_amount = 1 } };
             objectDB.m_recipes.Add(fillet);
             // 出行用的：矿石不能传送；符文与罗盘的克隆源、材料与祭品，燃核，冥火之光（装备时放出去雾光球）和它的配方
             objectDB.m_items.Find(i => i.name == "CopperOre").GetComponent<ItemDrop>().m_itemData.m_shared.m_teleportable = false;
@@ -101,11 +88,7 @@ namespace SolviZo.Example
                 Item("Ruby", "$item_ruby", ItemDrop.ItemData.ItemType.Material, 20, 0.1f),
                 Item("SurtlingCore", "$item_surtlingcore", ItemDrop.ItemData.ItemType.Material, 20, 1f),
             });
-            var demisterRecipe = ScriptableObject.CreateInstance<Recipe>();
-            demisterRecipe.name = "Recipe_Demister";
-            demisterRecipe.m_item = demister.GetComponent<ItemDrop>();
-            demisterRecipe.m_resources = new[] { new Piece.Requirement { m_resItem = wisp.GetComponent<ItemDrop>(), m_amount = 20 } };
-            objectDB.m_recipes.Add(demisterRecipe);
+            objectDB.m_recipes.Add(Recipe(demister, 1, wisp, 20));
             db.SetActive(true);
             var sceneObject = new GameObject("_ZNetScene");
             sceneObject.SetActive(false);
@@ -154,6 +137,17 @@ namespace SolviZo.Example
             drop.m_itemData.m_shared = new ItemDrop.ItemData.SharedData { m_name = name, m_itemType = type, m_maxStackSize = stack, m_weight = weight };
             drop.m_itemData.m_dropPrefab = go;
             return go;
+        }
+
+        // 配方：用 amount 个材料做出 count 个物品
+        private static Recipe Recipe(GameObject item, int count, GameObject material, int amount)
+        {
+            var recipe = ScriptableObject.CreateInstance<Recipe>();
+            recipe.name = "Recipe_" + item.name;
+            recipe.m_item = item.GetComponent<ItemDrop>();
+            recipe.m_amount = count;
+            recipe.m_resources = new[] { new Piece.Requirement { m_resItem = material.GetComponent<ItemDrop>(), m_amount = amount } };
+            return recipe;
         }
 
         // BepInEx 的部分：找标了 [BepInPlugin] 的类，挂到一个 GameObject 上（随即执行 Awake）

@@ -39,10 +39,7 @@ namespace SolviZo.Tests
         private static void Press(params KeyCode[] keys)
         {
             GameHost.Frames(1); // 先看向目标，再按键
-            foreach (KeyCode key in keys) Input.SetKey(key, true);
-            GameHost.Frames(1);
-            foreach (KeyCode key in keys) Input.SetKey(key, false);
-            GameHost.Frames(1);
+            TestHost.Press(keys);
         }
 
         // 箱子拾取的总闸（范围收到 10 米）；关上时也关掉世界开关

@@ -7,6 +7,7 @@ using SolviZo.Example;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static SolviZo.Tests.TestHost;
 
 namespace SolviZo.Tests
 {
@@ -83,14 +84,6 @@ namespace SolviZo.Tests
                 Bag.GetAllItems().Clear();
                 GameHost.Frames(1);
             }
-        }
-
-        private static void Press(params KeyCode[] keys)
-        {
-            foreach (KeyCode key in keys) Input.SetKey(key, true);
-            GameHost.Frames(1);
-            foreach (KeyCode key in keys) Input.SetKey(key, false);
-            GameHost.Frames(1);
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using SolviZo.Example;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+using static SolviZo.Tests.TestHost;
 
 namespace SolviZo.Tests
 {
@@ -52,14 +53,6 @@ namespace SolviZo.Tests
         private static int Queue(Smelter s) => (int)Access.SmelterGetQueueSize.Invoke(s, null);
         private static int FreeSlot(CookingStation c) => (int)Access.CookingStationGetFreeSlot.Invoke(c, null);
         private static void UpdateCooking(CookingStation c) => AccessTools.Method(typeof(CookingStation), "UpdateCooking").Invoke(c, null);
-
-        private static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            GameHost.Frames(1);
-            Input.SetKey(key, false);
-            GameHost.Frames(1);
-        }
 
         // 本地玩家建的箱子（ZDO 记着建造者），在玩家右手边 right 米；跑过一帧才算在附近
         private Container Chest(float right, params (string item, int amount)[] items)

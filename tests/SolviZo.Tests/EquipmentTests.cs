@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Type = ItemDrop.ItemData.ItemType;
+using static SolviZo.Tests.TestHost;
 
 namespace SolviZo.Tests
 {
@@ -81,14 +82,6 @@ namespace SolviZo.Tests
         {
             UIInputHandler handler = Elements().First(e => e.Position.x == x && e.Position.y == y).GetComponent<UIInputHandler>();
             handler.m_onLeftDown(handler);
-        }
-
-        private static void Press(params KeyCode[] keys)
-        {
-            foreach (KeyCode k in keys) Input.SetKey(k, true);
-            GameHost.Frames(1);
-            foreach (KeyCode k in keys) Input.SetKey(k, false);
-            GameHost.Frames(1);
         }
 
         [Fact]

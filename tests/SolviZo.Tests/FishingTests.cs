@@ -6,6 +6,7 @@ using SolviZo.Example;
 using TMPro;
 using UnityEngine;
 using Xunit;
+using static SolviZo.Tests.TestHost;
 
 namespace SolviZo.Tests
 {
@@ -99,14 +100,6 @@ namespace SolviZo.Tests
             handler.m_onLeftDown(handler);
             foreach (KeyCode key in keys) Input.SetKey(key, false);
             return handler;
-        }
-
-        private static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            GameHost.Frames(1);
-            Input.SetKey(key, false);
-            GameHost.Frames(1);
         }
 
         private static void Unfocus()

@@ -5,6 +5,7 @@ using SolviZo.Example;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static SolviZo.Tests.TestHost;
 
 namespace SolviZo.Tests
 {
@@ -79,14 +80,6 @@ namespace SolviZo.Tests
         }
 
         private static Container Of(Inventory chest) => Container.FindObjectsOfType<Container>().Single(c => c.GetInventory() == chest);
-
-        private static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            GameHost.Frames(1);
-            Input.SetKey(key, false);
-            GameHost.Frames(1);
-        }
 
         private static int Count(Inventory inventory, string prefab) => inventory.CountItems(Item(prefab, 1).m_shared.m_name);
         private static string[] Names(Inventory inventory) => inventory.GetAllItems().OrderBy(i => i.m_gridPos.y).ThenBy(i => i.m_gridPos.x).Select(i => i.m_shared.m_name + " " + i.m_stack).ToArray();

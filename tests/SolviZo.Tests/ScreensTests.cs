@@ -8,6 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
+using static SolviZo.Tests.TestHost;
 
 namespace SolviZo.Tests
 {
@@ -17,14 +18,6 @@ namespace SolviZo.Tests
 
         private static string CfgPath => Path.Combine(TestHost.ConfigPath, "lanbefen_BianJieGongYi.cfg");
         private static Hud Hud => Hud.instance;
-
-        private static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            GameHost.Frames(1);
-            Input.SetKey(key, false);
-            GameHost.Frames(1);
-        }
 
         private static Vector3 Center(Transform t)
         {

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using SolviZo.Example;
+using UnityEngine;
 using Xunit;
 
 // 插件每个进程只加载一次，测试共用这一个宿主，依次运行
@@ -24,6 +25,15 @@ namespace SolviZo.Tests
             GameHost.StartWorld();
             GameHost.Frames(2);
             LoadErrors = GameHost.LogLines.Count(l => l.StartsWith("[Error"));
+        }
+
+        // 按下这些键一帧，再松开一帧
+        internal static void Press(params KeyCode[] keys)
+        {
+            foreach (KeyCode key in keys) Input.SetKey(key, true);
+            GameHost.Frames(1);
+            foreach (KeyCode key in keys) Input.SetKey(key, false);
+            GameHost.Frames(1);
         }
 
         // 跑帧直到条件成立；poke 每秒做一次（例如重写一次文件），最多 8 秒

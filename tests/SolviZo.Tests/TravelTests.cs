@@ -6,6 +6,7 @@ using HarmonyLib;
 using SolviZo.Example;
 using UnityEngine;
 using Xunit;
+using static SolviZo.Tests.TestHost;
 
 namespace SolviZo.Tests
 {
@@ -68,14 +69,6 @@ namespace SolviZo.Tests
 
         private static void Control(Vector3 move, bool attack = false, bool block = false) =>
             P.SetControls(move, attack, attack, false, false, block, block, false, false, false, false, false);
-
-        private static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            GameHost.Frames(1);
-            Input.SetKey(key, false);
-            GameHost.Frames(1);
-        }
 
         private static void Place(Vector3 pos, float yaw)
         {
