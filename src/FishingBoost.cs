@@ -103,7 +103,7 @@ namespace SolviZo
 
         internal static void RollSize(Fish fish)
         {
-            if (!BigFishEnabled.Value)
+            if (!FishItemRules || !BigFishEnabled.Value)
             {
                 return;
             }
@@ -142,7 +142,7 @@ namespace SolviZo
             // at most one interval.
             _nextSizeSync = Time.time + SizeSyncInterval;
 
-            if (!BigFishEnabled.Value)
+            if (!FishItemRules || !BigFishEnabled.Value)
             {
                 return;
             }
@@ -330,7 +330,7 @@ namespace SolviZo
         // 把尺寸与钓鱼者写进钓上来那条鱼的物品数据
         internal static void MarkCatch(Fish fish, Character owner)
         {
-            if (!Enabled.Value)
+            if (!FishItemRules)
             {
                 return;
             }
@@ -431,7 +431,7 @@ namespace SolviZo
         // 给钓获提示补上星级、尺寸、额外掉落与首次钓获
         internal static void OnCaught(Fish fish, bool firstCatch, ref string msg)
         {
-            if (!NotifyEnabled.Value || string.IsNullOrEmpty(msg))
+            if (!FishItemRules || !NotifyEnabled.Value || string.IsNullOrEmpty(msg))
             {
                 return;
             }

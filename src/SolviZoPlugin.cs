@@ -769,7 +769,7 @@ namespace SolviZo
             QuickSlots.EnsureBar();
 
             /* 持续压制作弊识别 */
-            if (BypassCheatChecks.Value && Game.instance != null)
+            if (ModEnabled.Value && BypassCheatChecks.Value && Game.instance != null)
                 Game.instance.GetPlayerProfile().m_usedCheats = false;
 
             Player player = Player.m_localPlayer;

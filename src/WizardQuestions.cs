@@ -74,7 +74,10 @@ internal static class WizardQuestions {
 
   // 只改内存里的值，写盘由「保存并关闭」负责
   internal static void ResetToDefaults() {
+    bool saveOnConfigSetPrev = SolviZoPlugin.CfgFile.SaveOnConfigSet;
+    SolviZoPlugin.CfgFile.SaveOnConfigSet = false;
     foreach (var entry in Entries()) entry.BoxedValue = entry.DefaultValue;
+    SolviZoPlugin.CfgFile.SaveOnConfigSet = saveOnConfigSetPrev;
   }
 
   private static IEnumerable<ConfigEntryBase> Entries() {

@@ -77,7 +77,7 @@ internal static class ChainMineRock5Patch
 	/// </summary>
 	private static void Prefix(MineRock5 __instance, ZNetView ___m_nview, HitData hit, int hitAreaIndex)
 	{
-		if (!SolviZoPlugin.ChainMineEnabled.Value || !ChainMineUtil.IsPickaxeHit(hit))
+		if (!SolviZoPlugin.ModEnabled.Value || !SolviZoPlugin.ChainMineEnabled.Value || !ChainMineUtil.IsPickaxeHit(hit))
 			return;
 		// 只由拥有者执行连锁
 		if (___m_nview == null || !___m_nview.IsOwner())
@@ -108,7 +108,8 @@ internal static class ChainMineRockPatch
 {
 	private static void Prefix(MineRock __instance, ZNetView ___m_nview, HitData hit, int hitAreaIndex)
 	{
-		if (ChainMineUtil.Chaining || !SolviZoPlugin.ChainMinePlainRock.Value || !ChainMineUtil.IsPickaxeHit(hit))
+		if (ChainMineUtil.Chaining || !SolviZoPlugin.ModEnabled.Value || !SolviZoPlugin.ChainMineEnabled.Value
+		    || !SolviZoPlugin.ChainMinePlainRock.Value || !ChainMineUtil.IsPickaxeHit(hit))
 			return;
 		if (___m_nview == null || !___m_nview.IsOwner())
 			return;

@@ -37,7 +37,7 @@ namespace SolviZo.Patches
         {
             // The hint appears only for items in the local player's inventory and never on
             // crafting or appended tooltips. SkipPatch lets callers suppress it.
-            if (appending || crafting || SkipPatch || !ChatItemLink.Enabled.Value || Player.m_localPlayer == null || Player.m_localPlayer.GetInventory() == null || !Player.m_localPlayer.GetInventory().ContainsItem(item))
+            if (appending || crafting || SkipPatch || !ChatItemLink.HoverReady || Player.m_localPlayer == null || Player.m_localPlayer.GetInventory() == null || !Player.m_localPlayer.GetInventory().ContainsItem(item))
                 return;
             __result += "\n\n<color=#ffffff70>[左Shift + 左Ctrl]</color> 分享到<color=#ffffff70>普通</color>频道\n<color=#ffffff70>[左Shift + 左Alt]</color> 分享到<color=#ffffff70>喊话</color>频道";
         }

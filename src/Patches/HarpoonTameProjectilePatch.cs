@@ -17,7 +17,7 @@ internal static class HarpoonTameProjectilePatch
     private static bool Prefix(IDestructible destr, Character ___m_owner, int ___m_statusEffectHash,
         ref bool __result)
     {
-        if (!SolviZoPlugin.HarpoonTameEnabled.Value) return true;
+        if (!SolviZoPlugin.ModEnabled.Value || !SolviZoPlugin.HarpoonTameEnabled.Value) return true;
         if (___m_owner is not Player || destr is not Character c || !c.IsTamed()) return true;
         if (!HarpoonTame.IsHarpoonEffect(___m_statusEffectHash)) return true;
         __result = true;
@@ -33,7 +33,7 @@ internal static class HarpoonTameNoDamagePatch
 {
     private static void Prefix(Character __instance, HitData hit)
     {
-        if (!SolviZoPlugin.HarpoonTameEnabled.Value) return;
+        if (!SolviZoPlugin.ModEnabled.Value || !SolviZoPlugin.HarpoonTameEnabled.Value) return;
         if (!__instance.IsTamed() || hit.GetAttacker() is not Player) return;
         if (!HarpoonTame.IsHarpoonEffect(hit.m_statusEffectHash)) return;
         // This runs before the original Damage. It clears only the damage values, so the hit's

@@ -113,10 +113,8 @@ namespace SolviZo.Patches
         public static void Consume()
         {
             Player player = Player.m_localPlayer;
-            // Nothing is taken under the no-cost cheat or the NoWorkbench global key, matching
-            // when crafting costs nothing.
-            if (_itemName != null && _amount > 0 && player != null && !player.NoCostCheat()
-                && !ZoneSystem.instance.GetGlobalKey(GlobalKeys.NoWorkbench))
+            // Nothing is taken under the no-cost cheat, when crafting costs nothing.
+            if (_itemName != null && _amount > 0 && player != null && !player.NoCostCheat())
             {
                 int remaining = _amount;
                 foreach (IContainer container in Boxes.GetNearby(player, SolviZoPlugin.PullRange.Value))

@@ -7,5 +7,5 @@ namespace SolviZo.Patches;
 [HarmonyPatch(typeof(CinematicsManager), nameof(CinematicsManager.PlayIntro)), UsedImplicitly]
 internal static class SkipIntroPatch
 {
-	private static bool Prefix() => !SolviZoPlugin.SkipIntroCinematic.Value;
+	private static bool Prefix() => !SolviZoPlugin.ModEnabled.Value || !SolviZoPlugin.SkipIntroCinematic.Value;
 }

@@ -154,9 +154,10 @@ namespace SolviZo.Tests
             Assert.Equal(leftInEach, Count(b.GetInventory(), "Wood"));
         }
 
-        // 只需一种材料的配方：背包里的先用，差额从箱子取
+        // 只需一种材料的配方：背包里的先用，差额从箱子取；建造不需要工作台时也照样扣箱子
         [Theory]
         [InlineData(20, false, true, 13)]
+        [InlineData(20, true, true, 13)]
         [InlineData(6, false, false, 6)]
         public void OneIngredientRecipeTakesTheShortfallFromChests(int inChest, bool noWorkbench, bool crafted, int leftInChest)
         {

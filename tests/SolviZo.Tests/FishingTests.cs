@@ -156,18 +156,26 @@ namespace SolviZo.Tests
             Assert.Equal(size, fish.transform.localScale.x, 4);
         }
 
-        [Fact]
-        public void WithBigFishOffAHookedFishKeepsItsSize()
+        [Theory]
+        [InlineData(true, true, false)]
+        [InlineData(true, false, true)]
+        [InlineData(false, true, true)]
+        public void WithBigFishFishingOrTheModOffAHookedFishKeepsItsSize(bool modEnabled, bool fishing, bool bigFish)
         {
-            Set(FishingBoost.BigFishEnabled, false);
+            Set(SolviZoPlugin.ModEnabled, modEnabled);
+            Set(FishingBoost.Enabled, fishing);
+            Set(FishingBoost.BigFishEnabled, bigFish);
             Fish fish = HookFish();
             Assert.Equal(0f, Zdo(fish).GetFloat(FishingBoost.SizeDataKey, 0f));
             Assert.Equal(1f, fish.transform.localScale.x);
         }
 
-        [Fact]
-        public void AnotherClientsFishIsNotRolledHereButFollowsItsZdo()
+        [Theory]
+        [InlineData(true, 1.7f)]
+        [InlineData(false, 1f)]
+        public void AnotherClientsFishIsNotRolledHereButFollowsItsZdoWhileFishingIsOn(bool fishing, float scale)
         {
+            Set(FishingBoost.Enabled, fishing);
             var (ff, copy) = Spawn();
             Zdo(copy).SetOwner(ZNet.GetUID() + 1);
             copy.OnHooked(ff);
@@ -175,7 +183,7 @@ namespace SolviZo.Tests
 
             Zdo(copy).Set(FishingBoost.SizeDataKey, 1.7f);
             GameHost.Frames(30);
-            Assert.Equal(1.7f, copy.transform.localScale.x, 4);
+            Assert.Equal(scale, copy.transform.localScale.x, 4);
         }
 
         // ---------- 2. 渔获数据 ----------
@@ -337,6 +345,24 @@ namespace SolviZo.Tests
             else Assert.Equal(before, Chat.instance.m_output.text);
         }
 
+        // 钓鱼强化或整个 mod 关闭：与原版一致，不记尺寸与钓鱼者，播报不加料、不进聊天框
+        [Theory]
+        [InlineData(true, false)]
+        [InlineData(false, true)]
+        public void WithFishingOrTheModOffACatchIsNeitherMarkedNorAnnounced(bool modEnabled, bool fishing)
+        {
+            Set(SolviZoPlugin.ModEnabled, modEnabled);
+            Set(FishingBoost.Enabled, fishing);
+            Stats.Remove(FishName);
+            string before = Chat.instance.m_output.text;
+
+            string message = FishingFloat.Catch(HookFish(1.5f, 2), Player);
+
+            Assert.Equal($"$msg_fishing_catched {FishName}", message);
+            Assert.Empty(Player.GetInventory().GetAllItems().Single().m_customData);
+            Assert.Equal(before, Chat.instance.m_output.text);
+        }
+
         [Fact]
         public void AfterLeavingAndJoiningAWorldLinksAndAnnouncementsStillArrive()
         {
@@ -384,6 +410,17 @@ namespace SolviZo.Tests
             if (shout) Assert.StartsWith($"<color=orange>Player</color>: <color=#{ColorUtility.ToHtmlStringRGBA(Color.yellow)}><link=\"VELNEVEX_Item:Wood", LastLine(Chat.instance));
             else Assert.Equal(before, Chat.instance.m_output.text);
             Assert.Equal(shout ? null : wood, Access.InventoryGuiMDragItem.GetValue(InventoryGui.instance));
+        }
+
+        [Theory]
+        [InlineData(true, true)]
+        [InlineData(false, false)]
+        public void TheTooltipOfAnInventoryItemHintsTheShareKeysOnlyWithTheModOn(bool modEnabled, bool hint)
+        {
+            Set(SolviZoPlugin.ModEnabled, modEnabled);
+            Player.GetInventory().AddItem(ObjectDB.instance.GetItemPrefab("Wood"), 5);
+
+            Assert.Equal(hint, Player.GetInventory().GetAllItems().Single().GetTooltip().Contains("分享到"));
         }
 
         // ---------- 7. 链接悬停 ----------

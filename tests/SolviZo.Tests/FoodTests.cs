@@ -268,8 +268,10 @@ namespace SolviZo.Tests
         [InlineData(true, false, true, true, false, false)]  // 别的射弹：原版
         [InlineData(false, true, true, true, true, true)]    // 怪物的鱼叉：原版
         [InlineData(true, true, false, true, true, true)]    // 野生的：原版
-        public void PlayersHarpoonPullsTamedCreaturesWithoutDamage(bool byPlayer, bool harpoon, bool tamed, bool enabled, bool damaged, bool pulled)
+        [InlineData(true, true, true, true, false, false, false)]  // 整个 mod 关闭：原版
+        public void PlayersHarpoonPullsTamedCreaturesWithoutDamage(bool byPlayer, bool harpoon, bool tamed, bool enabled, bool damaged, bool pulled, bool modEnabled = true)
         {
+            SolviZoPlugin.ModEnabled.Value = modEnabled;
             SolviZoPlugin.HarpoonTameEnabled.Value = enabled;
             var pull = ScriptableObject.CreateInstance<SE_Harpooned>();
             pull.name = "SE_Harpooned";
@@ -301,10 +303,12 @@ namespace SolviZo.Tests
         }
 
         [Theory]
-        [InlineData(true, false)]
-        [InlineData(false, true)]
-        public void CheatFlagIsClearedEveryFrameWhileBypassIsOn(bool bypass, bool usedCheats)
+        [InlineData(true, true, false)]
+        [InlineData(false, true, true)]
+        [InlineData(true, false, true)]
+        public void CheatFlagIsClearedEveryFrameWhileBypassAndTheModAreOn(bool bypass, bool modEnabled, bool usedCheats)
         {
+            SolviZoPlugin.ModEnabled.Value = modEnabled;
             SolviZoPlugin.BypassCheatChecks.Value = bypass;
             PlayerProfile profile = Game.instance.GetPlayerProfile();
             try
@@ -320,10 +324,12 @@ namespace SolviZo.Tests
         }
 
         [Theory]
-        [InlineData(true, 0)]
-        [InlineData(false, 1)]
-        public void IntroPlaysAtStartUpAndInANewWorldUnlessSkipped(bool skip, int playsEach)
+        [InlineData(true, true, 0)]
+        [InlineData(false, true, 1)]
+        [InlineData(true, false, 1)]
+        public void IntroPlaysAtStartUpAndInANewWorldUnlessSkippedWithTheModOn(bool skip, bool modEnabled, int playsEach)
         {
+            SolviZoPlugin.ModEnabled.Value = modEnabled;
             SolviZoPlugin.SkipIntroCinematic.Value = skip;
             var cinematics = Track(new GameObject("CinematicsManager")).AddComponent<CinematicsManager>();
             GameObject menu = Track(new GameObject("TestStartup"));

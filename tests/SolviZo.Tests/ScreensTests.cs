@@ -129,7 +129,7 @@ namespace SolviZo.Tests
         }
 
         [Fact]
-        public void ResetSetsTheDefaultsAndCancelPutsBackTheValuesFromOpening()
+        public void ResetSetsTheDefaultsInMemoryOnlyAndCancelPutsBackTheValuesFromOpening()
         {
             using var menu = new MainMenu();
             Keeping(() =>
@@ -142,6 +142,7 @@ namespace SolviZo.Tests
 
                 Tap(wizard, "重置为默认");
                 Assert.Equal((true, 24, 24f), (SolviZoPlugin.ClockEnabled.Value, SolviZoPlugin.ClockFontSize.Value, FontSlider(wizard).value));
+                Assert.Equal("时钟字号 = 40", Saved("时钟字号"));
                 Assert.Same(wizard, menu.Wizard);
                 Tap(wizard, "● 启用时钟");
 

@@ -267,11 +267,12 @@ namespace SolviZo.Tests
         }
 
         [Theory]
-        [InlineData(true, 80f)]
-        [InlineData(false, 100f)]
-        public void APickaxeHitOnAPlainRockChainsOnlyWithPlainRockOn(bool plainRock, float other)
+        [InlineData(true, true, 80f)]
+        [InlineData(true, false, 100f)]
+        [InlineData(false, true, 100f)]
+        public void APickaxeHitOnAPlainRockChainsOnlyWithChainMiningAndPlainRockOn(bool chainMine, bool plainRock, float other)
         {
-            SolviZoPlugin.ChainMineEnabled.Value = true;
+            SolviZoPlugin.ChainMineEnabled.Value = chainMine;
             SolviZoPlugin.ChainMinePlainRock.Value = plainRock;
             MineRock rock = Rock<MineRock>();
 
@@ -279,6 +280,23 @@ namespace SolviZo.Tests
 
             ZDO zdo = rock.GetComponent<ZNetView>().GetZDO();
             Assert.Equal(new[] { 60f, other, other }, Enumerable.Range(0, 3).Select(i => zdo.GetFloat("Health" + i, 100f)));
+        }
+
+        [Fact]
+        public void WithTheModOffNeitherKindOfRockChains()
+        {
+            SolviZoPlugin.ModEnabled.Value = false;
+            SolviZoPlugin.ChainMineEnabled.Value = SolviZoPlugin.ChainMinePlainRock.Value = true;
+            MineRock5 vein = Rock<MineRock5>();
+            MineRock rock = Rock<MineRock>();
+
+            vein.RPC_Damage(0L, Hit(), 1);
+            rock.RPC_Hit(0L, Hit(), 0);
+
+            Assert.Equal(new[] { 100f, 60f, 100f }, ((IList)Access.MineRock5HitAreas.GetValue(vein)).Cast<object>()
+                .Select(a => (float)AccessTools.Field(a.GetType(), "m_health").GetValue(a)));
+            ZDO zdo = rock.GetComponent<ZNetView>().GetZDO();
+            Assert.Equal(new[] { 60f, 100f, 100f }, Enumerable.Range(0, 3).Select(i => zdo.GetFloat("Health" + i, 100f)));
         }
 
         // 新 ObjectDB 醒来（载入世界时）：材料 20 个/0.5、装备 1 个/3。第一行是默认设置下醒来的结果；
