@@ -128,11 +128,12 @@ namespace SolviZo.Example
             Player.OnSpawned(false);
         }
 
-        // 物品预制体：不在场景里，不会醒来；实例化出的副本才是世界里的物品
+        // 物品预制体：不在场景里，不会醒来；实例化出的副本才是世界里的物品（像游戏的掉落物那样带刚体）
         public static GameObject Item(string prefab, string name, ItemDrop.ItemData.ItemType type, int stack, float weight)
         {
             var go = GameObject.Prefab(prefab);
             go.AddComponent<ZNetView>();
+            go.AddComponent<Rigidbody>();
             var drop = go.AddComponent<ItemDrop>();
             drop.m_itemData.m_shared = new ItemDrop.ItemData.SharedData { m_name = name, m_itemType = type, m_maxStackSize = stack, m_weight = weight };
             drop.m_itemData.m_dropPrefab = go;

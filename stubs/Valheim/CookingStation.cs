@@ -62,6 +62,12 @@ public class CookingStation : MonoBehaviour, Interactable
         return true;
     }
 
+    // 短按交互由 OnInteract 处理；长按不做事。
+    public bool Interact(Humanoid user, bool hold, bool alt)
+    {
+        return !hold && OnInteract(user);
+    }
+
     private bool OnInteract(Humanoid user)
     {
         if (HaveDoneItem())

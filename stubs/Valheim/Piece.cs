@@ -49,6 +49,16 @@ public class Piece : MonoBehaviour
         s_allPieces.Remove(this);
     }
 
+    // 建造者记在 ZDO 的 creator 里（没有 ZNetView 的不记）。
+    public void SetCreator(long uid)
+    {
+        ZNetView nview = GetComponent<ZNetView>();
+        if (nview != null)
+        {
+            nview.GetZDO().Set("creator", uid);
+        }
+    }
+
     public static void GetAllPiecesInRadius(Vector3 p, float radius, List<Piece> pieces)
     {
         foreach (Piece piece in s_allPieces)

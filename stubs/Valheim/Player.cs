@@ -241,10 +241,10 @@ public class Player : Humanoid
         PlacePiece(piece, m_placementGhost.transform.position, m_placementGhost.transform.rotation, true);
     }
 
-    // 替身不查地形与空间：在给定位置放下建筑件的一个副本，随即扣材料、体力与工具耐久。
+    // 替身不查地形与空间：在给定位置放下建筑件的一个副本，记下建造者，随即扣材料、体力与工具耐久。
     private bool PlacePiece(Piece piece, Vector3 pos, Quaternion rot, bool doAttack)
     {
-        Object.Instantiate(piece.gameObject, pos, rot);
+        Object.Instantiate(piece.gameObject, pos, rot).GetComponent<Piece>().SetCreator(Game.instance.GetPlayerProfile().GetPlayerID());
         ItemDrop.ItemData tool = GetRightItem();
         if (!m_noPlacementCost)
         {

@@ -285,14 +285,9 @@ namespace SolviZo.Tests
         public void DropsFloatOnlyWhileTheSettingIsOn(bool on)
         {
             SolviZoPlugin.ItemFloatEnabled.Value = on;
-            GameObject prefab = GameObject.Prefab("Resin");
-            prefab.AddComponent<ZNetView>();
-            prefab.AddComponent<Rigidbody>();
-            prefab.AddComponent<ItemDrop>();
-            GameObject drop = Object.Instantiate(prefab, new Vector3(0, 0, 300), Quaternion.identity);
+            GameObject drop = Object.Instantiate(ObjectDB.instance.GetItemPrefab("Wood"), new Vector3(0, 0, 300), Quaternion.identity);
             bool floats = drop.GetComponent<Floating>() != null;
             SolviZoPlugin.ItemFloatEnabled.Value = true;
-            Object.Destroy(prefab);
             Destroy(drop.transform);
             Assert.Equal(on, floats);
         }

@@ -60,6 +60,40 @@ namespace SolviZo.Tests
                 return chest;
             }
 
+            // 建造虚影：玩家正北 3 米处
+            public Piece Ghost(string prefab, params Type[] components)
+            {
+                GameObject ghost = Add(new GameObject(prefab, components));
+                ghost.transform.position = Player.transform.position + new Vector3(0f, 0f, 3f);
+                return ghost.AddComponent<Piece>();
+            }
+
+            // 拿着锤子对着虚影左键放下它，返回放下的那件（测试结束时拆掉）
+            public Piece Place(Piece ghost)
+            {
+                PieceTable table = Add(new GameObject("_HammerPieceTable")).AddComponent<PieceTable>();
+                table.m_pieces.Add(ghost.gameObject);
+                var hammer = new ItemDrop.ItemData { m_shared = new() { m_name = "$item_hammer", m_itemType = ItemDrop.ItemData.ItemType.Tool, m_buildPieces = table } };
+                var ghostField = AccessTools.Field(typeof(Player), "m_placementGhost");
+                var placed = new List<Piece>();
+                try
+                {
+                    Player.EquipItem(hammer);
+                    ghostField.SetValue(Player, ghost.gameObject);
+                    GameHost.Frames(1);
+                    Press(KeyCode.Mouse0);
+                }
+                finally
+                {
+                    ghostField.SetValue(Player, null);
+                    Player.UnequipItem(hammer);
+                }
+                Piece.GetAllPiecesInRadius(ghost.transform.position, 0.5f, placed);
+                placed.Remove(ghost);
+                placed.ForEach(p => Add(p.gameObject));
+                return placed.SingleOrDefault();
+            }
+
             public Recipe Recipe(bool onlyOne, params (string item, int amount)[] needs)
             {
                 Recipe recipe = ScriptableObject.CreateInstance<Recipe>();
@@ -181,36 +215,28 @@ namespace SolviZo.Tests
             Player.SetCraftingStation(null);
             Bag.AddItem(Prefab("Wood"), 4);
             Container chest = scene.Chest("piece_chest_wood", 3f, ("Wood", 10), ("Stone", 5));
-            GameObject ghost = scene.Add(new GameObject("wood_wall"));
-            ghost.transform.position = new Vector3(0f, 0f, 50f);
-            Piece piece = ghost.AddComponent<Piece>();
+            Piece piece = scene.Ghost("wood_wall");
             piece.m_resources = Needs(("Wood", 10), ("Stone", 2));
-            PieceTable table = scene.Add(new GameObject("_HammerPieceTable")).AddComponent<PieceTable>();
-            table.m_pieces.Add(ghost);
-            var hammer = new ItemDrop.ItemData { m_shared = new() { m_name = "$item_hammer", m_itemType = ItemDrop.ItemData.ItemType.Tool, m_buildPieces = table } };
-            var ghostField = AccessTools.Field(typeof(Player), "m_placementGhost");
-            var placed = new List<Piece>();
-            try
-            {
-                Player.EquipItem(hammer);
-                ghostField.SetValue(Player, ghost);
-                GameHost.Frames(1);
-                Assert.True(Player.HaveRequirements(piece, Player.RequirementMode.CanBuild));
 
-                Press(KeyCode.Mouse0);
+            Assert.NotNull(scene.Place(piece));
+            Assert.Equal(0, Count(Bag, "Wood"));
+            Assert.Equal(4, Count(chest.GetInventory(), "Wood"));
+            Assert.Equal(3, Count(chest.GetInventory(), "Stone"));
+        }
 
-                Piece.GetAllPiecesInRadius(ghost.transform.position, 0.5f, placed);
-                Assert.Equal(2, placed.Count);
-                Assert.Equal(0, Count(Bag, "Wood"));
-                Assert.Equal(4, Count(chest.GetInventory(), "Wood"));
-                Assert.Equal(3, Count(chest.GetInventory(), "Stone"));
-            }
-            finally
-            {
-                ghostField.SetValue(Player, null);
-                Player.UnequipItem(hammer);
-                foreach (Piece p in placed.Where(p => p != piece)) UnityEngine.Object.Destroy(p.gameObject);
-            }
+        // 玩家用锤子放下的箱子记着建造者，制作时也从它里面取材料
+        [Fact]
+        public void AChestThePlayerPlacesIsUsedForCrafting()
+        {
+            using var scene = new Scene();
+            Piece ghost = scene.Ghost("piece_chest_wood", typeof(ZNetView), typeof(Container));
+
+            Container chest = scene.Place(ghost).GetComponent<Container>();
+            chest.GetInventory().AddItem(Prefab("Wood"), 5);
+            Scene.Craft(scene.Recipe(false, ("Wood", 5)));
+
+            Assert.Equal(1, Count(Bag, "Club"));
+            Assert.Equal(0, Count(chest.GetInventory(), "Wood"));
         }
 
         // 只差一点也算“差不多能建”；差得多就不行

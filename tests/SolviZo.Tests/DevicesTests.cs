@@ -98,10 +98,10 @@ namespace SolviZo.Tests
             s.m_conversion.Add(new Smelter.ItemConversion { m_from = Drop("TinOre"), m_to = Drop("Tin") });
         });
 
-        // 烤架：两个槽，生肉烤成熟肉，烧木头；加燃料口在 1 米
-        private CookingStation Station(float cookTime = 10f) => Device<CookingStation>("piece_cookingstation", 2f, c =>
+        // 烤架：两个槽，生肉烤成熟肉，烧木头；加燃料口在 1 米（没有它时准星落在烤架上）
+        private CookingStation Station(float cookTime = 10f, bool fuelSwitch = true) => Device<CookingStation>("piece_cookingstation", 2f, c =>
         {
-            (c.m_addFuelSwitch, c.m_fuelItem) = (Switch(c, 1f), Drop("Wood"));
+            (c.m_addFuelSwitch, c.m_fuelItem) = (fuelSwitch ? Switch(c, 1f) : null, Drop("Wood"));
             c.m_conversion.Add(new CookingStation.ItemConversion { m_from = Drop("RawMeat"), m_to = Drop("CookedMeat"), m_cookTime = cookTime });
             Access.CookingStationSlots.SetValue(c, new[] { c.transform, c.transform });
         });
@@ -270,6 +270,20 @@ namespace SolviZo.Tests
             UpdateCooking(station);
 
             Assert.Equal((3, -1), (Count(chest, "RawMeat"), FreeSlot(station)));
+        }
+
+        // 对着烤架按 E：身上没有生肉、自动加食材开着时，从附近箱子取 1 块放上去
+        [Fact]
+        public void PressingUseOnACookingStationWithAutoFillOnPutsOnAnItemFromAChest()
+        {
+            CookingStation station = Station(fuelSwitch: false);
+            Container chest = Chest(6f, ("RawMeat", 5));
+            GameHost.Frames(1);
+            Press(KeyCode.H);
+
+            Press(KeyCode.E);
+
+            Assert.Equal((4, 1), (Count(chest, "RawMeat"), FreeSlot(station)));
         }
 
         // 箱子在 150 米外（超出自动进箱子范围）时退回弹到地面
