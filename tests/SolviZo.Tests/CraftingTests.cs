@@ -217,6 +217,8 @@ namespace SolviZo.Tests
             Container chest = scene.Chest("piece_chest_wood", 3f, ("Wood", 10), ("Stone", 5));
             Piece piece = scene.Ghost("wood_wall");
             piece.m_resources = Needs(("Wood", 10), ("Stone", 2));
+            GameHost.Frames(1);
+            Assert.True(Player.HaveRequirements(piece, Player.RequirementMode.CanBuild));
 
             Assert.NotNull(scene.Place(piece));
             Assert.Equal(0, Count(Bag, "Wood"));

@@ -248,6 +248,12 @@ namespace SolviZo.Tests
             return go.AddComponent<T>();
         }
 
+        // 各区域剩下的血：分块矿石记在区域上，自然岩石记在 ZDO 里
+        private static IEnumerable<float> Health(MineRock5 rock) => ((IList)Access.MineRock5HitAreas.GetValue(rock)).Cast<object>()
+            .Select(a => (float)AccessTools.Field(a.GetType(), "m_health").GetValue(a));
+        private static IEnumerable<float> Health(MineRock rock) =>
+            Enumerable.Range(0, 3).Select(i => rock.GetComponent<ZNetView>().GetZDO().GetFloat("Health" + i, 100f));
+
         [Theory]
         [InlineData(Skills.SkillType.Pickaxes, 2, 0, 50, new[] { 80f, 60f, 80f })]
         [InlineData(Skills.SkillType.Pickaxes, 2, 0, 100, new[] { 60f, 60f, 60f })]
@@ -262,8 +268,7 @@ namespace SolviZo.Tests
 
             rock.RPC_Damage(0L, Hit(skill, tier), 1);
 
-            Assert.Equal(expected, ((IList)Access.MineRock5HitAreas.GetValue(rock)).Cast<object>()
-                .Select(a => (float)AccessTools.Field(a.GetType(), "m_health").GetValue(a)));
+            Assert.Equal(expected, Health(rock));
         }
 
         [Theory]
@@ -278,8 +283,7 @@ namespace SolviZo.Tests
 
             rock.RPC_Hit(0L, Hit(), 0);
 
-            ZDO zdo = rock.GetComponent<ZNetView>().GetZDO();
-            Assert.Equal(new[] { 60f, other, other }, Enumerable.Range(0, 3).Select(i => zdo.GetFloat("Health" + i, 100f)));
+            Assert.Equal(new[] { 60f, other, other }, Health(rock));
         }
 
         [Fact]
@@ -293,10 +297,8 @@ namespace SolviZo.Tests
             vein.RPC_Damage(0L, Hit(), 1);
             rock.RPC_Hit(0L, Hit(), 0);
 
-            Assert.Equal(new[] { 100f, 60f, 100f }, ((IList)Access.MineRock5HitAreas.GetValue(vein)).Cast<object>()
-                .Select(a => (float)AccessTools.Field(a.GetType(), "m_health").GetValue(a)));
-            ZDO zdo = rock.GetComponent<ZNetView>().GetZDO();
-            Assert.Equal(new[] { 60f, 100f, 100f }, Enumerable.Range(0, 3).Select(i => zdo.GetFloat("Health" + i, 100f)));
+            Assert.Equal(new[] { 100f, 60f, 100f }, Health(vein));
+            Assert.Equal(new[] { 60f, 100f, 100f }, Health(rock));
         }
 
         // 新 ObjectDB 醒来（载入世界时）：材料 20 个/0.5、装备 1 个/3。第一行是默认设置下醒来的结果；
