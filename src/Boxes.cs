@@ -23,7 +23,8 @@ public static class Boxes
 
   internal static void RemoveContainer(Container container)
   {
-    if (container == null || !Registered.Contains(container))
+    // A container still waiting to be added is just dropped from that queue.
+    if (container == null || ToAdd.Remove(container) || !Registered.Contains(container))
       return;
     ToRemove.Add(container);
   }

@@ -352,8 +352,6 @@ namespace SolviZo
             // Selection is reset to the first row of the page.
             MakeRightButton(-292f, "开始配置功能", () => ShowPage(_pageIndex, true));
             MakeRightButton(-342f, enabled > 0 ? $"只管理已开启的功能（{enabled} 项）" : "管理已开启的功能（当前没有开启任何功能）", () => ShowManage(true));
-
-            _leftRowCount = 0;
         }
 
         private int CountEnabled()
@@ -439,8 +437,8 @@ namespace SolviZo
         {
             if (_phase == Phase.Intro)
             {
-                _selectable.Clear(); _rows.Clear(); _sliders.Clear(); _sliderLevels.Clear(); _sliderIndexBase = 0; _selected = 0;
-                BuildPageList();
+                // The whole intro is rebuilt, so its entry buttons stay registered and show the new count.
+                ShowIntro();
                 return;
             }
             if (_phase == Phase.Manage) { RenderManage(); return; }

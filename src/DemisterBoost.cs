@@ -175,8 +175,8 @@ namespace SolviZo
             grown[grown.Length - 1] = new Piece.Requirement
             {
                 m_resItem = upgradeItem,
-                m_amount = UpgradeCost.Value,
-                m_amountPerLevel = 0,
+                m_amount = 0,
+                m_amountPerLevel = UpgradeCost.Value,
                 m_upgraderResource = true,
                 m_recover = false,
             };

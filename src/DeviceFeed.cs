@@ -206,15 +206,17 @@ namespace SolviZo
             int added = 0;
 
             // Each pass adds at most one item. The loop stops at amount, when no slot is free
-            // (-1), or when no source is left.
-            while (added < amount && (int)Access.CookingStationGetFreeSlot.Invoke(station, null) != -1)
+            // (-1), when no source is left, when the station refuses the item, or when the slot
+            // still reads free afterwards (another peer owns the station and fills it later).
+            int slot;
+            while (added < amount && (slot = (int)Access.CookingStationGetFreeSlot.Invoke(station, null)) != -1)
             {
                 // The inventory is searched again each pass, because OnUseItem may have used up
                 // the previous stack.
                 ItemDrop.ItemData own = FindCookable(user.GetInventory(), station, selected);
                 if (own != null)
                 {
-                    Access.CookingStationOnUseItem.Invoke(station, new object[] { user, own });
+                    if (!(bool)Access.CookingStationOnUseItem.Invoke(station, new object[] { user, own })) break;
                     added++;
                 }
                 else if (PullUtil.ShouldPrevent() || !PullFood(station, devicePrefab, selected, user))
@@ -225,6 +227,7 @@ namespace SolviZo
                 {
                     added++;
                 }
+                if ((int)Access.CookingStationGetFreeSlot.Invoke(station, null) == slot) break;
             }
             return added > 0;
         }
@@ -356,8 +359,7 @@ namespace SolviZo
                 // prefab and tagged with it for the station.
                 ItemDrop.ItemData item = prefabItem.m_itemData.Clone();
                 item.m_dropPrefab = prefab;
-                Access.CookingStationOnUseItem.Invoke(station, new object[] { user, item });
-                return true;
+                return (bool)Access.CookingStationOnUseItem.Invoke(station, new object[] { user, item });
             }
             return false;
         }

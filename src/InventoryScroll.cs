@@ -37,12 +37,13 @@ namespace SolviZo
         // 鼠标滚轮按整格计；触控板等小增量按比例放大
         private static float Notches(float delta)
         {
-            // Example: 0.1 becomes one notch and 0.05 half a notch; 1.4 rounds to one.
+            // Example: 0.1 becomes one notch and 0.05 half a notch; 1.4 rounds to one and 0.5
+            // away from zero, to one.
             if (Mathf.Abs(delta) < 0.5f)
             {
                 return delta * 10f;
             }
-            return Mathf.Round(delta);
+            return (float)System.Math.Round(delta, System.MidpointRounding.AwayFromZero);
         }
 
         internal static void Ensure(InventoryGui gui)

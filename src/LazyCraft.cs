@@ -268,7 +268,8 @@ namespace SolviZo
 
         static void EnsureHandlers(Hud hud)
         {
-            if (_onLeftClick != null)
+            // Bound again for each new Hud, as after going back to the main menu and loading a world.
+            if (_onLeftClick != null && _onLeftClick.Target == (object)hud)
             {
                 return;
             }

@@ -85,7 +85,15 @@ namespace SolviZo
 
                     // A duplicate's body is the run of indented tokens after it, and it replaces
                     // the earlier section wholesale. It is parsed when the key line has nothing
-                    // after the colon and a body follows; otherwise the section becomes empty.
+                    // after the colon and a body follows; otherwise the section becomes empty. An
+                    // inline value other than [] or {} throws, as it does for the first occurrence.
+                    string dupRest = t.Body.Substring(colon + 1).Trim();
+                    if (dupRest.Length > 0 && !IsEmptyFlow(dupRest))
+                    {
+                        throw new ParseException(t.Line,
+                            "顶层键「" + key + "」的值应为嵌套结构，不能直接写「" + dupRest + "」");
+                    }
+
                     int dupEnd = i + 1;
                     while (dupEnd < tokens.Count && tokens[dupEnd].Indent > 0)
                     {

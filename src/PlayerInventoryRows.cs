@@ -168,6 +168,7 @@ namespace SolviZo
             }
 
             _migrationCheckedFor = player;
+            _migrationChecked = false;
 
             int width = inventory.GetWidth();
             if (width <= 0)

@@ -145,7 +145,7 @@ namespace SolviZo
         {
             for (int i = 0; i < SlotCount; i++)
             {
-                if (MatchesHeldCombo(SolviZoPlugin.QuickSlotKeys[i].Value, mainKey))
+                if (Active && MatchesHeldCombo(SolviZoPlugin.QuickSlotKeys[i].Value, mainKey))
                     return true;
             }
 
@@ -178,7 +178,7 @@ namespace SolviZo
             for (int i = 0; i < SlotCount; i++)
             {
                 KeyboardShortcut shortcut = SolviZoPlugin.QuickSlotKeys[i].Value;
-                if (KeyboardExtensions.IsKeyDown(shortcut)) VanillaInputSuppress.Suppress(shortcut.MainKey);
+                if (Active && KeyboardExtensions.IsKeyDown(shortcut)) VanillaInputSuppress.Suppress(shortcut.MainKey);
             }
 
             for (int i = 0; i < ShortcutGetters.Count; i++)

@@ -367,7 +367,7 @@ internal static class QuickStore
 
             if (keep > 0)
             {
-                gain = Mathf.Min(deficit, Budget(budgets, inventory, item, keep));
+                gain = Budget(budgets, inventory, item, keep, deficit);
 
                 if (gain <= 0)
                 {
@@ -423,7 +423,7 @@ internal static class QuickStore
     }
 
     // 同名物品补到 KeepAmount 的本次余量(同名多个堆叠共用)
-    static int Budget(Dictionary<string, int> budgets, Inventory inventory, ItemDrop.ItemData item, int keep)
+    static int Budget(Dictionary<string, int> budgets, Inventory inventory, ItemDrop.ItemData item, int keep, int deficit)
     {
         if (!budgets.TryGetValue(item.m_shared.m_name, out int left))
         {
@@ -431,9 +431,9 @@ internal static class QuickStore
             left = keep - inventory.CountItems(item.m_shared.m_name, -1, false);
         }
 
-        int gain = Mathf.Max(0, left);
-        // The first stack gets the whole positive remainder and the stored remainder drops to
-        // zero, or stays negative. Later stacks of that name therefore get 0.
+        int gain = Mathf.Clamp(left, 0, deficit);
+        // Each stack takes at most its own deficit, and what it leaves of the remainder goes to
+        // the later stacks of that name. A negative remainder stays negative, so they get 0.
         budgets[item.m_shared.m_name] = left - gain;
 
         return gain;

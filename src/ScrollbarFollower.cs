@@ -48,7 +48,7 @@ namespace SolviZo
             _bar.anchorMax = new Vector2(1f, 1f);
             _bar.pivot = new Vector2(1f, 1f);
             _bar.offsetMin = new Vector2(2f, bottom);
-            _bar.offsetMax = new Vector2(-2f, -top);
+            _bar.offsetMax = new Vector2(-2f, top);
             // This runs after the offsets are set. With pivot x = 1 the right edge stays 2 inside
             // the parent and the bar becomes 8 wide.
             _bar.sizeDelta = new Vector2(8f, _bar.sizeDelta.y);

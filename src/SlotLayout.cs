@@ -403,6 +403,9 @@ namespace SolviZo
                 var free = FindFreeNormalCell(inventory);
                 if (free.x >= 0)
                     occupant.m_gridPos = free;
+                else
+                    // With no free normal cell the occupant stays, and so does the equipped item.
+                    _movingTargets[i] = _movingItems[i].m_gridPos;
             }
 
             for (int i = 0; i < moving; i++)

@@ -215,9 +215,9 @@ namespace SolviZo
             };
             foreach (string bossTrophy in bossTrophies)
             {
-                // This is a case-sensitive suffix match, so each entry must match the end of the
-                // name exactly, including "SeekerQueen".
-                if (itemName.EndsWith(bossTrophy)) { return true; }
+                // A case-insensitive suffix match, so "SeekerQueen" also matches the lowercase
+                // token "$item_trophy_seekerqueen".
+                if (itemName.EndsWith(bossTrophy, System.StringComparison.OrdinalIgnoreCase)) { return true; }
             }
             return false;
         }

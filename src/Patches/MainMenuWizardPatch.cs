@@ -59,7 +59,7 @@ internal static class MainMenuWizardPatch
         float pitch = float.MaxValue;
         foreach (Button b in buttons)
         {
-            float d = last.anchoredPosition.y - ((RectTransform)b.transform).anchoredPosition.y;
+            float d = ((RectTransform)b.transform).anchoredPosition.y - last.anchoredPosition.y;
             if (d > 0.01f && d < pitch) pitch = d;
         }
         if (pitch < float.MaxValue) gap = pitch;

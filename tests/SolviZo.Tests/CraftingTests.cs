@@ -139,6 +139,19 @@ namespace SolviZo.Tests
             Assert.Equal(20, Count(far.GetInventory(), "Wood"));
         }
 
+        // 箱子刚放下的同一帧就被拆掉（游戏先调 OnDestroyed，物体到帧末才没）：不再拿它当料源
+        [Fact]
+        public void AChestTornDownInTheFrameItWasBuiltIsNotUsed()
+        {
+            using var scene = new Scene();
+            Container chest = scene.Chest("piece_chest_wood", 5f, ("Wood", 5));
+            chest.OnDestroyed();
+
+            Scene.Craft(scene.Recipe(false, ("Wood", 5)));
+
+            Assert.Equal((0, 5), (Count(Bag, "Club"), Count(chest.GetInventory(), "Wood")));
+        }
+
         [Theory]
         [InlineData(20f, true)]
         [InlineData(10f, false)]

@@ -286,6 +286,24 @@ namespace SolviZo.Tests
             Assert.Equal((4, 1), (Count(chest, "RawMeat"), FreeSlot(station)));
         }
 
+        // 按住 E 一把装满：烤架的槽位在本端一直空着（加料的 RPC 没有一端收下）时，每次按键只放一块，不把背包和箱子掏空
+        [Fact]
+        public void HoldingUseOverAStationWhoseSlotsStayEmptyPutsOnOneItemAPress()
+        {
+            CookingStation station = Station(fuelSwitch: false);
+            Zdo(station).SetOwner(0L);
+            Container chest = Chest(6f, ("RawMeat", 5));
+            Bag.AddItem(Drop("RawMeat").gameObject, 3);
+            GameHost.Frames(1);
+
+            Input.SetKey(KeyCode.E, true);
+            GameHost.Frames(110);
+            Input.SetKey(KeyCode.E, false);
+            GameHost.Frames(1);
+
+            Assert.Equal((0, 1, 5), (FreeSlot(station), Bag.CountItems(Name("RawMeat")), Count(chest, "RawMeat")));
+        }
+
         // 箱子在 150 米外（超出自动进箱子范围）时退回弹到地面
         [Theory]
         [InlineData(CookedFoodTargetEnum.弹到地面, 6f, 0, 0, 1)]

@@ -135,6 +135,20 @@ namespace SolviZo.Tests
             }));
         }
 
+        // 戴上的头盔要进装备格，格里躺着一顶没戴的：有空格就把它挪走；普通格全满时两顶都不动，不叠在一格里
+        [Theory]
+        [InlineData(false, 0, 9, 1, 0)]
+        [InlineData(true, 0, 0, 0, 9)]
+        public void WornGearTakesItsCellOnlyWhenTheOccupantCanMoveAside(bool full, int x, int y, int oldX, int oldY)
+        {
+            var old = Put(Gear(Type.Helmet, "$old"), 0, 9);
+            var helmet = Put(Gear(Type.Helmet), 0, 0);
+            for (int i = 1; full && i < 72; i++) Put(Gear(Type.Material), i % 8, i / 8);
+            P.EquipItem(helmet);
+            Open();
+            Assert.Equal((new Vector2i(x, y), new Vector2i(oldX, oldY)), (helmet.m_gridPos, old.m_gridPos));
+        }
+
         [Theory]
         [InlineData(Type.Helmet, 0, 9, true)]
         [InlineData(Type.Helmet, 1, 9, false)]

@@ -109,6 +109,11 @@ namespace SolviZo.Tests
                 int sections = SolviZoPlugin.CfgFile.Where(p => p.Value.SettingType == typeof(bool) || p.Value.Description.AcceptableValues is AcceptableValueRange<int> or AcceptableValueRange<float>)
                     .Select(p => p.Key.Section).Distinct().Count();
                 Assert.Equal(sections, wizard.transform.Find("Panel/LeftPane/LeftViewport/Content").childCount);
+                // 板块多，左栏出现滚动条：上下两端与视口对齐
+                Vector3[] bar = new Vector3[4], view = new Vector3[4];
+                ((RectTransform)wizard.transform.Find("Panel/LeftPane/LeftScrollbar")).GetWorldCorners(bar);
+                ((RectTransform)wizard.transform.Find("Panel/LeftPane/LeftViewport")).GetWorldCorners(view);
+                Assert.Equal((view[0].y, view[1].y), (bar[0].y, bar[1].y));
 
                 // 时钟这页：三个开关各一行，三个带范围的数值各一根滑块（按键与颜色不进向导）
                 Tap(wizard, "25 - 时钟");
@@ -366,6 +371,27 @@ namespace SolviZo.Tests
                 Assert.Equal(2, PiecesAt(ghost).Count);
             }, SolviZoPlugin.BuildHudLayout);
         }
+
+        // 回主菜单再进世界：游戏换了一个新的 Hud，旧版网格里点建筑件照样选中
+        [Fact]
+        public void AfterLoadingAWorldAgainAClickInTheOldGridSelectsOnTheNewHud() => Keeping(() =>
+        {
+            SolviZoPlugin.BuildHudLayout.Value = BuildHudLayoutEnum.老版界面;
+            using (new Hammer(20))
+            {
+                Hud.m_buildUi.OpenBuildMenu();
+                GameHost.Frames(1);
+            }
+            Object.Destroy(Hud.gameObject);
+            new GameObject("Hud").AddComponent<Hud>();
+            using var hammer = new Hammer(20);
+            Hud.m_buildUi.OpenBuildMenu();
+            GameHost.Frames(1);
+
+            UIInputHandler handler = Icons()[3].GetComponent<UIInputHandler>();
+            handler.m_onLeftDown(handler);
+            Assert.Equal(new Vector2Int(3, 0), hammer.Table.m_selectedPiece);
+        }, SolviZoPlugin.BuildHudLayout);
 
         [Fact]
         public void NewLayoutMakesTheBuildPanelTallerByTheExtraHeight()

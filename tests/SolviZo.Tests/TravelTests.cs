@@ -153,7 +153,7 @@ namespace SolviZo.Tests
             Recipe recipe = ObjectDB.instance.m_recipes.Single(r => r.name == "Recipe_Demister");
             Assert.Equal(4, recipe.m_item.m_itemData.m_shared.m_maxQuality);
             Piece.Requirement upgrade = recipe.m_resources.Single(r => r.m_upgraderResource);
-            Assert.Equal(("Wisp", 2), (upgrade.m_resItem.gameObject.name, upgrade.m_amount));
+            Assert.Equal(("Wisp", 0, 2), (upgrade.m_resItem.gameObject.name, upgrade.GetAmount(1), upgrade.GetAmount(2))); // 初次制作不收，每升 1 级收 2 个
             Set(DemisterBoost.BoostSeconds, 5f);
             ItemDrop.ItemData demister = Add("Demister", 1);
             demister.m_quality = 3;

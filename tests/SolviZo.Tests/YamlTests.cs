@@ -1,5 +1,7 @@
 using System.IO;
 using SolviZo;
+using SolviZo.Example;
+using UnityEngine;
 using Xunit;
 
 namespace SolviZo.Tests
@@ -27,6 +29,26 @@ namespace SolviZo.Tests
             Assert.Equal(new[] { "Coins" }, SolviZoPlugin.YamlData["piece_chest_wood"]["includeOverride"]);
             Assert.Equal(new[] { "Food", "Potion" }, SolviZoPlugin.YamlData["piece_workbench"]["exclude"]);
             Assert.Empty(SolviZoPlugin.YamlData["piece_workbench"]["includeOverride"]);
+        }
+
+        // 物品库醒来时预先分组：名字以首领名结尾的战利品（不论大小写）进 Boss Trophy，其余进 Trophy
+        [Fact]
+        public void TrophiesOfBossesGetTheBossTrophyGroup()
+        {
+            ObjectDB world = ObjectDB.instance;
+            var go = new GameObject("_ObjectDB");
+            go.SetActive(false);
+            go.AddComponent<ObjectDB>().m_items.AddRange(new[]
+            {
+                GameHost.Item("TrophySeekerQueen", "$item_trophy_seekerqueen", ItemDrop.ItemData.ItemType.Trophie, 20, 1f),
+                GameHost.Item("TrophyDeer", "$item_trophy_deer", ItemDrop.ItemData.ItemType.Trophie, 20, 1f),
+            });
+            try { go.SetActive(true); }
+            finally { ObjectDB.instance = world; Object.Destroy(go); }
+
+            Assert.Contains("TrophySeekerQueen", SolviZoPlugin.Groups["Boss Trophy"]);
+            Assert.DoesNotContain("TrophySeekerQueen", SolviZoPlugin.Groups["Trophy"]);
+            Assert.Contains("TrophyDeer", SolviZoPlugin.Groups["Trophy"]);
         }
 
         [Fact]
