@@ -382,8 +382,12 @@ namespace SolviZo.Tests
                 Hud.m_buildUi.OpenBuildMenu();
                 GameHost.Frames(1);
             }
+            // 新世界的 Hud，放在宿主的 GUI 画布最底下（背包界面与聊天框都在它上面），之后的测试都用它
             Object.Destroy(Hud.gameObject);
-            new GameObject("Hud").AddComponent<Hud>();
+            var next = new GameObject("Hud");
+            next.transform.SetParent(Chat.instance.transform.parent, false);
+            next.transform.SetSiblingIndex(0);
+            next.AddComponent<Hud>();
             using var hammer = new Hammer(20);
             Hud.m_buildUi.OpenBuildMenu();
             GameHost.Frames(1);
