@@ -81,6 +81,15 @@ namespace SolviZo.Tests
             return device;
         }
 
+        // 按住 E 两秒（一把装满），再松开
+        private static void HoldUse()
+        {
+            Input.SetKey(KeyCode.E, true);
+            GameHost.Frames(110);
+            Input.SetKey(KeyCode.E, false);
+            GameHost.Frames(1);
+        }
+
         private static Switch Switch(Component device, float ahead)
         {
             GameObject go = new GameObject("switch");
@@ -153,10 +162,7 @@ namespace SolviZo.Tests
             Bag.AddItem(Drop("CopperOre").gameObject, 3);
             GameHost.Frames(1);
 
-            Input.SetKey(KeyCode.E, true);
-            GameHost.Frames(110);
-            Input.SetKey(KeyCode.E, false);
-            GameHost.Frames(1);
+            HoldUse();
 
             Assert.Equal((smelter.m_maxOre, 0, 33 - smelter.m_maxOre), (Queue(smelter), Bag.CountItems(Name("CopperOre")), Count(chest, "CopperOre")));
         }
@@ -296,10 +302,7 @@ namespace SolviZo.Tests
             Bag.AddItem(Drop("RawMeat").gameObject, 3);
             GameHost.Frames(1);
 
-            Input.SetKey(KeyCode.E, true);
-            GameHost.Frames(110);
-            Input.SetKey(KeyCode.E, false);
-            GameHost.Frames(1);
+            HoldUse();
 
             Assert.Equal((0, 1, 5), (FreeSlot(station), Bag.CountItems(Name("RawMeat")), Count(chest, "RawMeat")));
         }
