@@ -100,7 +100,7 @@ namespace SolviZo
                         dupEnd++;
                     }
 
-                    if (t.Body.Substring(colon + 1).Trim().Length == 0 && dupEnd > i + 1)
+                    if (dupRest.Length == 0 && dupEnd > i + 1)
                     {
                         result[key] = ParseSection(tokens, i + 1, dupEnd, key);
                     }
