@@ -255,8 +255,8 @@ namespace SolviZo
             // Deltas of 0.5 or more snap to whole notches, smaller ones are scaled by 10. E.g. 1.6
             // and 0.2 both give 2 notches, 106px; 0.7 gives 53px. Lowering y moves toward the top
             // of the content. Clamped movement keeps it in bounds.
-            var sub = Mathf.Abs(delta) >= 0.5f ? Mathf.Round(delta) : delta * 10f;
-            var p = scroll.content.anchoredPosition; p.y -= sub * 53f; scroll.content.anchoredPosition = p;
+            var notches = Mathf.Abs(delta) >= 0.5f ? Mathf.Round(delta) : delta * 10f;
+            var p = scroll.content.anchoredPosition; p.y -= notches * 53f; scroll.content.anchoredPosition = p;
         }
 
         // ---- 滚动容器（裁剪窗口 + 画布自动伸高 + 窄滚动条）-------------------
@@ -288,14 +288,14 @@ namespace SolviZo
             scroll.scrollSensitivity = 0f;   // 滚轮由 ScrollByWheel 处理
 
             // Built under parent, not the viewport, so the RectMask2D does not clip it.
-            var orgBar = VanillaUi.BuildScrollbar(parent, name + "Scrollbar");
-            if (orgBar != null)
+            var scrollbar = VanillaUi.BuildScrollbar(parent, name + "Scrollbar");
+            if (scrollbar != null)
             {
-                var sbRt = (RectTransform)orgBar.transform;
+                var sbRt = (RectTransform)scrollbar.transform;
                 sbRt.anchorMin = new Vector2(1f, 0f); sbRt.anchorMax = new Vector2(1f, 1f); sbRt.pivot = new Vector2(1f, 1f);
-                sbRt.offsetMin = new Vector2(-2f, 8f); sbRt.offsetMax = new Vector2(-2f, -8f); sbRt.sizeDelta = new Vector2(8f, sbRt.sizeDelta.y);
-                orgBar.gameObject.AddComponent<ScrollbarFollower>().Bind(view);
-                scroll.verticalScrollbar = orgBar;
+                sbRt.offsetMin = new Vector2(-2f, 8f); sbRt.offsetMax = new Vector2(-2f, -8f); sbRt.sizeDelta = new Vector2(ScrollbarWidth, sbRt.sizeDelta.y);
+                scrollbar.gameObject.AddComponent<ScrollbarFollower>().Bind(view);
+                scroll.verticalScrollbar = scrollbar;
                 scroll.verticalScrollbarVisibility = ScrollRect.ScrollbarVisibility.AutoHide;
                 scroll.verticalScrollbarSpacing = 0f;
             }
@@ -459,9 +459,9 @@ namespace SolviZo
             // right rows first would break that split.
             BuildPageList();   // 左侧板块列表常驻
 
-            var vis = new List<WizardLevel>();
+            var visibleLevels = new List<WizardLevel>();
             // Visibility is evaluated on each render.
-            foreach (var l in page.Levels) if (l.When()) vis.Add(l);
+            foreach (var l in page.Levels) if (l.When()) visibleLevels.Add(l);
 
             // 上半段：本板块条目
             float y = 0f;
@@ -474,15 +474,15 @@ namespace SolviZo
                 y -= 53f;
             }
 
-            if (vis.Count > 0)
+            if (visibleLevels.Count > 0)
             {
-                float head = y - 8f;
-                var h = Label(_rightList, "LevelHead", "数值调整", 16, AccentColor, TextAnchor.MiddleLeft);
-                Place(Rect(h.gameObject), 0f, head, RightViewW, 24f);
-                head -= RowHName;
+                float levelY = y - 8f;
+                var headLabel = Label(_rightList, "LevelHead", "数值调整", 16, AccentColor, TextAnchor.MiddleLeft);
+                Place(Rect(headLabel.gameObject), 0f, levelY, RightViewW, 24f);
+                levelY -= RowHName;
                 // Each level takes 54px: name 20, gap 2, slider 20, 12 space.
-                foreach (var lv in vis) { MakeLevelRow(lv, head); head -= LevelH; }
-                y = head;
+                foreach (var lv in visibleLevels) { MakeLevelRow(lv, levelY); levelY -= LevelH; }
+                y = levelY;
             }
 
             // 底部按钮行单独放在视口外，所以内容到底就结束
@@ -495,7 +495,7 @@ namespace SolviZo
             _footer.text = "左边点板块切换　·　右边点条目开关　·　内容多时可拖动右侧滚动条";
         }
 
-        private void MakeSlider(WizardLevel level, Text value, float current, float y, float width)
+        private void MakeSlider(WizardLevel level, Text valueLabel, float current, float y, float width)
         {
             var sliderGo = Make(_rightList, "Slider");
             Place(Rect(sliderGo), 0f, y, width, SliderH);
@@ -511,10 +511,10 @@ namespace SolviZo
             Stretch(fillRt, 0f, 0f, 0f, 0f);
 
             // 把手滑动区两端各缩进半个把手宽
-            var scrollAreaRt = Rect(Make(sliderGo.transform, "Handle Slide Area"));
+            var handleAreaRt = Rect(Make(sliderGo.transform, "Handle Slide Area"));
             // Inset by half a handle each side so the handle stays over the track at both ends.
-            Stretch(scrollAreaRt, SliderHandleW / 2, (SliderH - SliderTrackH) / 2f, SliderHandleW / 2, (SliderH - SliderTrackH) / 2f);
-            var handleRt = Rect(Box(scrollAreaRt.transform, "Handle", HandleColor).gameObject);
+            Stretch(handleAreaRt, SliderHandleW / 2, (SliderH - SliderTrackH) / 2f, SliderHandleW / 2, (SliderH - SliderTrackH) / 2f);
+            var handleRt = Rect(Box(handleAreaRt.transform, "Handle", HandleColor).gameObject);
             handleRt.sizeDelta = new Vector2(SliderHandleW, 0f);
 
             s.fillRect = fillRt;
@@ -532,7 +532,7 @@ namespace SolviZo
             s.onValueChanged.AddListener(v =>
             {
                 float actual = Round(v, level.Digits);
-                value.text = FormatValue(level, actual);
+                valueLabel.text = FormatValue(level, actual);
                 // last holds the rounded value last passed to Set. The label changes on every
                 // move, but Set runs only when the rounded value changes: with one digit, 2.31 and
                 // 2.34 both give 2.3 and write once.
@@ -550,8 +550,8 @@ namespace SolviZo
             // Slider rows are registered one after another from _sliderIndexBase, one selectable
             // each, so the offset is the slider index. E.g. base 5 and selection 7 give slider 2.
             // The clamp keeps a stray index on an existing slider.
-            int n = _selected >= _sliderIndexBase ? Mathf.Clamp(_selected - _sliderIndexBase, 0, _sliders.Count - 1) : 0;
-            var s = _sliders[n]; var level = _sliderLevels[n];
+            int sliderIndex = _selected >= _sliderIndexBase ? Mathf.Clamp(_selected - _sliderIndexBase, 0, _sliders.Count - 1) : 0;
+            var s = _sliders[sliderIndex]; var level = _sliderLevels[sliderIndex];
             // Step is 1 for whole numbers, otherwise 1/50 of the range but at least 0.1 (one
             // digit) or 0.01 (more). E.g. 0..10 with one digit gives 0.2; 0..2 with two digits
             // gives 0.04.
@@ -578,15 +578,14 @@ namespace SolviZo
             float current = Mathf.Clamp(level.Get(), level.Min, level.Max);
             var name = Label(_rightList, "LevelName", level.Title, 14, GrayText, TextAnchor.MiddleLeft);
             Place(Rect(name.gameObject), 0f, y, 319f, 20f);
-            var val = Label(_rightList, "LevelValue", FormatValue(level, current), 15, BrightText, TextAnchor.MiddleRight);
-            Place(Rect(val.gameObject), 319f, y, RightViewW - 319f, 20f);
+            var valueLabel = Label(_rightList, "LevelValue", FormatValue(level, current), 15, BrightText, TextAnchor.MiddleRight);
+            Place(Rect(valueLabel.gameObject), 319f, y, RightViewW - 319f, 20f);
             // The first level row records where sliders begin in _selectable. Level rows are built
             // after all item rows, so every index from here on is a slider row.
             if (_sliders.Count == 0) _sliderIndexBase = _selectable.Count;
-            MakeSlider(level, val, current, y - 22f, RightViewW);
+            MakeSlider(level, valueLabel, current, y - 22f, RightViewW);
             // 滑块行点了不做事（左右键移动滑块），只登记给手柄导航描边
-            var none = new Action(() => { });
-            _selectable.Add(none); _rows.Add(name.gameObject);
+            _selectable.Add(() => { }); _rows.Add(name.gameObject);
             var hl = name.gameObject.AddComponent<Outline>();
             hl.effectColor = AccentColor;
             hl.effectDistance = new Vector2(2f, -2f);
@@ -691,15 +690,15 @@ namespace SolviZo
             var nameW = NameWidthFor(main, width);
             var nameH = NameBlockH(main, width);
             var name = Label(bg.transform, "Name", main, 16, mainColor, TextAnchor.MiddleLeft);
-            Place(Rect(name.gameObject), 12f, -4f, nameW, nameH);
+            Place(Rect(name.gameObject), 12f, -RowPadTop, nameW, nameH);
             if (!string.IsNullOrEmpty(sub))
             {
                 var hintTop = HintTopFor(main, width);
                 // The hint runs from its top to 4px above the row bottom: a 47px row with hintTop
                 // -28 leaves 15px, one hint line.
-                var hintH = height + hintTop - 4f;
-                var h = Label(bg.transform, "Hint", sub, 12, HintColor, TextAnchor.UpperLeft);
-                Place(Rect(h.gameObject), 12f, hintTop, width - 24f, hintH);
+                var hintH = height + hintTop - RowPadBottom;
+                var hintLabel = Label(bg.transform, "Hint", sub, 12, HintColor, TextAnchor.UpperLeft);
+                Place(Rect(hintLabel.gameObject), 12f, hintTop, width - 24f, hintH);
             }
             RegisterRow(bg.gameObject, onClick);
         }
