@@ -29,12 +29,12 @@ namespace SolviZo
                 return;
             }
             // The container window's own rect, converted into the scrollbar's parent.
-            Rect vp = _viewport.rect;
+            Rect viewRect = _viewport.rect;
             RectTransform parent = (RectTransform)_bar.parent;
             // Corners go through world space because the viewport and the bar need not share a
             // parent.
-            Vector2 minInParent = parent.InverseTransformPoint(_viewport.TransformPoint((Vector3)vp.min));
-            Vector2 maxInParent = parent.InverseTransformPoint(_viewport.TransformPoint((Vector3)vp.max));
+            Vector2 minInParent = parent.InverseTransformPoint(_viewport.TransformPoint(viewRect.min));
+            Vector2 maxInParent = parent.InverseTransformPoint(_viewport.TransformPoint(viewRect.max));
             float top = maxInParent.y - parent.rect.yMax;    // offsetMax.y: 0 rests at the parent's top edge
             float bottom = minInParent.y - parent.rect.yMin; // offsetMin.y
             // Nothing is rewritten while the viewport's extent stays the same.
@@ -51,7 +51,7 @@ namespace SolviZo
             _bar.offsetMax = new Vector2(-2f, top);
             // This runs after the offsets are set. With pivot x = 1 the right edge stays 2 inside
             // the parent and the bar becomes 8 wide.
-            _bar.sizeDelta = new Vector2(8f, _bar.sizeDelta.y);
+            _bar.sizeDelta = new Vector2(ConfigWizard.ScrollbarWidth, _bar.sizeDelta.y);
         }
     }
 }
