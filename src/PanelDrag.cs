@@ -17,7 +17,7 @@ namespace SolviZo
             // starts later then moves by this frame's delta only, not by movement made while the
             // key was up, so this must run every frame.
             Vector3 mousePos = Input.mousePosition;
-            Vector2 mouseDelta = (Vector2)(mousePos - _lastMousePos);
+            Vector2 mouseDelta = mousePos - _lastMousePos;
             _lastMousePos = mousePos;
 
             if (mouseDelta.sqrMagnitude <= 0f)
