@@ -141,9 +141,7 @@ namespace SolviZo
                         blockEnd++;
                     }
 
-                    var section = ParseSection(tokens, blockStart, blockEnd, key);
-
-                    result[key] = section;
+                    result[key] = ParseSection(tokens, blockStart, blockEnd, key);
 
                     i = blockEnd;
                 }
