@@ -14,9 +14,9 @@ namespace SolviZo
 
         public int ItemCount(string itemName)
         {
-            var Inventory = GetInventory();
-            return Inventory != null
-                ? Inventory.CountItems(itemName)
+            var inventory = GetInventory();
+            return inventory != null
+                ? inventory.CountItems(itemName)
                 : 0;
         }
 
@@ -32,24 +32,24 @@ namespace SolviZo
             {
                 return 0;
             }
-            var Inventory = GetInventory();
-            if (Inventory == null)
+            var inventory = GetInventory();
+            if (inventory == null)
             {
                 return 0;
             }
             // Takes the smaller of the request and what Boxes.ApplyLeaveOne allows from the stored
             // count.
-            var TakeableAmount = Mathf.Min(
-                Boxes.ApplyLeaveOne(Inventory.CountItems(itemName)),
+            var takeable = Mathf.Min(
+                Boxes.ApplyLeaveOne(inventory.CountItems(itemName)),
                 amount);
-            if (TakeableAmount <= 0)
+            if (takeable <= 0)
             {
                 return 0;
             }
-            Inventory.RemoveItem(itemName, TakeableAmount);
+            inventory.RemoveItem(itemName, takeable);
             // Saved only when something was removed.
             Access.ContainerSave.Invoke(_container, null);
-            return TakeableAmount;
+            return takeable;
         }
 
         public bool TryAddItem(string itemPrefab, int amount)
@@ -58,7 +58,7 @@ namespace SolviZo
             {
                 return false;
             }
-            var Inventory = GetInventory();
+            var inventory = GetInventory();
             // itemPrefab is a prefab name looked up in ObjectDB; nothing is added while ObjectDB
             // is not loaded.
             var prefab = ObjectDB.instance != null
@@ -67,16 +67,16 @@ namespace SolviZo
             var itemDrop = prefab != null
                 ? prefab.GetComponent<ItemDrop>()
                 : null;
-            if (Inventory == null || itemDrop?.m_itemData?.m_shared == null)
+            if (inventory == null || itemDrop?.m_itemData?.m_shared == null)
             {
                 return false;
             }
             // Nothing is added unless the whole amount fits.
-            if (!Inventory.CanAddItem(itemDrop.m_itemData, amount))
+            if (!inventory.CanAddItem(itemDrop.m_itemData, amount))
             {
                 return false;
             }
-            Inventory.AddItem(
+            inventory.AddItem(
                 prefab,
                 amount);
             Access.ContainerSave.Invoke(_container, null);
