@@ -51,11 +51,11 @@ namespace SolviZo
 
             // The setting is a plain range. It is squared for comparison with squared distances;
             // for example, 10 becomes 100.
-            float sqrRange = SolviZoPlugin.OutputCollectRange.Value;
-            float sqrRange2 = sqrRange * sqrRange;
+            float range = SolviZoPlugin.OutputCollectRange.Value;
+            float sqrRange = range * range;
             foreach (ItemDrop drop in Drops)
             {
-                Pickup(drop, sqrRange2);
+                Pickup(drop, sqrRange);
             }
         }
 
