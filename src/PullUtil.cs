@@ -39,9 +39,9 @@ namespace SolviZo
         /// </summary>
         public static bool TogglePulling(Player player)
         {
-            bool preventPulling = !IsPullingAllowed(player);
-            player.m_customData["LLCB_PreventPulling"] = preventPulling ? "1" : "0";
-            return preventPulling;
+            bool allowed = !IsPullingAllowed(player);
+            player.m_customData["LLCB_PreventPulling"] = allowed ? "1" : "0";
+            return allowed;
         }
 
         public static bool ShouldPrevent()
@@ -318,21 +318,21 @@ namespace SolviZo
             }
 
             Container nearest = null;
-            float distance = float.MaxValue;
+            float nearestSqr = float.MaxValue;
             foreach (Container container in Boxes.RegisteredContainers())
             {
                 if (container == null) continue;
                 // Squared distance, so the 4f limit below means within 2 units of the recorded
                 // position.
-                float d = (container.transform.position - target).sqrMagnitude;
-                if (d < distance)
+                float sqrDistance = (container.transform.position - target).sqrMagnitude;
+                if (sqrDistance < nearestSqr)
                 {
-                    distance = d;
+                    nearestSqr = sqrDistance;
                     nearest = container;
                 }
             }
 
-            if (nearest == null || distance > 4f)
+            if (nearest == null || nearestSqr > 4f)
             {
                 player.Message(MessageHud.MessageType.Center, "记录的那口箱子已经不在了");
                 return;
