@@ -41,10 +41,10 @@ internal static class Recycle
         }
 
         // For a recipe that makes 5 items, each discarded item counts as 1/5 of the materials.
-        int craftOne = Mathf.Max(1, recipe.m_amount);
-        float perItem = 1f / craftOne;
+        int batchSize = Mathf.Max(1, recipe.m_amount);
+        float perItem = 1f / batchSize;
         // Rounding up applies only when at least one full crafting batch is discarded.
-        bool roundUp = SolviZoPlugin.RecycleRoundUp.Value && amount >= craftOne;
+        bool roundUp = SolviZoPlugin.RecycleRoundUp.Value && amount >= batchSize;
         float ratio = SolviZoPlugin.RecycleRatio.Value / 100f;
         List<string> gained = null;
 
