@@ -715,7 +715,7 @@ internal static class QuickStore
     {
         // Within one criterion every key has the same boxed type (string, int or float), so
         // CompareTo matches like with like.
-        int result = SortByGetter(a).CompareTo(SortByGetter(b));
+        int result = SortKey(a).CompareTo(SortKey(b));
 
         if (result == 0)
         {
@@ -736,7 +736,7 @@ internal static class QuickStore
         return result;
     }
 
-    static IComparable SortByGetter(ItemDrop.ItemData item)
+    static IComparable SortKey(ItemDrop.ItemData item)
     {
         switch (SolviZoPlugin.SortCriteria.Value)
         {
