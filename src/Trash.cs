@@ -133,10 +133,10 @@ internal static class Trash
         // Two buttons get back the local size and position recorded when the dialog was cloned.
         if (!three) { Restore(_okRect, _okSize, _okPos); Restore(_cancelRect, _cancelSize, _cancelPos); return; }
 
-        Rect a = _okBox, c = _cancelBox;
-        float left = Mathf.Min(a.xMin, c.xMin), right = Mathf.Max(a.xMax, c.xMax), gap = ButtonGap * Mathf.Abs(_okRect.lossyScale.x);
-        float width = Mathf.Min((right - left - gap * 2f) / 3f, Mathf.Min(a.width, c.width) * 0.75f);
-        float height = Mathf.Min(a.height, c.height), centerX = (left + right) * 0.5f, centerY = (a.center.y + c.center.y) * 0.5f;
+        Rect ok = _okBox, cancel = _cancelBox;
+        float left = Mathf.Min(ok.xMin, cancel.xMin), right = Mathf.Max(ok.xMax, cancel.xMax), gap = ButtonGap * Mathf.Abs(_okRect.lossyScale.x);
+        float width = Mathf.Min((right - left - gap * 2f) / 3f, Mathf.Min(ok.width, cancel.width) * 0.75f);
+        float height = Mathf.Min(ok.height, cancel.height), centerX = (left + right) * 0.5f, centerY = (ok.center.y + cancel.center.y) * 0.5f;
         float step = width + gap;
         Place(_recycle!.transform as RectTransform, centerX, centerY, width, height);
         Place(_okRect, centerX - step, centerY, width, height);
