@@ -119,9 +119,9 @@ namespace SolviZo
 
             if (HiddenChildren.Count == 0)
             {
-                foreach (Transform other in hud.m_buildUi.transform)
+                foreach (Transform child in hud.m_buildUi.transform)
                 {
-                    HiddenChildren.Add(new KeyValuePair<GameObject, bool>(other.gameObject, other.gameObject.activeSelf));
+                    HiddenChildren.Add(new KeyValuePair<GameObject, bool>(child.gameObject, child.gameObject.activeSelf));
                 }
             }
             HideChildren();
@@ -273,11 +273,11 @@ namespace SolviZo
             {
                 return;
             }
-            Type t = typeof(Action<UIInputHandler>);
-            _onLeftClick = (Action<UIInputHandler>)Delegate.CreateDelegate(t, hud, Access.HudOnLeftClickPiece);
-            _onRightClick = (Action<UIInputHandler>)Delegate.CreateDelegate(t, hud, Access.HudOnRightClickPiece);
-            _onHover = (Action<UIInputHandler>)Delegate.CreateDelegate(t, hud, Access.HudOnHoverPiece);
-            _onHoverExit = (Action<UIInputHandler>)Delegate.CreateDelegate(t, hud, Access.HudOnHoverPieceExit);
+            Type handlerType = typeof(Action<UIInputHandler>);
+            _onLeftClick = (Action<UIInputHandler>)Delegate.CreateDelegate(handlerType, hud, Access.HudOnLeftClickPiece);
+            _onRightClick = (Action<UIInputHandler>)Delegate.CreateDelegate(handlerType, hud, Access.HudOnRightClickPiece);
+            _onHover = (Action<UIInputHandler>)Delegate.CreateDelegate(handlerType, hud, Access.HudOnHoverPiece);
+            _onHoverExit = (Action<UIInputHandler>)Delegate.CreateDelegate(handlerType, hud, Access.HudOnHoverPieceExit);
         }
 
         static GameObject Go(object data)
@@ -450,7 +450,7 @@ namespace SolviZo
         /// <summary>新界面加高背景栏（bar），搜索框和特殊按钮保持原来的屏幕高度。</summary>
         static void ApplyNewPanelHeight(Hud hud)
         {
-            Transform barTransform = (Transform)hud.m_buildUi.transform.Find("bar");
+            Transform barTransform = hud.m_buildUi.transform.Find("bar");
             if (barTransform == null)
             {
                 return;
