@@ -76,12 +76,12 @@ internal static class VendorFinder {
   }
 
   internal static void EnsureRegistered() {
-    if (!Active || (UnityEngine.Object)ObjectDB.instance == null || (UnityEngine.Object)ZNetScene.instance == null) {
+    if (!Active || ObjectDB.instance == null || ZNetScene.instance == null) {
       return;
     }
     // Registration runs once per ObjectDB instance, so a new ObjectDB (for example after reloading
     // the world) gets the item and recipe again.
-    if ((UnityEngine.Object)_registeredDb == (UnityEngine.Object)ObjectDB.instance) {
+    if (_registeredDb == ObjectDB.instance) {
       return;
     }
     _registeredDb = ObjectDB.instance;
