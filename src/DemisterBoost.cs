@@ -311,7 +311,7 @@ namespace SolviZo
             if (SlotLayout.EquipActive)
             {
                 // Dedicated slot 6 takes precedence over the utility item.
-                ItemDrop.ItemData dedicated = SlotLayout.ItemInSlot(inventory, 6);
+                ItemDrop.ItemData dedicated = SlotLayout.ItemInSlot(inventory, SlotLayout.DemisterSlot);
                 if (dedicated != null)
                 {
                     return dedicated;
