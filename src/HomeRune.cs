@@ -235,28 +235,28 @@ namespace SolviZo
         private static void Register(GameObject source)
         {
             var db = ObjectDB.instance;
-            var zns = ZNetScene.instance;
+            var scene = ZNetScene.instance;
 
             // Under the inactive root the clone stays out of the scene even though it is set
             // active itself, so copies spawned from it start active.
-            var obj = Object.Instantiate(source, PrefabRoot().transform);
-            obj.name = PrefabName;
-            obj.SetActive(true);
+            var prefab = Object.Instantiate(source, PrefabRoot().transform);
+            prefab.name = PrefabName;
+            prefab.SetActive(true);
 
-            var drop = obj.GetComponent<ItemDrop>();
+            var drop = prefab.GetComponent<ItemDrop>();
             var itemData = drop.m_itemData;
             itemData.m_shared.m_name = ItemName;
             itemData.m_shared.m_description = BuildDescription();
             // 图标按克隆源染色
             itemData.m_shared.m_icons = IconUtils.Tint(source.GetComponent<ItemDrop>().m_itemData.GetIcon(), IconTint);
             itemData.m_shared.m_maxStackSize = SolviZoPlugin.HomeRuneMaxStackSize.Value;
-            itemData.m_dropPrefab = obj;
-            db.m_items.Add(obj);
+            itemData.m_dropPrefab = prefab;
+            db.m_items.Add(prefab);
             // Rebuilds the ObjectDB lookup so GetItemPrefab finds the clone; without it
             // EnsureRegistered would register again every frame.
             Access.ObjectDBUpdateRegisters.Invoke(db, null);
-            zns.m_prefabs.Add(obj);
-            ((Dictionary<int, GameObject>)Access.ZNetSceneMNamedPrefabs.GetValue(zns))[StringExtensionMethods.GetStableHashCode(obj.name)] = obj;
+            scene.m_prefabs.Add(prefab);
+            ((Dictionary<int, GameObject>)Access.ZNetSceneMNamedPrefabs.GetValue(scene))[StringExtensionMethods.GetStableHashCode(prefab.name)] = prefab;
             StackWeightUtils.Apply();
             AddRecipe(db, drop);
 
