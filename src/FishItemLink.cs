@@ -119,7 +119,7 @@ namespace SolviZo
     /// <summary>挂在聊天文本的物体上；指针与链接求交，命中就显示 tooltip，离开就隐藏</summary>
     internal class FishItemLinkHover : MonoBehaviour
     {
-        private UITooltip _trick;
+        private UITooltip _tooltip;
         private TMP_Text _output;
         private string _showing;
         /// <summary>
@@ -161,7 +161,7 @@ namespace SolviZo
             string linkID = info.linkInfo[index].GetLinkID();
             // The tooltip is rebuilt only when the link changes, or when ours is no longer the
             // current tooltip.
-            if (Equals(linkID, _showing) && Current == _trick && Access.UITooltipMTooltip.GetValue(null) != null)
+            if (Equals(linkID, _showing) && Current == _tooltip && Access.UITooltipMTooltip.GetValue(null) != null)
             {
                 return;
             }
@@ -228,22 +228,22 @@ namespace SolviZo
 
         private bool Show(string topic, string text)
         {
-            if (_trick == null)
+            if (_tooltip == null)
             {
                 // Created lazily and retried while null, because the inventory GUI that supplies
                 // the prefab may not exist yet.
-                _trick = CreateTrick();
+                _tooltip = CreateTooltip();
             }
-            if (_trick == null)
+            if (_tooltip == null)
             {
                 return false;
             }
-            _trick.m_topic = topic;
-            _trick.m_text = text;
+            _tooltip.m_topic = topic;
+            _tooltip.m_text = text;
 
-            _trick.OnHoverStart(_output.gameObject);
+            _tooltip.OnHoverStart(_output.gameObject);
 
-            Access.UITooltipMShowTimer.SetValue(_trick, 1f);
+            Access.UITooltipMShowTimer.SetValue(_tooltip, 1f);
             return true;
         }
 
@@ -256,13 +256,13 @@ namespace SolviZo
             _showing = null;
             // Only hides when ours is the current tooltip, so tooltips from other UI are left
             // alone.
-            if (Current == _trick)
+            if (Current == _tooltip)
             {
                 UITooltip.HideTooltip();
             }
         }
 
-        private UITooltip CreateTrick()
+        private UITooltip CreateTooltip()
         {
             GameObject prefab = FindTooltipPrefab();
             Canvas canvas = _output.canvas;
@@ -274,9 +274,9 @@ namespace SolviZo
             GameObject go = new GameObject("VELNEVEX_FishTooltip");
             // Parented to the chat's canvas, so the tooltip draws on the same canvas as the text.
             go.transform.SetParent(canvas.transform, false);
-            UITooltip trick = go.AddComponent<UITooltip>();
-            Access.UITooltipMTooltipPrefab.SetValue(trick, prefab);
-            return trick;
+            UITooltip tooltip = go.AddComponent<UITooltip>();
+            Access.UITooltipMTooltipPrefab.SetValue(tooltip, prefab);
+            return tooltip;
         }
 
         /// <summary>
