@@ -391,7 +391,7 @@ namespace SolviZo
 
         // 原版咬钩后只给 0.5 秒按右键；已过 0.5 秒但仍在放大后的窗口内时，
         // 把 mNibbleTime 推到当前时间
-        internal static void WidenHookWindow(FishingFloat ff)
+        internal static void WidenHookWindow(FishingFloat fishingFloat)
         {
             if (!HookBoost)
             {
@@ -400,21 +400,21 @@ namespace SolviZo
             // With the default multiplier of 2, the window is 1 s. A multiplier of 1 leaves
             // vanilla behaviour.
             float window = VanillaHookWindow * HookWindowMultiplier.Value;
-            Fish nibbler = Access.FishingFloatMNibbler.GetValue(ff) as Fish;
+            Fish nibbler = Access.FishingFloatMNibbler.GetValue(fishingFloat) as Fish;
             if (window <= VanillaHookWindow
                 || nibbler == null
-                || ff.GetCatch() != null)
+                || fishingFloat.GetCatch() != null)
             {
                 return;
             }
 
-            float nibbleTime = (float)Access.FishingFloatMNibbleTime.GetValue(ff);
+            float nibbleTime = (float)Access.FishingFloatMNibbleTime.GetValue(fishingFloat);
             float elapsed = Time.time - nibbleTime;
             // Only acts after the vanilla 0.5 s has passed. Before that, the vanilla window still
             // applies.
             if (elapsed >= VanillaHookWindow && elapsed < window)
             {
-                Access.FishingFloatMNibbleTime.SetValue(ff, Time.time);
+                Access.FishingFloatMNibbleTime.SetValue(fishingFloat, Time.time);
             }
         }
 
