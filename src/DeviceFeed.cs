@@ -53,8 +53,8 @@ namespace SolviZo
 
             // A station that has an add-food switch is reached through that switch, so the station
             // itself counts only when it has none.
-            if (interactable is CookingStation c && c.m_addFoodSwitch == null)
-                return c;
+            if (interactable is CookingStation cookingStation && cookingStation.m_addFoodSwitch == null)
+                return cookingStation;
 
             return null;
         }
@@ -88,7 +88,7 @@ namespace SolviZo
             if (target is Fireplace fire)
                 return AddFireplaceFuel(fire, user, int.MaxValue);
             // Any other component fills nothing and returns false.
-            return target is CookingStation c && AddFood(c, user, int.MaxValue);
+            return target is CookingStation station && AddFood(station, user, int.MaxValue);
         }
 
         private static bool FillSwitch(Switch sw, Humanoid user)
@@ -137,9 +137,9 @@ namespace SolviZo
             int room = Mathf.Min(amount, smelter.m_maxOre - (int)Access.SmelterGetQueueSize.Invoke(smelter, null));
             if (room <= 0) return false;
 
-            foreach (Smelter.ItemConversion c in smelter.m_conversion)
+            foreach (Smelter.ItemConversion conversion in smelter.m_conversion)
             {
-                ItemDrop from = c?.m_from;
+                ItemDrop from = conversion?.m_from;
                 if (from?.m_itemData?.m_shared == null) continue;
                 // The filter compares prefab names, not display names.
                 if (onlyPrefab != null && from.name != onlyPrefab) continue;
@@ -322,9 +322,9 @@ namespace SolviZo
         /// <summary>玩家随身拿着的可煮食材。</summary>
         private static ItemDrop.ItemData FindCookable(Inventory inventory, CookingStation station, string only)
         {
-            foreach (CookingStation.ItemConversion c in station.m_conversion)
+            foreach (CookingStation.ItemConversion conversion in station.m_conversion)
             {
-                ItemDrop from = c?.m_from;
+                ItemDrop from = conversion?.m_from;
                 if (from?.m_itemData?.m_shared == null) continue;
                 if (only != null && from.name != only) continue;
 
@@ -338,9 +338,9 @@ namespace SolviZo
         /// <summary>往锅里投一份食材：从容器里拉一件，再用预制体的副本触发锅的加料。</summary>
         private static bool PullFood(CookingStation station, string devicePrefab, string only, Humanoid user)
         {
-            foreach (CookingStation.ItemConversion c in station.m_conversion)
+            foreach (CookingStation.ItemConversion conversion in station.m_conversion)
             {
-                ItemDrop from = c?.m_from;
+                ItemDrop from = conversion?.m_from;
                 if (from?.m_itemData?.m_shared == null) continue;
                 if (only != null && from.name != only) continue;
 
