@@ -89,8 +89,8 @@ internal static class CompanionTeleport
             return "";
         Transform? mount = MountOf(player);
         // The mount counts once and is left out of the radius results so it is not counted twice.
-        int n = (mount != null ? 1 : 0) + FindCompanions(portalPos, player).Count(c => c.transform != mount);
-        return n == 0 ? "" : "\n" + n + " 个随行同伴会一起传送";
+        int count = (mount != null ? 1 : 0) + FindCompanions(portalPos, player).Count(c => c.transform != mount);
+        return count == 0 ? "" : "\n" + count + " 个随行同伴会一起传送";
     }
 
     // 玩家正骑着坐骑时，返回坐骑的 Transform（没骑就是 null）
