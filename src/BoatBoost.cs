@@ -213,12 +213,12 @@ internal static class BoatBoost
   /// </summary>
   private static void Attach(GameObject go, float size)
   {
-    var rt = go.GetComponent<RectTransform>();
-    rt.SetParent(Hud.instance.m_shipWindIndicatorRoot);
-    rt.localPosition = Vector3.zero;
-    rt.localRotation = Quaternion.identity;
-    rt.localScale = Vector3.one;
-    rt.sizeDelta = new Vector2(size, size);
+    var rect = go.GetComponent<RectTransform>();
+    rect.SetParent(Hud.instance.m_shipWindIndicatorRoot);
+    rect.localPosition = Vector3.zero;
+    rect.localRotation = Quaternion.identity;
+    rect.localScale = Vector3.one;
+    rect.sizeDelta = new Vector2(size, size);
   }
 
   private static Sprite CreateCrossSprite()
