@@ -205,8 +205,7 @@ namespace SolviZo.Patches
             // Only a call with no item is redirected. If DeviceFeed.AddFuel returns false, the
             // vanilla handler still runs.
             if (item != null || !SolviZoPlugin.ModEnabled.Value) return true;
-            ItemDrop fuel = __instance.m_fuelItem;
-            if (!DeviceFeed.AddFuel(__instance, fuel, __instance.m_maxFuel,
+            if (!DeviceFeed.AddFuel(__instance, __instance.m_fuelItem, __instance.m_maxFuel,
                     (float)Access.SmelterGetFuel.Invoke(__instance, null), user, 1))
                 return true;
             __result = true;
@@ -403,9 +402,9 @@ namespace SolviZo.Patches
             if ((int)Access.CookingStationGetFreeSlot.Invoke(__instance, null) == -1) return true;
             string stationPrefab = Utils.GetPrefabName(__instance.gameObject);
             string selected = PullUtil.SelectedIngredient(__instance);
-            foreach (CookingStation.ItemConversion conv in __instance.m_conversion)
+            foreach (CookingStation.ItemConversion conversion in __instance.m_conversion)
             {
-                ItemDrop food = conv?.m_from;
+                ItemDrop food = conversion?.m_from;
                 if (food?.m_itemData?.m_shared == null) continue;
                 string foodName = food.name;
                 // A selected ingredient restricts the pull to that prefab. With no selection, the
@@ -440,9 +439,9 @@ namespace SolviZo.Patches
                 || (int)Access.CookingStationGetFreeSlot.Invoke(__instance, null) == -1) return;
             string stationPrefab = Utils.GetPrefabName(__instance.gameObject);
             string selected = PullUtil.SelectedIngredient(__instance);
-            foreach (CookingStation.ItemConversion conv in __instance.m_conversion)
+            foreach (CookingStation.ItemConversion conversion in __instance.m_conversion)
             {
-                ItemDrop food = conv?.m_from;
+                ItemDrop food = conversion?.m_from;
                 if (food?.m_itemData?.m_shared == null) continue;
                 if (selected != null && food.name != selected) continue;
                 // Adds at most one item per UpdateCooking call, so a station fills one slot per
@@ -474,7 +473,7 @@ namespace SolviZo.Patches
             if (!PullUtil.ShouldPrevent()) __result = __result + "\n" + PullUtil.DeviceHoverText(__instance);
             if (SolviZoPlugin.CookedFoodAutoTake.Value) __result = __result + CookedFood.HoverLine();
             // The hold hint is shown only on stations without an add-food switch.
-            if (SolviZoPlugin.ModEnabled.Value && (UnityEngine.Object)__instance.m_addFoodSwitch == (UnityEngine.Object)null)
+            if (SolviZoPlugin.ModEnabled.Value && __instance.m_addFoodSwitch == null)
                 __result = __result + Localization.instance.Localize("\n[<color=yellow><b>$KEY_Use</b></color>] 长按 2 秒填满");
         }
     }
