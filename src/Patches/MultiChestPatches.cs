@@ -36,7 +36,7 @@ internal static class MultiChestUpdateContainerPatch
     /// a non-owner passes unless MultiChestCompat.IgnoreInventory flags the container.
     /// </summary>
     internal static bool CanOpenContainer(Container container)
-        => SeneaLCompat.Suppress("多人箱子")
+        => SeneaLCompat.Suppress(SeneaLCompat.Features.MultiChest)
             ? container.IsOwner()
             : !MultiChestCompat.IgnoreInventory(container) || container.IsOwner();
 }
@@ -51,8 +51,8 @@ internal static class MultiChestDropOutsidePatch
         if (Access.InventoryGuiMDragItem.GetValue(__instance) is not ItemDrop.ItemData item)
             return true;
         // Items dragged out of the local player's own inventories are dropped by the vanilla code.
-        if (Access.InventoryGuiMDragInventory.GetValue(__instance) is Inventory dragInv
-            && MultiChestCompat.GetInventories(Player.m_localPlayer.GetInventory()).Contains(dragInv))
+        if (Access.InventoryGuiMDragInventory.GetValue(__instance) is Inventory dragInventory
+            && MultiChestCompat.GetInventories(Player.m_localPlayer.GetInventory()).Contains(dragInventory))
             return true;
         if (Access.InventoryGuiMCurrentContainer.GetValue(__instance) is not Container container
             || !container || container.IsOwner())
@@ -60,7 +60,7 @@ internal static class MultiChestDropOutsidePatch
         // A non-owner cannot change the container locally, so the drop is sent as an RPC to the
         // container's net view. The drag is then cleared and the original method is skipped.
         RequestDrop request = new RequestDrop(item.m_gridPos, (int)Access.InventoryGuiMDragAmount.GetValue(__instance), Player.m_localPlayer.GetZDOID());
-        MultiChestRpc.InvokeRPC(Access.ContainerNview.GetValue(container) as ZNetView, "LLCB_RequestItemDrop", request);
+        MultiChestRpc.InvokeRPC(Access.ContainerNview.GetValue(container) as ZNetView, MultiChestRpc.RequestItemDrop, request);
         Access.InventoryGuiSetupDragItem.Invoke(__instance, [null, null, 1]);
         return false;
     }
@@ -169,10 +169,10 @@ internal static class NoDropOnDeathPatch
             return;
         _stashedItems = new List<ItemDrop.ItemData>();
         if (SlotLayout.EquipActive)
-            for (int i = 0; i < 9; ++i)
+            for (int i = 0; i < SlotLayout.EquipSlotCount; ++i)
                 Stash(inventory, SlotLayout.EquipmentPos(inventory, i));
         if (SlotLayout.QuickActive)
-            for (int i = 0; i < 8; ++i)
+            for (int i = 0; i < QuickSlots.SlotCount; ++i)
                 Stash(inventory, SlotLayout.QuickPos(inventory, i));
     }
 
@@ -336,8 +336,8 @@ internal static class QuickStoreSortRpcPatch
         if (Access.ContainerNview.GetValue(__instance) is not ZNetView nview || !nview)
             return;
         // Unregistering first means this view never holds the handler twice under the same name.
-        nview.Unregister("LLCB_RequestSort");
-        nview.Register("LLCB_RequestSort", _ => QuickStore.RequestSort(__instance));
+        nview.Unregister(QuickStore.SortRpc);
+        nview.Register(QuickStore.SortRpc, _ => QuickStore.RequestSort(__instance));
     }
 }
 
