@@ -349,7 +349,7 @@ namespace SolviZo.Patches
         private static int[] DedicatedSlotIndices()
         {
             var indices = new List<int>(3);
-            for (int i = 0; i < 9; i++)
+            for (int i = 0; i < SlotLayout.EquipSlotCount; i++)
             {
                 if (SlotLayout.IsDedicatedSlot(i))
                     indices.Add(i);
@@ -364,10 +364,10 @@ namespace SolviZo.Patches
             if (harmony == null)
                 return false;
 
-            Type peType = EpicLootCompatPatch.FindType("EpicLoot.PlayerExtensions");
-            if (peType == null)
+            Type playerExtensionsType = EpicLootCompatPatch.FindType("EpicLoot.PlayerExtensions");
+            if (playerExtensionsType == null)
                 return false;
-            MethodInfo getEquipment = peType.GetMethod(
+            MethodInfo getEquipment = playerExtensionsType.GetMethod(
                 "GetEquipment", BindingFlags.Public | BindingFlags.Static, null, new[] { typeof(Player) }, null);
             if (getEquipment == null)
             {
