@@ -30,7 +30,7 @@ internal static class CraftingStationCheckUsablePatch
 [HarmonyPatch(typeof(ZoneSystem), nameof(ZoneSystem.GetGlobalKey), typeof(GlobalKeys)), UsedImplicitly]
 internal static class NoWorkbenchRequiredPatch
 {
-	private const GlobalKeys NoWorkbenchKey = (GlobalKeys)27;
+	private const GlobalKeys NoWorkbenchKey = GlobalKeys.NoWorkbench;
 
 	private static bool Prefix(GlobalKeys key, ref bool __result)
 	{
