@@ -20,19 +20,19 @@ internal static class InventoryGuiSetupRequirementPatch
             ? amountTransform.GetComponent<TextMeshProUGUI>()
             : null;
         if (text == null) return;
-        // Despite its name, have holds the required amount: the per-quality amount times the craft
+        // required holds the required amount: the per-quality amount times the craft
         // multiplier, e.g. 3 × 2 = 6.
-        int have = req.GetAmount(quality) * craftMultiplier;
+        int required = req.GetAmount(quality) * craftMultiplier;
         // When nothing is required, the original text is kept.
-        if (have <= 0) return;
+        if (required <= 0) return;
         string itemName = req.m_resItem.m_itemData.m_shared.m_name;
         string prefabName = Utils.GetPrefabName(req.m_resItem.gameObject);
         int total = Boxes.CountTotal(player, itemName, prefabName, SolviZoPlugin.PullRange.Value);
         // The format string receives the combined count as {0} and the required count as {1}.
-        text.text = string.Format(SolviZoPlugin.ResourceCostString.Value, total, have);
+        text.text = string.Format(SolviZoPlugin.ResourceCostString.Value, total, required);
         // sin(time × 10) changes sign about every 0.31 s, so a met requirement blinks between the
         // two colours.
-        if (total >= have)
+        if (total >= required)
             text.color = Mathf.Sin(Time.time * 10f) > 0
                 ? SolviZoPlugin.FlashColor.Value
                 : SolviZoPlugin.UnFlashColor.Value;
