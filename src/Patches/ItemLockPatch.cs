@@ -110,8 +110,8 @@ internal static class ItemLockMarkPatch
             return;
         }
 
-        TMP_Text tmp = kit.KeepMark;
-        if (tmp == null)
+        TMP_Text keepMark = kit.KeepMark;
+        if (keepMark == null)
         {
             GameObject go = new("VELNEVEX_KeepMark", typeof(RectTransform));
             go.transform.SetParent(kit.transform, false);
@@ -126,8 +126,8 @@ internal static class ItemLockMarkPatch
             // A 46×16 box at the top-left, 3 px in from the left and 1 px down.
             rt.sizeDelta = new Vector2(46, 16);
 
-            tmp = go.AddComponent<TextMeshProUGUI>();
-            tmp.raycastTarget = false;
+            keepMark = go.AddComponent<TextMeshProUGUI>();
+            keepMark.raycastTarget = false;
             // The font is borrowed from the element's stack label, falling back to its "binding"
             // child.
             TMP_Text stackText = kit.Label;
@@ -136,15 +136,15 @@ internal static class ItemLockMarkPatch
                 Transform stackTransform = kit.transform.Find("binding");
                 if (stackTransform != null) stackText = stackTransform.GetComponent<TMP_Text>();
             }
-            tmp.font = stackText.font;
-            tmp.fontSize = 12f;
-            tmp.fontStyle = FontStyles.Bold;
-            tmp.color = KeepColor;
-            tmp.alignment = TextAlignmentOptions.TopLeft;
-            kit.KeepMark = tmp;
+            keepMark.font = stackText.font;
+            keepMark.fontSize = 12f;
+            keepMark.fontStyle = FontStyles.Bold;
+            keepMark.color = KeepColor;
+            keepMark.alignment = TextAlignmentOptions.TopLeft;
+            kit.KeepMark = keepMark;
         }
-        tmp.text = amount.ToString();
-        tmp.gameObject.SetActive(true);
+        keepMark.text = amount.ToString();
+        keepMark.gameObject.SetActive(true);
     }
 }
 
