@@ -29,25 +29,25 @@ internal static class MassPickupPatch
 
         if (interactable is Pickable pickable)
         {
-            foreach (var c in colliders)
+            foreach (var collider in colliders)
             {
-                Pickable p = c ? c.GetComponentInParent<Pickable>() : null;
+                Pickable other = collider ? collider.GetComponentInParent<Pickable>() : null;
                 // Neighbours are matched by item prefab name. The clicked object is excluded so it
                 // is not picked twice.
-                if (p != null && p != pickable &&
-                    p.m_itemPrefab.name == pickable.m_itemPrefab.name)
-                    p.Interact(__instance, false, alt);
+                if (other != null && other != pickable &&
+                    other.m_itemPrefab.name == pickable.m_itemPrefab.name)
+                    other.Interact(__instance, false, alt);
             }
         }
         else if (interactable is Beehive hive)
         {
-            foreach (var c in colliders)
+            foreach (var collider in colliders)
             {
-                Beehive h = c ? c.GetComponentInParent<Beehive>() : null;
+                Beehive otherHive = collider ? collider.GetComponentInParent<Beehive>() : null;
                 // Only hives that pass PrivateArea.CheckAccess are extracted, and the clicked hive
                 // is left to the original interaction.
-                if (h != null && h != hive && PrivateArea.CheckAccess(h.transform.position))
-                    Access.BeehiveExtract.Invoke(h, null);
+                if (otherHive != null && otherHive != hive && PrivateArea.CheckAccess(otherHive.transform.position))
+                    Access.BeehiveExtract.Invoke(otherHive, null);
             }
         }
     }
