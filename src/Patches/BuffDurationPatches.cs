@@ -86,13 +86,12 @@ internal static class BuffDurationPatch
 	{
 		// This is a comma-separated list. Blank entries are ignored, and an entry matches the
 		// effect name or its category, ignoring case.
-		string[] entries = SolviZoPlugin.MeadDurationWhitelist.Value.Split(',');
-		foreach (string t in entries)
+		foreach (string rawEntry in SolviZoPlugin.MeadDurationWhitelist.Value.Split(','))
 		{
-			string e = t.Trim();
-			if (e.Length == 0)
+			string entry = rawEntry.Trim();
+			if (entry.Length == 0)
 				continue;
-			if (string.Equals(e, se.name, StringComparison.OrdinalIgnoreCase) || string.Equals(e, se.m_category, StringComparison.OrdinalIgnoreCase))
+			if (string.Equals(entry, se.name, StringComparison.OrdinalIgnoreCase) || string.Equals(entry, se.m_category, StringComparison.OrdinalIgnoreCase))
 				return true;
 		}
 		return false;
