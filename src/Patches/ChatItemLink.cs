@@ -87,10 +87,10 @@ namespace SolviZo.Patches
         static bool Send(ItemDrop.ItemData item, Talker.Type type)
         {
             if (Chat.instance == null) return true;
-            var original = ChatItemLink.Build(item);
+            var link = ChatItemLink.Build(item);
             // An empty link leaves the click to the grid's normal handling.
-            if (original.Length == 0) return true;
-            ChatItemLink.Send(original, type);
+            if (link.Length == 0) return true;
+            ChatItemLink.Send(link, type);
             return false;
         }
     }
