@@ -37,20 +37,20 @@ internal static class FoodTooltipBonusPatch
 				Mark(DurationText(burnTime, SolviZoPlugin.ComfortDurationBonus.Value * comfort), ComfortColor));
 			if (!SolviZoPlugin.FoodValueBonusEnabled.Value)
 				return;
-			float cookingV = SolviZoPlugin.CookingValueBonus.Value * skill;
-			float comfortV = SolviZoPlugin.ComfortValueBonus.Value * comfort;
+			float cookingValueBonus = SolviZoPlugin.CookingValueBonus.Value * skill;
+			float comfortValueBonus = SolviZoPlugin.ComfortValueBonus.Value * comfort;
 			AppendValueLines(item, ref __result,
-				Mark(NumberText(item.m_shared.m_food, cookingV), CookingColor) + Mark(NumberText(item.m_shared.m_food, comfortV), ComfortColor),
-				Mark(NumberText(item.m_shared.m_foodStamina, cookingV), CookingColor) + Mark(NumberText(item.m_shared.m_foodStamina, comfortV), ComfortColor),
-				Mark(NumberText(item.m_shared.m_foodEitr, cookingV), CookingColor) + Mark(NumberText(item.m_shared.m_foodEitr, comfortV), ComfortColor));
+				Mark(NumberText(item.m_shared.m_food, cookingValueBonus), CookingColor) + Mark(NumberText(item.m_shared.m_food, comfortValueBonus), ComfortColor),
+				Mark(NumberText(item.m_shared.m_foodStamina, cookingValueBonus), CookingColor) + Mark(NumberText(item.m_shared.m_foodStamina, comfortValueBonus), ComfortColor),
+				Mark(NumberText(item.m_shared.m_foodEitr, cookingValueBonus), CookingColor) + Mark(NumberText(item.m_shared.m_foodEitr, comfortValueBonus), ComfortColor));
 			return;
 		}
 		// Direct mode shows only the extra part of the multiplier: 1.5 on 1800 s shows +900 s.
 		__result = AppendBonuses(__result, "$item_food_duration", Mark(DurationText(burnTime, SolviZoPlugin.FoodDurationMultiplier.Value - 1f), DirectColor));
 		if (!SolviZoPlugin.FoodValueBonusEnabled.Value)
 			return;
-		float directV = SolviZoPlugin.FoodValueMultiplier.Value - 1f;
-		AppendValueLines(item, ref __result, Mark(NumberText(item.m_shared.m_food, directV), DirectColor), Mark(NumberText(item.m_shared.m_foodStamina, directV), DirectColor), Mark(NumberText(item.m_shared.m_foodEitr, directV), DirectColor));
+		float directValueBonus = SolviZoPlugin.FoodValueMultiplier.Value - 1f;
+		AppendValueLines(item, ref __result, Mark(NumberText(item.m_shared.m_food, directValueBonus), DirectColor), Mark(NumberText(item.m_shared.m_foodStamina, directValueBonus), DirectColor), Mark(NumberText(item.m_shared.m_foodEitr, directValueBonus), DirectColor));
 	}
 
 	private static void AppendValueLines(ItemDrop.ItemData item, ref string tooltip, string health, string stamina, string eitr)
@@ -85,8 +85,8 @@ internal static class FoodTooltipBonusPatch
 
 	private static string NumberText(float baseValue, float bonus)
 	{
-		float v = baseValue * bonus;
+		float amount = baseValue * bonus;
 		// Bonuses of 0.05 or less are hidden; 40 × 0.25 shows "+10".
-		return v <= 0.05f ? "" : v.ToString("0.#");
+		return amount <= 0.05f ? "" : amount.ToString("0.#");
 	}
 }
