@@ -18,7 +18,7 @@ internal static class HarpoonTameProjectilePatch
         ref bool __result)
     {
         if (!SolviZoPlugin.ModEnabled.Value || !SolviZoPlugin.HarpoonTameEnabled.Value) return true;
-        if (___m_owner is not Player || destr is not Character c || !c.IsTamed()) return true;
+        if (___m_owner is not Player || destr is not Character character || !character.IsTamed()) return true;
         if (!HarpoonTame.IsHarpoonEffect(___m_statusEffectHash)) return true;
         __result = true;
         return false;
