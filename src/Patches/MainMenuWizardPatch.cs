@@ -41,30 +41,30 @@ internal static class MainMenuWizardPatch
         ClearPersistentCalls(button);
         FejdStartup startup = ___m_menuList.GetComponentInParent<FejdStartup>();
         // The canvas is looked up at click time, falling back to the button's own transform.
-        button.onClick.AddListener(() => { var c = button.GetComponentInParent<Canvas>(); VanillaUi.UseStartup(startup); ConfigWizard.Open(c != null ? c.transform : button.transform); });
+        button.onClick.AddListener(() => { var canvas = button.GetComponentInParent<Canvas>(); VanillaUi.UseStartup(startup); ConfigWizard.Open(canvas != null ? canvas.transform : button.transform); });
     }
 
     private static void PlaceBelow(GameObject clone, Button[] buttons)
     {
-        RectTransform last = null;
+        RectTransform lowest = null;
         foreach (Button b in buttons)
         {
             RectTransform rt = (RectTransform)b.transform;
             // The lowest button is the one with the smallest anchored y.
-            if (last == null || rt.anchoredPosition.y < last.anchoredPosition.y) last = rt;
+            if (lowest == null || rt.anchoredPosition.y < lowest.anchoredPosition.y) lowest = rt;
         }
         // The default spacing is the lowest button's height plus 8 px, with ExtraGap added on top.
         // For example, a 40 px button puts the copy 84 px below it while pitch stays unset.
-        float gap = last.sizeDelta.y + 8f;
+        float gap = lowest.sizeDelta.y + 8f;
         float pitch = float.MaxValue;
         foreach (Button b in buttons)
         {
-            float d = ((RectTransform)b.transform).anchoredPosition.y - last.anchoredPosition.y;
-            if (d > 0.01f && d < pitch) pitch = d;
+            float distance = ((RectTransform)b.transform).anchoredPosition.y - lowest.anchoredPosition.y;
+            if (distance > 0.01f && distance < pitch) pitch = distance;
         }
         if (pitch < float.MaxValue) gap = pitch;
         ((RectTransform)clone.transform).anchoredPosition =
-            last.anchoredPosition + new Vector2(0f, -(gap + ExtraGap));
+            lowest.anchoredPosition + new Vector2(0f, -(gap + ExtraGap));
     }
 
     /// <summary>
