@@ -19,7 +19,7 @@ namespace SolviZo.Patches
             Inventory inventory = player.GetInventory();
             if (inventory == null)
                 return;
-            for (int i = 5; i < 9; i++)
+            for (int i = SlotLayout.WishboneSlot; i < SlotLayout.EquipSlotCount; i++)
             {
                 if (!SlotLayout.IsDedicatedSlot(i))
                     continue;
