@@ -99,11 +99,11 @@ namespace SolviZo
             item.m_customData = new Dictionary<string, string>();
             if (data.size > 1f)
             {
-                item.m_customData["VELNEVEX_FishSize"] = data.size.ToString("0.###", CultureInfo.InvariantCulture);
+                item.m_customData[FishingBoost.SizeDataKey] = data.size.ToString("0.###", CultureInfo.InvariantCulture);
             }
             if (!string.IsNullOrEmpty(data.fisher))
             {
-                item.m_customData["VELNEVEX_Fisher"] = data.fisher;
+                item.m_customData[FishingBoost.FisherDataKey] = data.fisher;
             }
 
             topic = item.m_shared.m_name;
