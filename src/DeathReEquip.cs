@@ -36,7 +36,7 @@ namespace SolviZo
             if (SlotLayout.EquipActive)
             {
                 // Checks slot indices 0 through 8 of the equipment-slot layout.
-                for (int slotIndex = 0; slotIndex < 9; slotIndex++)
+                for (int slotIndex = 0; slotIndex < SlotLayout.EquipSlotCount; slotIndex++)
                 {
                     if (SlotLayout.IsDedicatedSlot(slotIndex))
                     {

@@ -53,7 +53,7 @@ namespace SolviZo
             // 没有滚轮背包时最多 9 行
             if (!InventoryScroll.Active)
             {
-                rows = Mathf.Min(rows, 9);
+                rows = Mathf.Min(rows, InventoryScroll.MaxVisibleRows);
             }
 
             return Mathf.Clamp(rows, 0, MaxRows);
@@ -116,7 +116,7 @@ namespace SolviZo
             var inventoryGui = InventoryGui.instance;
             if (inventoryGui != null)
             {
-                int visibleRows = Mathf.Min(CachedNormalRows, 9);
+                int visibleRows = Mathf.Min(CachedNormalRows, InventoryScroll.MaxVisibleRows);
                 Access.InventoryGuiSetInventorySize.Invoke(inventoryGui, new object[] { visibleRows });
             }
 

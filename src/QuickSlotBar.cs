@@ -42,7 +42,7 @@ internal class QuickSlotBar : MonoBehaviour
         Inventory inventory = player.GetInventory();
         EnsureElements();
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < QuickSlots.SlotCount; i++)
         {
             Vector2i cell = SlotLayout.QuickPos(inventory, i);
             Fill(_elements[i], player, inventory.GetItemAt(cell.x, cell.y));
@@ -53,14 +53,14 @@ internal class QuickSlotBar : MonoBehaviour
     void EnsureElements()
     {
         // This also covers the first call, when the list is still empty.
-        if (_elements.Count == 8)
+        if (_elements.Count == QuickSlots.SlotCount)
         {
             return;
         }
 
         Clear();
 
-        for (int i = 0; i < 8; i++)
+        for (int i = 0; i < QuickSlots.SlotCount; i++)
         {
             GameObject go = Instantiate(_elementPrefab, transform);
             // With the default spacing of 70, slot 3 sits at local x = 210.

@@ -155,16 +155,16 @@ namespace SolviZo
 
             string name = item.m_shared.m_name;
             if (name == WishboneName)
-                return 5;
+                return WishboneSlot;
             if (name == DemisterName)
-                return 6;
+                return DemisterSlot;
 
             // Ring names come from the config and are compared case-insensitively. Blank entries
             // are skipped.
             foreach (string ring in SolviZoPlugin.RingSlotItemNames())
             {
                 if (ring.Length > 0 && string.Equals(ring, name, StringComparison.OrdinalIgnoreCase))
-                    return 8;
+                    return RingSlot;
             }
 
             return -1;
@@ -172,7 +172,7 @@ namespace SolviZo
 
         internal static bool IsDedicatedSlot(int slot)
         {
-            return slot == 5 || slot == 6 || slot == 8;
+            return slot == WishboneSlot || slot == DemisterSlot || slot == RingSlot;
         }
 
         internal static bool NeedsVanillaEquip(int slot)
@@ -210,8 +210,8 @@ namespace SolviZo
         // 专品若通过原版槽位（工具/饰品）装着则先卸下并交还其专属槽
         internal static void ClearDedicatedFromVanillaSlots(Player player)
         {
-            ClearOne(player, 4); // 工具
-            ClearOne(player, 7); // 饰品
+            ClearOne(player, UtilitySlot); // 工具
+            ClearOne(player, TrinketSlot); // 饰品
         }
 
         private static void ClearOne(Player player, int vanillaSlot)
@@ -492,9 +492,9 @@ namespace SolviZo
             var inventory = player.GetInventory();
             if (inventory == null)
                 return;
-            var wishbone = ItemInSlot(inventory, 5);
-            var demister = ItemInSlot(inventory, 6);
-            var ring = ItemInSlot(inventory, 8);
+            var wishbone = ItemInSlot(inventory, WishboneSlot);
+            var demister = ItemInSlot(inventory, DemisterSlot);
+            var ring = ItemInSlot(inventory, RingSlot);
             if (wishbone == _wishboneInSlot && demister == _demisterInSlot && ring == _ringInSlot)
                 return;
             _wishboneInSlot = wishbone;

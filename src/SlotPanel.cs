@@ -77,7 +77,7 @@ internal static class SlotPanel
                 if (list[normalStart + i] is not InventoryElement element) continue;
                 // Only the first 9 equipment elements get a tile and a name. The rest of the
                 // equipment rows are hidden.
-                if (i < 9)
+                if (i < SlotLayout.EquipSlotCount)
                     Place(element, EquipPosition(i), SlotLayout.EquipNames[i]);
                 else
                     Hide(element);
@@ -86,8 +86,7 @@ internal static class SlotPanel
         if (SlotLayout.QuickActive)
         {
             int start = normalStart + SlotLayout.EquipRows * width;
-            const int count = 8;
-            for (int i = 0; i < count; i++)
+            for (int i = 0; i < QuickSlots.SlotCount; i++)
                 if (list[start + i] is InventoryElement element)
                     Place(element, QuickPosition(i), QuickSlots.KeyText(i));
         }
