@@ -26,7 +26,7 @@ namespace SolviZo
         internal static readonly FieldInfo PlayerBuildPieces = AccessTools.Field(typeof(Player), "m_buildPieces");
         internal static readonly FieldInfo PlayerNoPlacementCost = AccessTools.Field(typeof(Player), "m_noPlacementCost");
         internal static readonly MethodInfo HumanoidGetRightItem = AccessTools.Method(typeof(Humanoid), "GetRightItem", System.Type.EmptyTypes);
-        internal static readonly FieldInfo PlayerMHoveringPiece = AccessTools.Field(typeof(Player), "m_hoveringPiece");
+        internal static readonly FieldInfo PlayerHoveringPiece = AccessTools.Field(typeof(Player), "m_hoveringPiece");
         internal static readonly MethodInfo PlayerRepair = AccessTools.Method(typeof(Player), "Repair", new System.Type[] { typeof(ItemDrop.ItemData), typeof(Piece) });
 
         internal static readonly MethodInfo SmelterGetFuel = AccessTools.Method(typeof(Smelter), "GetFuel", System.Type.EmptyTypes);

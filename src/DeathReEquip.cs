@@ -64,10 +64,10 @@ namespace SolviZo
             }
             Player player = Player.m_localPlayer;
 
-            int es_slot = SlotLayout.EquipActive ? SlotLayout.DedicatedSlotOf(item) : -1;
-            if (es_slot >= 0)
+            int dedicatedSlot = SlotLayout.EquipActive ? SlotLayout.DedicatedSlotOf(item) : -1;
+            if (dedicatedSlot >= 0)
             {
-                Vector2i pos = SlotLayout.EquipmentPos(inventory, es_slot);
+                Vector2i pos = SlotLayout.EquipmentPos(inventory, dedicatedSlot);
                 // Only place the item if the slot is still empty.
                 if (inventory.GetItemAt(pos.x, pos.y) != null)
                 {

@@ -315,10 +315,10 @@ namespace SolviZo
         /// Row-major scan from the top left. Returns (-1, -1) when every normal cell is taken or
         /// there are no normal rows.
         /// </summary>
-        private static Vector2i FirstFreeCell(Inventory inventory, int normal)
+        private static Vector2i FirstFreeCell(Inventory inventory, int normalRows)
         {
             int width = inventory.GetWidth();
-            for (int y = 0; y < normal; y++)
+            for (int y = 0; y < normalRows; y++)
             {
                 for (int x = 0; x < width; x++)
                 {

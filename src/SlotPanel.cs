@@ -45,8 +45,8 @@ internal static class SlotPanel
         if (SlotLayer(gui) == null || grid.m_gridRoot == null) return;
         _gridRoot = grid.m_gridRoot;
 
-        IList? list = Access.InventoryGridMElements.GetValue(grid) as IList;
-        if (list == null || list.Count == 0) return;
+        IList? elements = Access.InventoryGridMElements.GetValue(grid) as IList;
+        if (elements == null || elements.Count == 0) return;
 
         int width = inv.GetWidth();
         // The extra elements follow the normal rows: first the equipment rows, then 8 quick slots.
@@ -56,7 +56,7 @@ internal static class SlotPanel
         int normalStart = width * SlotLayout.NormalRows(inv);
         int last = normalStart + SlotLayout.EquipRows * width - 1;
         if (SlotLayout.QuickActive) last = Mathf.Max(last, normalStart + SlotLayout.EquipRows * width + 7);
-        if (last < normalStart || list.Count <= last) return;
+        if (last < normalStart || elements.Count <= last) return;
 
         float space = (float)Access.InventoryGridMElementSpace.GetValue(grid);
         float normalHeight = SlotLayout.NormalRows(inv) * space;
@@ -65,7 +65,7 @@ internal static class SlotPanel
         if (Mathf.Abs(grid.m_gridRoot.rect.height - normalHeight) > 0.5f)
             grid.m_gridRoot.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, normalHeight);
         // Must be computed before placing, because Place reads _topShift.
-        _topShift = TopShift(gui, list);
+        _topShift = TopShift(gui, elements);
 
         // Rebuilt on every refresh so BuildBkg measures only the elements placed this time.
         _placed.Clear();
@@ -74,7 +74,7 @@ internal static class SlotPanel
             int end = SlotLayout.EquipRows * width;
             for (int i = 0; i < end; i++)
             {
-                if (list[normalStart + i] is not InventoryElement element) continue;
+                if (elements[normalStart + i] is not InventoryElement element) continue;
                 // Only the first 9 equipment elements get a tile and a name. The rest of the
                 // equipment rows are hidden.
                 if (i < SlotLayout.EquipSlotCount)
@@ -87,7 +87,7 @@ internal static class SlotPanel
         {
             int start = normalStart + SlotLayout.EquipRows * width;
             for (int i = 0; i < QuickSlots.SlotCount; i++)
-                if (list[start + i] is InventoryElement element)
+                if (elements[start + i] is InventoryElement element)
                     Place(element, QuickPosition(i), QuickSlots.KeyText(i));
         }
         BuildBkg(gui);

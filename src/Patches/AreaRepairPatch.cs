@@ -38,7 +38,7 @@ internal static class AreaRepairPatch
 		_repairing = true;
 		// Player.Repair works on the hovered piece, so this field is pointed at each target in
 		// turn and restored in finally, even if a repair throws.
-		Piece oldHovering = (Piece)Access.PlayerMHoveringPiece.GetValue(__instance)!;
+		Piece oldHovering = (Piece)Access.PlayerHoveringPiece.GetValue(__instance)!;
 		try
 		{
 			foreach (Piece piece in pieces)
@@ -57,13 +57,13 @@ internal static class AreaRepairPatch
 				if (useDurability && toolItem.m_durability <= 0f)
 					break;
 
-				Access.PlayerMHoveringPiece.SetValue(__instance, piece);
+				Access.PlayerHoveringPiece.SetValue(__instance, piece);
 				Access.PlayerRepair.Invoke(__instance, new object[] { toolItem, repairPiece });
 			}
 		}
 		finally
 		{
-			Access.PlayerMHoveringPiece.SetValue(__instance, oldHovering);
+			Access.PlayerHoveringPiece.SetValue(__instance, oldHovering);
 			_repairing = false;
 		}
 	}
