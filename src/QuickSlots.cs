@@ -76,8 +76,8 @@ namespace SolviZo
 
         internal static string KeyName(KeyCode key)
         {
-            if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return ((int)(key - KeyCode.Alpha0)).ToString();
-            if (key >= KeyCode.Keypad0 && key <= KeyCode.Keypad9) return "小键盘 " + (int)(key - KeyCode.Keypad0);
+            if (key >= KeyCode.Alpha0 && key <= KeyCode.Alpha9) return (key - KeyCode.Alpha0).ToString();
+            if (key >= KeyCode.Keypad0 && key <= KeyCode.Keypad9) return "小键盘 " + (key - KeyCode.Keypad0);
             return KeyNames.TryGetValue(key, out string name) ? name : key.ToString();
         }
 
