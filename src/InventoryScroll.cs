@@ -22,7 +22,7 @@ namespace SolviZo
         internal static bool Active =>
             SolviZoPlugin.ModEnabled.Value
             && SolviZoPlugin.BigBackpackEnabled.Value
-            && !SeneaLCompat.Suppress("背包扩容");
+            && !SeneaLCompat.Suppress(SeneaLCompat.Features.Backpack);
 
         internal static ScrollRect Scroll => _scroll;
 

@@ -17,7 +17,7 @@ namespace SolviZo
         /// </summary>
         private static HashSet<string> _cachedNames;
 
-        internal static bool Enabled => SolviZoPlugin.ModEnabled.Value && SolviZoPlugin.ItemLockEnabled.Value && !SeneaLCompat.Suppress("物品锁定");
+        internal static bool Enabled => SolviZoPlugin.ModEnabled.Value && SolviZoPlugin.ItemLockEnabled.Value && !SeneaLCompat.Suppress(SeneaLCompat.Features.ItemLock);
         
         internal static bool IsLocked(ItemDrop.ItemData item)
         {

@@ -51,7 +51,7 @@ namespace SolviZo
                 return SolviZoPlugin.ModEnabled.Value
                     && SolviZoPlugin.BuildHudEnabled.Value
                     && SolviZoPlugin.BuildHudLayout.Value == BuildHudLayoutEnum.老版界面
-                    && !SeneaLCompat.Suppress("工具锤旧版界面");
+                    && !SeneaLCompat.Suppress(SeneaLCompat.Features.BuildHudOld);
             }
         }
 

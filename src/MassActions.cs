@@ -5,7 +5,7 @@ namespace SolviZo
         internal static bool PickupHotkeyHeld =>
             SolviZoPlugin.ModEnabled.Value
             && SolviZoPlugin.MassPickupEnabled.Value
-            && !SeneaLCompat.Suppress("批量操作")
+            && !SeneaLCompat.Suppress(SeneaLCompat.Features.MassAction)
             && KeyboardExtensions.IsKeyHeld(SolviZoPlugin.MassActionHotkey.Value);
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace SolviZo
             int rows = VanillaRows(player);
             // While the compatibility suppress is on, the config rows and the 9-row cap are
             // skipped. Only the saved count is used, clamped to 0..32.
-            if (SeneaLCompat.Suppress("背包扩容"))
+            if (SeneaLCompat.Suppress(SeneaLCompat.Features.Backpack))
             {
                 return Mathf.Clamp(rows, 0, MaxRows);
             }
@@ -69,7 +69,7 @@ namespace SolviZo
         // 免得把物品切掉
         internal static void Apply(Player player)
         {
-            if (SeneaLCompat.Suppress("背包扩容"))
+            if (SeneaLCompat.Suppress(SeneaLCompat.Features.Backpack))
             {
                 return;
             }

@@ -22,7 +22,7 @@ namespace SolviZo
         internal static bool Active =>
             SolviZoPlugin.ModEnabled.Value &&
             SolviZoPlugin.QuickSlotsEnabled.Value &&
-            !SeneaLCompat.Suppress("快捷槽");
+            !SeneaLCompat.Suppress(SeneaLCompat.Features.QuickSlot);
 
         internal static void CreateBar(Hud hud)
         {

@@ -18,7 +18,7 @@ internal static class QuickStore
     internal static bool Enabled => SolviZoPlugin.ModEnabled.Value &&
                                     (SolviZoPlugin.QuickStackEnabled.Value || SolviZoPlugin.RestockEnabled.Value || SolviZoPlugin.SortEnabled.Value);
 
-    internal static bool ButtonVisible => Enabled && !SeneaLCompat.Suppress("快速存取界面按钮");
+    internal static bool ButtonVisible => Enabled && !SeneaLCompat.Suppress(SeneaLCompat.Features.QuickStoreUi);
 
     internal static Container CurrentContainer()
     {

@@ -20,8 +20,8 @@ namespace SolviZo
         /// Reading this calls Suppress, which records and logs the yield the first time SeneaL UI
         /// takes over.
         /// </summary>
-        internal static bool EquipActive => SolviZoPlugin.ModEnabled.Value && SolviZoPlugin.EquipmentRowEnabled.Value && !SeneaLCompat.Suppress("装备行");
-        internal static bool QuickActive => QuickSlots.Active && !SeneaLCompat.Suppress("快捷槽");
+        internal static bool EquipActive => SolviZoPlugin.ModEnabled.Value && SolviZoPlugin.EquipmentRowEnabled.Value && !SeneaLCompat.Suppress(SeneaLCompat.Features.EquipRow);
+        internal static bool QuickActive => QuickSlots.Active && !SeneaLCompat.Suppress(SeneaLCompat.Features.QuickSlot);
 
         /// <summary>
         /// Nine slots fit in two rows of Width 8. Slots 0–7 fill the first row and slot 8 sits at
