@@ -38,7 +38,7 @@ internal static class SwitchHoldHintPatch
     {
         // The hint is added only to switches that DeviceFeed.Target resolves to a feed target.
         if (SolviZoPlugin.ModEnabled.Value && DeviceFeed.Target(__instance) != null)
-            __result += Localization.instance.Localize("\n[<color=yellow><b>$KEY_Use</b></color>] 长按 2 秒填满");
+            __result += Localization.instance.Localize(DeviceFeed.HoldHint);
     }
 }
 

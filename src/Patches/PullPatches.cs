@@ -474,7 +474,7 @@ namespace SolviZo.Patches
             if (SolviZoPlugin.CookedFoodAutoTake.Value) __result = __result + CookedFood.HoverLine();
             // The hold hint is shown only on stations without an add-food switch.
             if (SolviZoPlugin.ModEnabled.Value && __instance.m_addFoodSwitch == null)
-                __result = __result + Localization.instance.Localize("\n[<color=yellow><b>$KEY_Use</b></color>] 长按 2 秒填满");
+                __result = __result + Localization.instance.Localize(DeviceFeed.HoldHint);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace SolviZo.Patches
             if (PullUtil.ShouldPrevent() || !___m_nview.IsValid() || !__instance.m_canRefill
                 || __instance.m_infiniteFuel || __instance.m_fuelItem?.m_itemData == null) return;
             __result = __result + Localization.instance.Localize(PullUtil.AutoRefillHoverLine(__instance)
-                + "\n[<color=yellow><b>$KEY_Use</b></color>] 长按 2 秒填满");
+                + DeviceFeed.HoldHint);
         }
     }
 
