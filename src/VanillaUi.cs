@@ -333,7 +333,7 @@ namespace SolviZo
             handleRt.anchorMin = new Vector2(0.5f, 0f);
             handleRt.anchorMax = new Vector2(0.5f, 1f);
             handleRt.pivot = new Vector2(0.5f, 0.5f);
-            handleRt.sizeDelta = new Vector2(10f, 0f);
+            handleRt.sizeDelta = new Vector2(ConfigWizard.ScrollbarHandleWidth, 0f);
             Image handleImg = handle.GetComponent<Image>();
 
             var bar = barObj.GetComponent<Scrollbar>();
