@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace SolviZo
 {
-    // ===== HUD 建造界面（操作单元，见 VELNEVEX_Config.cs）=====
+    // ===== HUD 建造界面（操作单元，见 SolviZoPlugin.cs）=====
     internal static class BuildHud
     {
         const float ScrollbarWidth = 12f;
