@@ -20,8 +20,7 @@ internal static class InventoryGuiSetupRequirementPatch
             ? amountTransform.GetComponent<TextMeshProUGUI>()
             : null;
         if (text == null) return;
-        // required holds the required amount: the per-quality amount times the craft
-        // multiplier, e.g. 3 × 2 = 6.
+        // The required amount is the per-quality amount times the craft multiplier, e.g. 3 × 2 = 6.
         int required = req.GetAmount(quality) * craftMultiplier;
         // When nothing is required, the original text is kept.
         if (required <= 0) return;
