@@ -128,9 +128,7 @@ internal static class SlotPanel
     {
         int row = index % RowsPerColumn;
         int column = index / RowsPerColumn;
-        int wide = Mathf.Max(-1, 0) / RowsPerColumn;
-        float widen = ((row > 2 ? 1f : 0f) + wide) * TileSize * 0.5f;
-        return new Vector2(OriginX + column * TileSize + widen, row * -TileSize);
+        return new Vector2(OriginX + column * TileSize, row * -TileSize);
     }
 
     /// <summary>
