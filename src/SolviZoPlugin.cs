@@ -476,7 +476,7 @@ namespace SolviZo
                 new AcceptableValueRange<float>(0f, 30f));
 
             /* 背包扩容 */
-            InventoryExtraRows = BindSynced("8 - 背包扩容", "额外背包行数", defaultValue: 5, "在原版背包行数（默认 4 行，商贩处可购买升级）之上叠加的行数，宽度不变。0 表示只用原版行数。最多 28 行；超过 9 行的部分要打开下面的「启用超大背包」才会显示出来。", new AcceptableValueRange<int>(0, 28));
+            InventoryExtraRows = BindSynced("8 - 背包扩容", "额外背包行数", defaultValue: 5, "在原版背包行数（默认 4 行，商贩处可购买升级）之上叠加的行数，宽度不变。0 表示只用原版行数。最多 28 行；超过 9 行的部分要打开下面的「启用超大背包」才会显示出来。", new AcceptableValueRange<int>(0, PlayerInventoryRows.MaxExtraRows));
             BigBackpackEnabled = BindSynced("8 - 背包扩容", "启用超大背包", defaultValue: false, "行数超过 9 行时，面板不再跟着继续变高，多出来的行改成滚动查看：鼠标滚轮，或拖动背包右侧的滚动条。关闭（默认）时行数最多只到 9 行（与原版一致），上面填的额外行数超过 9 行的部分不会生效，但数值本身保留，重新打开本开关即可恢复。");
             // Every setting that changes the row count (ModEnabled, extra rows, big backpack,
             // quick slots, equipment row) reruns the same local row update.
@@ -494,7 +494,7 @@ namespace SolviZo
             // quickDefaults, so the two lengths must stay equal, or slots stay null or the index
             // runs past the array.
             KeyCode[] quickDefaults = { KeyCode.Z, KeyCode.B, KeyCode.N, KeyCode.H, KeyCode.U, KeyCode.J, KeyCode.K, KeyCode.L };
-            QuickSlotKeys = new ConfigEntry<KeyboardShortcut>[8];
+            QuickSlotKeys = new ConfigEntry<KeyboardShortcut>[QuickSlots.SlotCount];
             for (int i = 0; i < quickDefaults.Length; i++)
                 QuickSlotKeys[i] = BindUnsynced("10 - 快捷槽", $"快捷槽 {i + 1} 按键", new KeyboardShortcut(quickDefaults[i], KeyCode.LeftAlt), $"按下后使用快捷槽第 {i + 1} 格里的物品，效果等同于点一下背包里快捷槽对应格子中的物品。" +
                     "默认带 Alt 修饰键，是为了避开原版与其它功能的裸键：**只配主键（不带修饰键）的快捷键，会在按住 Alt/Ctrl/Shift 时自动让路**，所以按 Alt+N 只会走快捷槽、不会同时触发裸 N 的功能，反之亦然。");
@@ -532,12 +532,9 @@ namespace SolviZo
             KeepAmountEnabled = BindSynced("15 - 快速存取", "启用保留数量", defaultValue: true, "给物品设一个保留数量后，快速存取会尽量让背包里该物品的总数维持在这个数：快速入库只把超出的部分存进箱子，快速回补从容器补到这个数。按住「锁定物品按键」+ 右键点击物品可设置（按物品名，同名物品共用一个数），输入 0 或清空即取消。");
 
             /* 快速存取快捷键 */
-            KeyboardShortcut quickstackKey = new(KeyCode.P);
-            KeyboardShortcut restockKey = new(KeyCode.L);
-            KeyboardShortcut sortKey = new(KeyCode.O);
-            QuickStackKey = BindUnsynced("15 - 快速存取", "快速入库快捷键", quickstackKey, "按下后执行快速入库。");
-            RestockKey = BindUnsynced("15 - 快速存取", "快速回补快捷键", restockKey, "按下后执行快速回补。");
-            SortKey = BindUnsynced("15 - 快速存取", "整理快捷键", sortKey, "打开箱子或背包时按下，整理对应容器/背包。");
+            QuickStackKey = BindUnsynced("15 - 快速存取", "快速入库快捷键", new KeyboardShortcut(KeyCode.P), "按下后执行快速入库。");
+            RestockKey = BindUnsynced("15 - 快速存取", "快速回补快捷键", new KeyboardShortcut(KeyCode.L), "按下后执行快速回补。");
+            SortKey = BindUnsynced("15 - 快速存取", "整理快捷键", new KeyboardShortcut(KeyCode.O), "打开箱子或背包时按下，整理对应容器/背包。");
 
             /* 死亡不掉落 */
             NoDropOnDeathEnabled = BindSynced("16 - 死亡不掉落", "启用死亡不掉落", defaultValue: false, "死亡时物品留在背包里，不生成墓碑（等同原版世界修正「死亡保留物品」）。关闭后恢复原版：死亡时脱下装备并掉落墓碑。");
@@ -860,7 +857,7 @@ namespace SolviZo
         /// </summary>
         /// <param name="section">配置类别</param>
         /// <param name="key">配置名称</param>
-        /// <param name="value">默认值</param>
+        /// <param name="defaultValue">默认值</param>
         /// <param name="description">配置描述</param>
         /// <returns>配置项</returns>
         internal ConfigEntry<T> BindSynced<T>(string section, string key, T defaultValue, string description)
@@ -877,7 +874,7 @@ namespace SolviZo
         /// </summary>
         /// <param name="section">配置类别</param>
         /// <param name="key">配置名称</param>
-        /// <param name="value">默认值</param>
+        /// <param name="defaultValue">默认值</param>
         /// <param name="description">配置描述</param>
         /// <param name="acceptableValues">配置值的限定条件</param>
         /// <returns>配置项</returns>
