@@ -21,7 +21,7 @@ namespace SolviZo
         /// takes over.
         /// </summary>
         internal static bool EquipActive => SolviZoPlugin.ModEnabled.Value && SolviZoPlugin.EquipmentRowEnabled.Value && !SeneaLCompat.Suppress(SeneaLCompat.Features.EquipRow);
-        internal static bool QuickActive => QuickSlots.Active && !SeneaLCompat.Suppress(SeneaLCompat.Features.QuickSlot);
+        internal static bool QuickActive => QuickSlots.Active;
 
         /// <summary>
         /// Nine slots fit in two rows of Width 8. Slots 0–7 fill the first row and slot 8 sits at
