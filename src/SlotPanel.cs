@@ -50,12 +50,12 @@ internal static class SlotPanel
 
         int width = inv.GetWidth();
         // The extra elements follow the normal rows: first the equipment rows, then 8 quick slots.
-        // For example, width 8 with 4 normal rows and 1 equipment row gives normalStart 32 and
-        // last 39. With quick slots, last becomes 47, and a shorter element list aborts the
+        // For example, width 8 with 4 normal rows and 2 equipment rows gives normalStart 32 and
+        // last 47. With quick slots, last becomes 55, and a shorter element list aborts the
         // refresh.
         int normalStart = width * SlotLayout.NormalRows(inv);
         int last = normalStart + SlotLayout.EquipRows * width - 1;
-        if (SlotLayout.QuickActive) last = Mathf.Max(last, normalStart + SlotLayout.EquipRows * width + 7);
+        if (SlotLayout.QuickActive) last = normalStart + SlotLayout.EquipRows * width + QuickSlots.SlotCount - 1;
         if (last < normalStart || elements.Count <= last) return;
 
         float space = (float)Access.InventoryGridMElementSpace.GetValue(grid);
@@ -137,9 +137,9 @@ internal static class SlotPanel
     /// </summary>
     private static Vector2 QuickPosition(int index)
     {
-        int column = SlotLayout.EquipActive ? RowsPerColumn : 0;
-        return new Vector2(OriginX + (column + 0.5f) * TileSize + index / 3 * TileSize,
-            (index % 3) * -TileSize);
+        int equipColumns = SlotLayout.EquipActive ? SlotLayout.EquipSlotCount / RowsPerColumn : 0;
+        return new Vector2(OriginX + (equipColumns + 0.5f) * TileSize + index / RowsPerColumn * TileSize,
+            (index % RowsPerColumn) * -TileSize);
     }
 
     private static void Place(InventoryElement element, Vector2 slot, string text)
