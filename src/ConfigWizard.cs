@@ -324,7 +324,7 @@ namespace SolviZo
         private void ShowIntro()
         {
             _phase = Phase.Intro;
-            _title.text = "sysavex：便捷工艺";
+            _title.text = SolviZoPlugin.ModName;
             _intro.text = "本向导用于快速配置「sysavex：便捷工艺」的功能与数值。　作者：sysavex　·　交流群：123456789";
             _progress.text = "设置向导";
             ClearLists();
@@ -411,11 +411,11 @@ namespace SolviZo
 
         // ---- 板块内容（右栏）------------------------------------------------
 
-        private void ShowPage(int index, bool resetScroll = false)
+        private void ShowPage(int index, bool resetSelection = false)
         {
             _phase = Phase.Page;
             _pageIndex = Mathf.Clamp(index, 0, _pages.Count - 1);
-            if (resetScroll) _selected = 0;
+            if (resetSelection) _selected = 0;
             RenderCurrent();
         }
 
@@ -449,7 +449,7 @@ namespace SolviZo
         {
             var page = _pages[_pageIndex];
             int n = page.Items.Count;
-            _title.text = "sysavex：便捷工艺";
+            _title.text = SolviZoPlugin.ModName;
             _intro.text = page.Intro;
             _progress.text = $"第 {_pageIndex + 1} / {_pages.Count} 个板块　·　{CountEnabledIn(page)} 项已开启";
             _rightTitle.text = page.Title;
@@ -610,7 +610,7 @@ namespace SolviZo
         {
             int n = _manageItems.Count;
             int enabled = CountEnabled();
-            _title.text = "sysavex：便捷工艺";
+            _title.text = SolviZoPlugin.ModName;
             _intro.text = n == 0 ? "当前没有任何功能处于开启状态。可以回到「开始配置」逐板块勾选。"
                                  : "这里只列出进入本页时已开启的功能，点一下即可开 / 关；关掉的项会留在原位（勾选符号变空）。";
             _progress.text = n == 0 ? "" : $"已开启 {enabled} 项";
