@@ -77,8 +77,7 @@ namespace SolviZo
                 }
 
                 // 出现同名键时用后一份，并在日志里留一句话
-                bool duplicate = result.ContainsKey(key);
-                if (duplicate)
+                if (result.ContainsKey(key))
                 {
                     SolviZoPlugin.Log.LogWarning(
                         string.Format("yaml 第 {0} 行：顶层键「{1}」重复，以后出现的那一份为准", t.Line, key));
@@ -226,12 +225,9 @@ namespace SolviZo
                 {
                     SolviZoPlugin.Log.LogWarning(
                         string.Format("yaml 第 {0} 行：「{1}」下的「{2}」重复，以后出现的那一份为准", t.Line, parentKey, key));
-                    section[key] = values;
                 }
-                else
-                {
-                    section[key] = values;
-                }
+
+                section[key] = values;
             }
 
             return section;
