@@ -33,7 +33,7 @@ namespace SolviZo
                 for (var i = 0; i < pixels.Length; i++)
                 {
                     var pixel = pixels[i];
-                    // Alpha is kept; white (1, 1, 1) becomes the tint (0.45, 0.85, 1).
+                    // Alpha is kept; white (1, 1, 1) becomes the tint itself.
                     pixels[i] = new Color(pixel.r * tint.r, pixel.g * tint.g, pixel.b * tint.b, pixel.a);
                 }
                 texture.SetPixels(pixels);
