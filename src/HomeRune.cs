@@ -256,7 +256,7 @@ namespace SolviZo
             // EnsureRegistered would register again every frame.
             Access.ObjectDBUpdateRegisters.Invoke(db, null);
             scene.m_prefabs.Add(prefab);
-            ((Dictionary<int, GameObject>)Access.ZNetSceneMNamedPrefabs.GetValue(scene))[StringExtensionMethods.GetStableHashCode(prefab.name)] = prefab;
+            ((Dictionary<int, GameObject>)Access.ZNetSceneMNamedPrefabs.GetValue(scene))[prefab.name.GetStableHashCode()] = prefab;
             StackWeightUtils.Apply();
             AddRecipe(db, drop);
 
