@@ -29,7 +29,7 @@ namespace SolviZo.Patches
                 if (PullUtil.PullFromContainers(__instance, fermenterPrefab, prefabName, displayName, 1) <= 0) continue;
                 // The item is sent as the stable hash of its prefab name. Only the first
                 // conversion found in the chests is added.
-                ___m_nview.InvokeRPC("RPC_AddItem", StringExtensionMethods.GetStableHashCode(prefabName), false);
+                ___m_nview.InvokeRPC("RPC_AddItem", prefabName.GetStableHashCode(), false);
                 __result = true;
                 return false;
             }
