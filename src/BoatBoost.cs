@@ -170,8 +170,7 @@ internal static class BoatBoost
         (bool)Access.PlayerTakeInput.Invoke(player, null))
       SetEnabled(ship, !GetEnabled(ship));
 
-    var ticks = GetTicks(ship);
-    UpdateIcon(GetEnabled(ship), ticks <= 0f);
+    UpdateIcon(GetEnabled(ship), GetTicks(ship) <= 0f);
   }
 
   private static void UpdateIcon(bool enabled, bool outOfFuel)
