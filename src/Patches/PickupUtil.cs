@@ -100,7 +100,7 @@ internal static class PlayerHaveRequirementItemsPatch
 	private static void Postfix(Player __instance, Recipe piece, bool discover, int qualityLevel, int amount, ref bool __result)
 	{
 		// Discovery checks keep the original result.
-		if (__result | discover || PullUtil.ShouldPrevent() || piece == null)
+		if (__result || discover || PullUtil.ShouldPrevent() || piece == null)
 			return;
 		if (CanCraftWithContainers(__instance, piece, qualityLevel, amount))
 			__result = true;
