@@ -473,7 +473,7 @@ namespace SolviZo.Patches
             if (!PullUtil.ShouldPrevent()) __result = __result + "\n" + PullUtil.DeviceHoverText(__instance);
             if (SolviZoPlugin.CookedFoodAutoTake.Value) __result = __result + CookedFood.HoverLine();
             // The hold hint is shown only on stations without an add-food switch.
-            if (SolviZoPlugin.ModEnabled.Value && __instance.m_addFoodSwitch == null)
+            if (__instance.m_addFoodSwitch == null)
                 __result = __result + Localization.instance.Localize(DeviceFeed.HoldHint);
         }
     }
