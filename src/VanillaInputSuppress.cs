@@ -3,7 +3,7 @@ using UnityEngine;
 namespace SolviZo
 {
     // 修饰键、主键和小键盘数字键，原版也在用它们做事时，
-    // 原生热键表和 ZInput 绑定按钮双份独立检测（见 BootPatches 顶部的实测说明）。
+    // 原生热键表和 ZInput 绑定按钮双份独立检测。
     // 所以这里在所有玩家输入更新（ZInput.UpdateButtons）之后，针对本工艺模组
     // 刚刚读到为 true 的按键，把"绑定了该键的原版按钮"整个重置一次。
     // 原版按键消失 → 整条原版分支不会执行；
